@@ -5,7 +5,7 @@ public class FPSCounter : MonoBehaviour {
 	private GUIStyle style;
 
 	void Start() {
-		int height = Screen.height;
+		int height = UnityEngine.Screen.height;
 
 		style = new GUIStyle ();
 		style.alignment = TextAnchor.UpperLeft;
@@ -19,7 +19,7 @@ public class FPSCounter : MonoBehaviour {
 
 	void OnGUI() {
 		if (Consts.DEBUG) {
-			int w = Screen.width, h = Screen.height;
+			int w = UnityEngine.Screen.width, h = UnityEngine.Screen.height;
 			Rect rect = new Rect(0, 0, w, h * 2 / 100);
 			float msec = deltaTime * 1000.0f;
 			float fps = 1.0f / deltaTime;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Numerics;
 using UnityEngine;
 using UnityEngine.UI;
 using NaughtyAttributes;
@@ -96,7 +95,7 @@ public class MainManager : MonoBehaviour {
     WatchConnector.Initialize();
 
     Application.targetFrameRate = 60;
-    Screen.sleepTimeout = SleepTimeout.NeverSleep;
+    UnityEngine.Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
     var uiGo = GameObject.Find("UI");
     var canvasScaler = uiGo.GetComponent<CanvasScaler>();

@@ -153,7 +153,7 @@ public class RunMapController : HexMapController
         hexMapView.ClearRunDots();
     }
 
-    public void RunEndAnimation(RunSummaryModel run, bool withEmpire, Action done, bool startPaused, int offset)
+    public void RunEndAnimation(RunSummaryModel run, bool withEmpire, Action done, bool startPaused, int offset = 0)
     {
         StartCoroutine(_RunEndAnimation(run, withEmpire, done, startPaused, offset));
     }

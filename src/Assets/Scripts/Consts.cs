@@ -17,6 +17,8 @@ public static class Consts
 
     public const long FACEBOOK_APP_ID = 0L;
 
+    public const float MAP_SCALE = 1f;
+
     public static class Map
     {
         public const float MIN_DETAIL_ZOOM = 12f;

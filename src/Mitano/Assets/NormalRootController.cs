@@ -80,7 +80,7 @@ public class NormalRootController : RootUIController {
 						stateManager.runState.ClearRunBackup();
 						FinishScreen(screen);
 					}, () => {
-						uiManager.SwitchToRun(true);
+						uiManager.SwitchToRun(true, false);
 						FinishScreen(screen);
 					});
 			} else {

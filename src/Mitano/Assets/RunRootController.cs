@@ -108,7 +108,6 @@ public class RunRootController : RootUIController {
 					DoubleRunPopupController.coinEarning = run.coinsCollected;
 					uiManager.popup.ShowPopup(store.doubleRunPopup, (v, result) => {
 						if (result == 1) {
-							stateManager.worldState.economy.AddCoins(run.coinsCollected);
 							stateManager.worldState.ConsumePremiumOfCurrentPlayer(GameDesign.design.premiumForDoubling);
 							Done(screen, true, hasShared);
 						} else {

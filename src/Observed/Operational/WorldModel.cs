@@ -380,12 +380,12 @@ public class WorldModel
             if (this.hexModels.TryGetValue(key, out hex))
             {
                 hex.playerHex = pHex;
+                positionChange?.Invoke(hex);
             }
             else
             {
                 missingCurrentPlayerHexes.Add(key);
             }
-            positionChange?.Invoke(hex);
         }
     }
 

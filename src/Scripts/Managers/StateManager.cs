@@ -149,6 +149,28 @@ public class StateManager : BaseManager {
     });
   }
 
+  public void CheckSignup(string email, string username, System.Action<SignUpError> callback) {
+    if (username.Length < PlayerModel.MIN_NAME_SIZE || username.Length > PlayerModel.MAX_NAME_SIZE) {
+      callback(SignUpError.INCORRECT_USERNAME_LENGTH);
+      return;
+    }
+    foreach (char c in username) {
+      if (!IsValidUsername(c)) {
+        callback(SignUpError.INCORRECT_USERNAME_FORMAT);
+        return;
+      }
+    }
+    PlayerResource.ValidateUsername(mainManager, username, () => {
+      callback(SignUpError.NONE);
+    }, (err) => {
+      if (err.type == APIError.Type.UsernameTaken) {
+        callback(SignUpError.USERNAME_DUPLICATE);
+      } else {
+        callback(SignUpError.UNKNOWN_ERROR);
+      }
+    });
+  }
+
   public void DropSession() {
     SessionResource.Logout();
     if (onDropSession != null) {

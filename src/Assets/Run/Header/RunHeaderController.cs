@@ -52,5 +52,5 @@ public class RunHeaderController : PRISARENObject, RunHeaderDelegate {
 
 	public TimeSpan GetDuration () { return stateManager.runState.runDuration; }
 	public float GetDistance () { return stateManager.runState.distance / 1000.0f; }
-	public UniRx.IObservable<bool> GetConnectivity () { return ConnectivityTester.connectivity; }
+	public IObservable<bool> GetConnectivity () { return ConnectivityTester.connectivity; }
 }

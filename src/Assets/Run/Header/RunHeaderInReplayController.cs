@@ -43,5 +43,5 @@ public class RunHeaderInReplayController : PRISARENObject, RunHeaderDelegate {
 
 	TimeSpan RunHeaderDelegate.GetDuration () { return TimeSpan.FromSeconds (duration); }
 	float RunHeaderDelegate.GetDistance () { return (distance / 1000.0f); }
-	public UniRx.IObservable<bool> GetConnectivity () { return ConnectivityTester.connectivity; }
+	public IObservable<bool> GetConnectivity () { return ConnectivityTester.connectivity; }
 }

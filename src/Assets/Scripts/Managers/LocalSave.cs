@@ -172,6 +172,7 @@ public class LocalSave
 		economyBackupCache.ClearCache(clearFallback);
 		castles.ClearCache(clearFallback);
 		runCache.ClearCache(clearFallback);
+		externalRunCache.ClearCache(clearFallback);
 		empireCache.ClearCache(clearFallback);
 		rawRunCache.ClearCache(clearFallback);
 		saveDictCache.ClearCache(clearFallback);
@@ -262,7 +263,7 @@ public class LocalSave
 	public void CacheEconomy(Economy economy)
 	{
 		var backup = economy.CreateBackup();
-		if (economyCache.Cache(economy))
+		if (economyCache.Cache(economy, true))
 		{
 			economyBackupCache.Cache(backup, true);
 		}
@@ -286,7 +287,7 @@ public class LocalSave
 
 	public void CacheEmpire(List<PlayerHexModel> empire)
 	{
-		empireCache.Cache(empire);
+		empireCache.Cache(empire, true);
 	}
 
 	public List<RunSummaryModel> GetRuns()
@@ -296,7 +297,7 @@ public class LocalSave
 	
 	public void CacheRuns(List<RunSummaryModel> runs)
 	{
-		runCache.Cache(runs);
+		runCache.Cache(runs, true);
 	}
 
 	public List<ExternalRunModel> GetExternalRuns()
@@ -306,7 +307,7 @@ public class LocalSave
 
 	public void CacheExternalRuns(List<ExternalRunModel> externalRuns)
 	{
-		externalRunCache.Cache(externalRuns);
+		externalRunCache.Cache(externalRuns, true);
 	}
 
 	public SessionResource GetSessionCache()
@@ -316,7 +317,7 @@ public class LocalSave
 
 	public void CacheSession(SessionResource session)
 	{
-		sessionCache.Cache(session);
+		sessionCache.Cache(session, true);
 	}
 
 	public void ClearSessionCache()

@@ -1,6 +1,6 @@
 using UnityEngine;
 using MonoBehaviourExtension;
-using Easing;
+using static Easing;
 
 public class HarvestParticle : RAEMonoBehaviour {
   

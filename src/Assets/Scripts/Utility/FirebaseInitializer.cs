@@ -1,4 +1,5 @@
 using Firebase;
+using Firebase.Extensions;
 using Firebase.RemoteConfig;
 using System;
 using System.Threading.Tasks;
@@ -10,7 +11,7 @@ public static class FirebaseInitializer
     {
         ConfigureABTests();
 
-        FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task => {
+        FirebaseApp.CheckAndFixDependenciesAsync().ContinueWithOnMainThread(task => {
             var dependencyStatus = task.Result;
             if (dependencyStatus == DependencyStatus.Available)
             {

@@ -11,7 +11,7 @@ public class CacheHandler<X> where X : class
     private string name;
     private string path;
 
-    public CacheHandler(string name, string path, int expectedVersion)
+    public CacheHandler(string name, string path, int expectedVersion = 0)
     {
         this.name = name;
         this.path = path;
@@ -44,7 +44,7 @@ public class CacheHandler<X> where X : class
         if (version != expectedVersion)
         {
             Debug.LogWarning("[CacheHandler:" + name + "] outdated version of the cache");
-            ClearCache(false);
+            ClearCache(true);
             return FallbackGetCache();
         }
 

@@ -74,14 +74,14 @@ public class DebugConsoleView : PRISARENMonoBehaviour {
             GUI.skin.label.fontSize = 20;
 
             currentY = 0f;
-            GUI.Label(new Rect(20, 20 + currentY, Screen.width - 40, 30), "DEBUG CONSOLE");
+            GUI.Label(new Rect(20, 20 + currentY, UnityEngine.Screen.width - 40, 30), "DEBUG CONSOLE");
             currentY += 60f;
-            GUI.Box(new Rect(10, 10, Screen.width - 20, Screen.height - 20), string.Empty);
+            GUI.Box(new Rect(10, 10, UnityEngine.Screen.width - 20, UnityEngine.Screen.height - 20), string.Empty);
             
             if (!loggedIn)
             {
-                this.password = GUI.TextField(new Rect(20, currentY, Screen.width - 40, 30), this.password);
-                if (GUI.Button(new Rect(90, currentY + 30, Screen.width - 180, 30), "CONNECT"))
+                this.password = GUI.TextField(new Rect(20, currentY, UnityEngine.Screen.width - 40, 30), this.password);
+                if (GUI.Button(new Rect(90, currentY + 30, UnityEngine.Screen.width - 180, 30), "CONNECT"))
                 {
                     if (this.password == "DEBUG_CONSOLE_PASSWORD") loggedIn = true;
                 }
@@ -115,7 +115,7 @@ public class DebugConsoleView : PRISARENMonoBehaviour {
                 this.sections[this.section][this.page]();
 
                 // Hide menu button
-                if (GUI.Button(new Rect(60, Screen.height - 60, Screen.width - 90, 40), "HIDE"))
+                if (GUI.Button(new Rect(60, UnityEngine.Screen.height - 60, UnityEngine.Screen.width - 90, 40), "HIDE"))
                 {
                     show = false;
                     DoAfterDelay(0.3f, () =>
@@ -127,7 +127,7 @@ public class DebugConsoleView : PRISARENMonoBehaviour {
         }
         else if (this.isAvailable) {
             // Show menu button
-            if (GUI.Button(new Rect(Screen.width - 60, 0, 60, 30), "Console"))
+            if (GUI.Button(new Rect(UnityEngine.Screen.width - 60, 0, 60, 30), "Console"))
             {
                 show = true;
                 overlayImage.gameObject.SetActive(true);
@@ -155,26 +155,26 @@ public class DebugConsoleView : PRISARENMonoBehaviour {
     }
 
     static void Label(string text) {
-        GUI.Label(new Rect(20, 20 + currentY, Screen.width - 40, 30), text);
+        GUI.Label(new Rect(20, 20 + currentY, UnityEngine.Screen.width - 40, 30), text);
         currentY += 30f;
     }
 
     static bool Button(string text) {
-        bool retVal = GUI.Button(new Rect(20, 20 + currentY, Screen.width - 40, 30), text);
+        bool retVal = GUI.Button(new Rect(20, 20 + currentY, UnityEngine.Screen.width - 40, 30), text);
         currentY += 30f;
         return retVal;
     }
 
     static string TextField(string name, string text) {
         GUI.Label(new Rect(20, 20 + currentY, 100, 30), name);
-        string newValue = GUI.TextField(new Rect(120, 20 + currentY, Screen.width - 140, 30), text);
+        string newValue = GUI.TextField(new Rect(120, 20 + currentY, UnityEngine.Screen.width - 140, 30), text);
         currentY += 30f;
         return newValue;
     }
 
     static int IntField(string name, int value) {
         GUI.Label(new Rect(20, 20 + currentY, 100, 30), name);
-        string text = GUI.TextField(new Rect(120, 20 + currentY, Screen.width - 140, 30), value.ToString());
+        string text = GUI.TextField(new Rect(120, 20 + currentY, UnityEngine.Screen.width - 140, 30), value.ToString());
         currentY += 30f;
         int newIntValue;
         if (Int32.TryParse(text, out newIntValue)) {

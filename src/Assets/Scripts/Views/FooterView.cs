@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Numerics;
 using UnityEngine.UI;
 using TMPro;
 #if UNITY_IOS

@@ -408,6 +408,7 @@ public class RunState : State
     public void ProcessRun(string id, List<RunPointModel> points)
     {
         StartRun(null, false);
+        if (points.Count > 0) startGlobalSecond = (long)points.Min(p => p.timestamp); // the points are from the past
         foreach(RunPointModel rp in points.OrderBy(p => p.timestamp) )
         {
             UpdatePosition(false, (float)rp.lat, (float)rp.lon, (float)rp.horizontalAccuracy, rp.timestamp, rp.velocity);
@@ -503,7 +504,7 @@ public class RunState : State
                 suspicousness = 0;
             } else
             {
-                int suspicousCount = splitCalculator.splits.Select((split) => split == 0 ? 1e3f : 1e3f / split).Count((splitSpeed) => splitSpeed >= 8.5f);
+                int suspicousCount = splitCalculator.splits.Select((split) => split == 0 ? splitCalculator.splitLength : splitCalculator.splitLength / split).Count((splitSpeed) => splitSpeed >= 8.5f);
                 suspicousness = suspicousCount < 3 ? 0 : 2;
             }
             if (Consts.DEBUG || currentPlayer.runCount == 0 || suspicousness == 0)
@@ -554,7 +555,7 @@ public class RunState : State
         _state = RunModelState.OFF;
 
         currentPlayer.lastRunTime = seconds;
-        stateManager.worldState.ApplyRunEffects(currentPlayer, targetPlayer, runSummary, true, stateManager.worldState.economy.CanCaptureCastle());
+        stateManager.worldState.ApplyRunEffects(currentPlayer, targetPlayer, runSummary, true, stateManager.worldState.economy.CanCaptureCastle() && !runSummary.isCheating);
         stateManager.worldState.RemoveCrates();
         runSummary.requireSend = true;
         stateManager.worldState.sendToServerASAP = true;
@@ -694,7 +695,7 @@ public class RunState : State
             _maxSpeed = Mathf.Max((float)_maxSpeed, (float)currentspeed);
         }
 
-        splitCalculator.SignalPoint(_distance, (float)time - startGlobalSecond);
+        splitCalculator.SignalPoint(_distance, (float)(time - startGlobalSecond));
 
         HexGridMath.PreciseLatLonToXY(lat, lon, out x, out y);
         Point hexPos = new Point(x, y);

@@ -250,6 +250,11 @@ public class Economy
         reactCoinRank.Value = _coinRank;
         newCoinThreshold = GetThresholdToNextCoin(_coinRank);
         reactPermanentMultiplier.Value = _permanentMultiplier;
+
+        ApplyUpgrades(upgrades);
+        ResetCastleMultiplier();
+        ResetAngelMultiplier();
+        ResetPermanentMultiplier();
     }
 
     public EconomyBackup CreateBackup()
@@ -468,7 +473,7 @@ public class Economy
                     if (loopCount >= 1)
                     {
                         if (structure.hasManager)
-                            structure.lastLoopDate = Math.Min(_internalDate + (long)(1000 * loopCount * structure.reactDuration.Value), newInternalDate);
+                            structure.lastLoopDate = Math.Min(structure.lastLoopDate + (long)(1000 * loopCount * structure.reactDuration.Value), newInternalDate);
                         else
                             structure.lastLoopDate = -1;
 
@@ -715,6 +720,7 @@ public class Economy
     {
         _angels += science;
         reactAngels.Value = _angels;
+        ResetAngelMultiplier();
     }
 
     public void RemoveAllCoins()

@@ -25,6 +25,9 @@ namespace PRISAREN.OSMMesh
         public delegate void OSMFailureCallback(string error);
 
         private const int CACHE_LIMIT = 10;
+        // Vector tile service: base address (the host sets it from RAE_TILE_URL) and API key.
+        public static string tileUrl = "http://127.0.0.1:5081/data/v3/";
+        public static string tileKey = "YOUR_API_KEY";
         public static OSMServer _instance;
 
         private bool requestInProgress;
@@ -121,7 +124,7 @@ namespace PRISAREN.OSMMesh
             }
 
             // URL
-            string urlString = "https://maps.tilehosting.com/data/v3/" + zoom + "/" + x + "/" + y + ".pbf.pict?key=YOUR_API_KEY";
+            string urlString = tileUrl + zoom + "/" + x + "/" + y + ".pbf.pict?key=" + tileKey;
 
             // Make request
             WWW www = new WWW(urlString);

@@ -23,7 +23,7 @@ namespace PRISAREN.OSMMesh
 
             // Divide with area of hex of same shape
             float hexArea = HexGridMath.HEX_RADIUS / 360f * (HexGridMath.HEX_RADIUS / 360f) * (2 * 1.299038f);
-            return totalTriangleArea / hexArea;
+            return totalTriangleArea / 2f / hexArea;
 
         }
 

@@ -57,8 +57,6 @@ public static class HexGridMath
         y = yForLat(lat);
         x = xForYAtLon(y, lon);
 
-        lat = lat * LAT_LINEAR_CORRECTION;
-
         float candidateLat, candidateLon;
         XYToLatLon(x, y, out candidateLat, out candidateLon);
 
@@ -68,7 +66,7 @@ public static class HexGridMath
         int bestY = y;
 
         // top left
-        float distance = LatLonMath.LatLonDistance(candidateLat + 3 * HEX_RADIUS / 2, candidateLon - SIDE_RADIUS, lat, lon);
+        float distance = LatLonMath.LatLonDistance(LatForY(y + 1), candidateLon - SIDE_RADIUS, lat, lon);
         if (distance < bestDistance)
         {
             bestDistance = distance;
@@ -85,7 +83,7 @@ public static class HexGridMath
         }
 
         // top right
-        distance = LatLonMath.LatLonDistance(candidateLat + 3 * HEX_RADIUS / 2, candidateLon + SIDE_RADIUS, lat, lon);
+        distance = LatLonMath.LatLonDistance(LatForY(y + 1), candidateLon + SIDE_RADIUS, lat, lon);
         if (distance < bestDistance)
         {
             bestDistance = distance;
@@ -120,7 +118,7 @@ public static class HexGridMath
         }
 
         // bottom left
-        distance = LatLonMath.LatLonDistance(candidateLat - 3 * HEX_RADIUS / 2, candidateLon - SIDE_RADIUS, lat, lon);
+        distance = LatLonMath.LatLonDistance(LatForY(y - 1), candidateLon - SIDE_RADIUS, lat, lon);
         if (distance < bestDistance)
         {
             bestDistance = distance;
@@ -137,7 +135,7 @@ public static class HexGridMath
         }
 
         // bottom right
-        distance = LatLonMath.LatLonDistance(candidateLat - 3 * HEX_RADIUS / 2, candidateLon + SIDE_RADIUS, lat, lon);
+        distance = LatLonMath.LatLonDistance(LatForY(y - 1), candidateLon + SIDE_RADIUS, lat, lon);
         if (distance < bestDistance)
         {
             bestDistance = distance;
@@ -283,7 +281,7 @@ public static class HexGridMath
             }
         }
 
-        return min;
+        return lat - preCalculatedYToLat[min] < preCalculatedYToLat[max] - lat ? min : max;
     }
 
     private static int oldYForLat(float lat)

@@ -124,7 +124,7 @@ public class UIState : State{
         int selectHexX = 0;
         int selectHexY = 0;
         float bestManhatten = 1000000;
-        List<HexModel> allHexes = worldState.GetAllHexes();
+        IEnumerable<HexModel> allHexes = worldState.GetAllHexes();
         foreach(HexModel hex in allHexes){
             if (worldState.CanPlaceBuildingForCurrent(hex, 1, 0, true) == NoPlacingReason.NONE && hex.playerHex != null && !hex.playerHex.isRuin){
                 float manhatten = Mathf.Abs(hex.x-settlementX) + Mathf.Abs(hex.y-settlementY) + UnityEngine.Random.Range(0, .5f);

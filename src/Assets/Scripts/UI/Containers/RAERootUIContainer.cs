@@ -227,7 +227,7 @@ public class RootUIContainer : RAEObject {
     currentDisplayedCoinRank = coinRank;
     BigInteger.UpdateBaseValue(Economy.GetBaseCoinValue(coinRank));
     
-    CoinImage.Initialize (show: false);
+    CoinImage.Initialize (reset: false);
     CoinImage.UpdateSprite (coinRank);
   }
 }

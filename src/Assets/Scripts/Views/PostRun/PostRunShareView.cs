@@ -95,7 +95,7 @@ namespace PRISAREN.Views.PostRun {
 					Texture2D originalTexture = sprite.texture;
 					int squareX, squareY, squareSize;
 
-					CalculateScreenshotBound(originalTexture.width, originalTexture.height, Screen.height, bigFooter ? 250 : 85, 95, out squareX, out squareY, out squareSize);
+					CalculateScreenshotBound(originalTexture.width, originalTexture.height, UnityEngine.Screen.height, bigFooter ? 250 : 85, 95, out squareX, out squareY, out squareSize);
 
 					Color[] pixels = originalTexture.GetPixels(squareX, squareY, squareSize, squareSize);
 					Texture2D newTexture = new Texture2D (squareSize, squareSize);

@@ -32,6 +32,8 @@ public class ServerLoginTest : MonoBehaviour
 			});
 		});
 
+		this.checkNameButton.onClick.AddListener(this.CheckUsername);
+
 		this.signUpButton.onClick.AddListener(() =>
 		{
 			PlayerResource.Signup(this.emailField.text, this.usernameField.text, this.passwordField.text, this, () =>
@@ -65,7 +67,7 @@ public class ServerLoginTest : MonoBehaviour
 	{
 		PlayerResource player = new PlayerResource(string.Empty, this.usernameField.text, 0, "0", "0", "0", string.Empty, 1, 0, 0, 0, 0, 0, false);
 
-		player.ValidateUsername(this, null, null);
+		player.ValidateUsername(this, () => this.checkNameText.text = "Available", (err) => this.checkNameText.text = "Not available. err=" + err.error);
 	}
 
 	public void SaveEcon()

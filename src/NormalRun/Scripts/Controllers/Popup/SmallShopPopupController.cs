@@ -20,7 +20,7 @@ public class SmallShopPopupController : PopupController {
         SmallShopPopupController.foregroundPopup = foregroundPopup;
 
         var p = foregroundPopup ? MainManager.uiManager.foregroundPopup : MainManager.uiManager.popup;
-        p.ShowPopup(PrefabStore.store.smallShopPopup, destroyCurrent: true); 
+        p.ShowPopup(PrefabStore.store.smallShopPopup); 
     }
 
     public override void Initialize(PopupView popupView) {

@@ -138,7 +138,7 @@ public class FooterController : RAEObject, FooterViewDelegate
 
     public void AddArrowOnLeftButton()
     {
-        TutorialArrow.CreateTutorialArrow(view.leftButton.gameObject, Vector2.up, size: 20f, scale: 1.5f);
+        TutorialArrow.CreateTutorialArrow(view.leftButton.gameObject, Vector2.up, distance: 20f, size: 1.5f);
     }
 
     public void RemoveArrowOnLeftButton()
@@ -326,7 +326,7 @@ public class FooterController : RAEObject, FooterViewDelegate
 
     public void ShowArrowOnLocation()
     {
-        TutorialArrow.CreateTutorialArrow(view.rightTutorialArrowTarget, Vector2.up, size: 0f, scale: 1f);
+        TutorialArrow.CreateTutorialArrow(view.rightTutorialArrowTarget, Vector2.up, distance: 0f, size: 1f);
     }
 
     public void ClearArrowOnLocation()
@@ -511,7 +511,7 @@ public class FooterController : RAEObject, FooterViewDelegate
                 stateManager.worldState.SetCurrentUsernameAndSendToServer(view.usernameField.text);
             }
 
-            view.ToMain(animate: true);
+            view.ToMain(animated: true);
 
             currentPlayer.SetAnalyticsAlias();
         }

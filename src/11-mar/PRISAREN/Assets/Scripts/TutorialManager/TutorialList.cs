@@ -92,10 +92,10 @@ namespace PRISAREN.Tutorial {
 
 			if (OnBoardingView.CACHE_locationGO != null) {
 				TutorialArrow.CreateTutorialArrow(
-					gameObject: OnBoardingView.CACHE_locationGO,
-					direction: UnityEngine.Vector2.up,
+					pointedGO: OnBoardingView.CACHE_locationGO,
+					fromDirection: UnityEngine.Vector2.up,
 					distance: 30,
-					offset: 1
+					size: 1
 				);
 			}
 			ShowAdvisorText(true, "My liege, tap here to center on your location",

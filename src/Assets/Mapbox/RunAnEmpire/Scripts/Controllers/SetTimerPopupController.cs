@@ -132,7 +132,7 @@ public class SetTimerPopupController : PopupController {
     private static int GetReminderDate(long currentSeconds, int dayOffset, int hour, int minute) {
         DateTime nowDate = DateTime.Now;
 
-        int secondsToday = (int)(currentSeconds - (nowDate.Hour * 3600) - (nowDate.Minute * 60));
+        int secondsToday = (int)(currentSeconds - (nowDate.Hour * 3600) - (nowDate.Minute * 60) - nowDate.Second);
 
         return secondsToday + dayOffset * 24 * 3600 + hour * 3600 + minute * 60;
     }

@@ -203,7 +203,7 @@ public class OSMManager : BaseManager
                     tileWaterMeshModel = meshSlicer.SliceAndGetPositive2D(tileWaterMeshModel, v4, v5);
                     tileWaterMeshModel = meshSlicer.SliceAndGetPositive2D(tileWaterMeshModel, v6, v7);
                     tileWaterMeshModel = meshSlicer.SliceAndGetPositive2D(tileWaterMeshModel, v8, v9);
-                    tileWaterMeshModel = meshSlicer.SliceAndGetPositive2D(tileWaterMeshModel, v11, v10);
+                    tileWaterMeshModel = meshSlicer.SliceAndGetPositive2D(tileWaterMeshModel, v10, v11);
 
                     // Go through each triangle
                     for (int i = 0; i < tileWaterMeshModel.tris.Count; i++)
@@ -234,7 +234,7 @@ public class OSMManager : BaseManager
                     tileRoadsMeshModel = meshSlicer.SliceAndGetPositive2D(tileRoadsMeshModel, v4, v5);
                     tileRoadsMeshModel = meshSlicer.SliceAndGetPositive2D(tileRoadsMeshModel, v6, v7);
                     tileRoadsMeshModel = meshSlicer.SliceAndGetPositive2D(tileRoadsMeshModel, v8, v9);
-                    tileRoadsMeshModel = meshSlicer.SliceAndGetPositive2D(tileRoadsMeshModel, v11, v10);
+                    tileRoadsMeshModel = meshSlicer.SliceAndGetPositive2D(tileRoadsMeshModel, v10, v11);
 
                     // Go through each triangle
                     for (int i = 0; i < tileRoadsMeshModel.tris.Count; i++)

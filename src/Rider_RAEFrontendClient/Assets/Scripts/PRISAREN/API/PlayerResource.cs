@@ -37,6 +37,7 @@ namespace PRISAREN.API
             this.gems = gems;
             this.science = science;
             this.coins = coins;
+            this.lifetimeCoins = lifetimeCoins;
             this.era = era;
             this.globalCoinMultiplier = globalCoinMultiplier;
             this.minorGameVersion = minorGameVersion;

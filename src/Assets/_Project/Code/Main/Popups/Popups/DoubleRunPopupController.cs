@@ -49,7 +49,7 @@ public class DoubleRunPopupController : PopupController {
             }
             else {
                 uiManager.foregroundPopup.ShowGenericPopup(GenericPopupModel.Base, "Not yet available",
-                "Buying gems is not yet available", "ok", null);
+                "Buying gems is not yet available", "ok", onClose: null);
             }
         }
         else { // otherwise buy the double and modify the UI for showing rewards

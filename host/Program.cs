@@ -1,0 +1,60 @@
+// The start: does Unity's part for the game's scripts (load a scene, run frames, pass on the player's input) and no more.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+static class Program
+{
+    const float FrameTime = 1f / 30f;
+
+    static int Main(string[] args)
+    {
+        Settings.Apply();
+        var scene = args.Length > 0 ? args[0] : null;
+        if (scene == null) Scene.LoadMain(); else if (!Scene.LoadHarness(scene)) return 1;
+
+        EngineLoop.Frame(FrameTime);
+        string line;
+        while (!EngineLoop.quitRequested && (line = Console.ReadLine()) != null)
+        {
+            try { Run(line.Trim()); }
+            catch (Exception e) { Console.WriteLine("! " + e.Message); }
+        }
+        EngineLoop.SendApplicationPause(true);
+        EngineLoop.SendApplicationQuit();
+        Settings.Stop();
+        return 0;
+    }
+
+    // One typed command of the host's input.
+    static void Run(string line)
+    {
+        var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0 || parts[0].StartsWith("#")) return;
+        switch (parts[0])
+        {
+            case "frames": Advance(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
+            case "wait": Advance((int)Math.Ceiling(float.Parse(parts[1]) / FrameTime)); break;
+            case "click": HostInput.Click(Scene.Require(line.Substring(6).Trim())); Advance(1); break;
+            case "type": HostInput.Type(Scene.Require(parts[1]), parts.Length > 2 ? parts[2] : ""); Advance(1); break;
+            case "location":
+                if (parts.Length > 1 && parts[1] == "off") EngineLoop.SetLocationEnabled(false);
+                else
+                {
+                    var p = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    EngineLoop.SetLocationEnabled(true);
+                    EngineLoop.SetLocation(double.Parse(p[1]), double.Parse(p[2]), p.Length > 3 ? float.Parse(p[3]) : 5f);
+                }
+                break;
+            case "screen": Scene.Print(); break;
+            case "quit": EngineLoop.quitRequested = true; break;
+            default: Console.WriteLine("! commands: frames N | wait SECONDS | click PATH | type PATH TEXT | location LAT LON [ACC] | location off | screen | quit"); break;
+        }
+    }
+
+    static void Advance(int frames)
+    {
+        for (int i = 0; i < frames && !EngineLoop.quitRequested; i++) EngineLoop.Frame(FrameTime);
+    }
+}

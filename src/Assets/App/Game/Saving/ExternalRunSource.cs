@@ -1,0 +1,5 @@
+// Where an imported run comes from
+public enum ExternalRunSource
+{
+    STRAVA
+}

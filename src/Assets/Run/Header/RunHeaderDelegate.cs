@@ -1,0 +1,7 @@
+using System;
+
+public interface RunHeaderDelegate {
+	TimeSpan GetDuration();
+	float GetDistance();
+	IObservable<bool> GetConnectivity();
+}

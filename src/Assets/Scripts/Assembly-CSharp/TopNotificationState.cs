@@ -1,0 +1,6 @@
+public enum TopNotificationState {
+	NOTHING,
+	APPEARING,
+	SHOWING,
+	DISAPPEARING
+}

@@ -1,0 +1,4 @@
+public interface DistrictScrollDelegate {
+    void HandleDistrictClick(int rank);
+    void HandleExtraBuildingClick();
+}

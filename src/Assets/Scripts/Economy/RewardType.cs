@@ -1,0 +1,6 @@
+public enum RewardType
+{
+    TIME_WARP,
+    PERMANENT_MULTIPLIER,
+    BREAKTHROUGH
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class TerrainInfo
+{
+    public TerrainType type;
+    public string name;
+}

@@ -1,0 +1,7 @@
+public enum HexInspectorArrowType
+{
+    HIDDEN,
+    DISABLED,
+    ENABLED,
+    ENABLED_HIGHLIGHT
+}

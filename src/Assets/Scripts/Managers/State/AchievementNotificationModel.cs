@@ -1,0 +1,9 @@
+public class AchievementNotificationModel
+{
+    public AchievementModel achievement;
+
+    public AchievementNotificationModel(AchievementModel achievement)
+    {
+        this.achievement = achievement;
+    }
+}

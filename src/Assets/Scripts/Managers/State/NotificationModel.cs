@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class NotificationModel
+{
+    public string text;
+    public Sprite sprite;
+}

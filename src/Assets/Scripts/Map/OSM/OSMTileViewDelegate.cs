@@ -1,0 +1,4 @@
+public interface OSMTileViewDelegate
+{
+    int GetZoomLevel();
+}

@@ -1,0 +1,5 @@
+public interface ScreenExecutor
+{
+    void ExecuteScreen(Screen screen);
+    void CancelScreen(Screen screen);
+}

@@ -1,0 +1,10 @@
+public enum DisplayMode
+{
+    NORMAL,
+    RUN,
+    OTHER_EMPIRE,
+    PLACE_BUILDING,
+    ONBOARDING,
+    PRESTIGE,
+    INSPECT_RAID
+}

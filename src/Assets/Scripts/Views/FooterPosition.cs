@@ -1,0 +1,6 @@
+public enum FooterPosition
+{
+    REVEALED,
+    HALF_HIDDEN,
+    HIDDEN
+}

@@ -1,0 +1,5 @@
+public enum HighlightState {
+  ANIMATING_VICTORY,
+  ANIMATING_STAT,
+  END
+}

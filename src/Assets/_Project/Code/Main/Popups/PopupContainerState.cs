@@ -1,0 +1,6 @@
+public enum PopupContainerState {
+    NOTHING,
+    APPEARING,
+    SHOWING,
+    DISAPPEARING
+}

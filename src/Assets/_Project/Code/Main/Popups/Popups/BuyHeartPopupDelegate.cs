@@ -1,0 +1,5 @@
+public interface BuyHeartPopupDelegate {
+    int GetGem();
+    int GetHeartGemCost();
+    long GetRemainingHeartCooldown();
+}

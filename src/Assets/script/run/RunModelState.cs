@@ -1,0 +1,6 @@
+public enum RunModelState
+{
+    OFF,
+    RUNNING,
+    RUN_END
+}

@@ -1,0 +1,6 @@
+public enum TerrainType
+{
+    Plains,
+    Water,
+    Ruins
+}

@@ -1,0 +1,6 @@
+public enum BuildType
+{
+    RELEASE,
+    DEBUG,
+    INTERNAL
+}

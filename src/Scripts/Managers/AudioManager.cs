@@ -1,0 +1,17 @@
+using System;
+
+public class AudioManager : BaseManager
+{
+    public AudioManager()
+    {
+    }
+
+    public override void Init(Action onInit)
+    {
+        onInit();
+    }
+
+    public override void Update()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public enum LogInError
+{
+    NONE,
+    INVALID_LOGIN,
+    UNKNOWN_ERROR
+}

@@ -1,0 +1,6 @@
+public enum CurrencyType
+{
+    COIN,
+    SCIENCE,
+    PREMIUM
+}

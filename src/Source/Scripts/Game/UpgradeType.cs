@@ -1,0 +1,5 @@
+public enum UpgradeType
+{
+    PROFIT_MULTIPLIER,
+    ALL_PROFIT_MULTIPLIER
+}

@@ -1,0 +1,57 @@
+// Stand-in for Unity's Input: keys and mouse (nothing is pressed), the location service and the compass (fed by
+// EngineLoop.SetLocation/SetLocationEnabled/SetHeading).
+using System;
+
+namespace UnityEngine
+{
+    public enum KeyCode { None = 0, Escape = 27, A = 97, B = 98, LeftShift = 304 }
+
+    public enum LocationServiceStatus { Stopped = 0, Initializing = 1, Running = 2, Failed = 3 }
+
+    public struct LocationInfo
+    {
+        public float latitude { get; internal set; }
+        public float longitude { get; internal set; }
+        public float horizontalAccuracy { get; internal set; }
+        public double timestamp { get; internal set; }
+    }
+
+    // Stopped until Start; then Failed while the user has location off, Initializing until the first fix, Running
+    public class LocationService
+    {
+        bool m_Enabled = true, m_Started, m_HasFix;
+        LocationInfo m_Last;
+        public bool isEnabledByUser { get { return m_Enabled; } }
+        public LocationServiceStatus status { get { return !m_Started ? LocationServiceStatus.Stopped : !m_Enabled ? LocationServiceStatus.Failed : m_HasFix ? LocationServiceStatus.Running : LocationServiceStatus.Initializing; } }
+        public LocationInfo lastData { get { return m_Last; } }
+        public void Start() { m_Started = true; }
+        public void Stop() { m_Started = false; }
+        internal void Set(double lat, double lon, float accuracy)
+        {
+            m_HasFix = true;
+            m_Last = new LocationInfo { latitude = (float)lat, longitude = (float)lon, horizontalAccuracy = accuracy, timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0 };
+        }
+        internal void SetEnabled(bool enabled) { m_Enabled = enabled; }
+    }
+
+    public class Compass
+    {
+        public bool enabled { get; set; }
+        public float trueHeading { get; internal set; }
+    }
+
+    public static class Input
+    {
+        public static readonly LocationService location = new LocationService();
+        public static readonly Compass compass = new Compass();
+
+        // no keyboard or mouse: nothing is ever pressed (the host clicks UI elements directly)
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        public static bool GetKey(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonUp(int button) { return false; }
+    }
+}
