@@ -10,10 +10,12 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using PRISAREN.Views.PostRun;
 
 static class Scene
 {
     static readonly Assembly Game = typeof(MainManager).Assembly;
+    static readonly Dictionary<string, Type> GameTypes = Game.GetTypes().GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
     static GameObject assets;
 
     // The main scene, as the phone opens it.
@@ -24,8 +26,8 @@ static class Scene
 
         var ui = NewObject("UI", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
         ((RectTransform)ui.transform).sizeDelta = new Vector2(800, 600);
-        NewObject("PopupContainer", ui, typeof(RectTransform));
-        NewObject("ForegroundPopupContainer", ui, typeof(RectTransform));
+        Blank(NewObject("PopupContainer", ui, typeof(RectTransform), typeof(PopupAnimator)).GetComponent<PopupAnimator>(), 0);
+        Blank(NewObject("ForegroundPopupContainer", ui, typeof(RectTransform), typeof(PopupAnimator)).GetComponent<PopupAnimator>(), 0);
         Blank(NewObject("PreGameScreen", ui, typeof(RectTransform), typeof(PreGameView)).GetComponent<PreGameView>(), 0);
         NewObject("DebugCorner", ui, typeof(RectTransform), typeof(Image), typeof(Button));
         Blank(NewObject("DebugConsole", ui, typeof(RectTransform), typeof(DebugConsoleView)).GetComponent<DebugConsoleView>(), 0);
@@ -44,7 +46,7 @@ static class Scene
     // A harness scene: one object carrying the MonoBehaviour NAME.
     public static bool LoadHarness(string name)
     {
-        var type = Game.GetType(name);
+        GameTypes.TryGetValue(name, out var type);
         if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
         {
             Console.WriteLine("! no scene " + name);
@@ -84,31 +86,60 @@ static class Scene
     // Each prefab of the store gets the view component its users look for.
     static void FillStore(PrefabStore store)
     {
+        // What the saved prefabs hold beyond their blank UI: the texts of the slide popups.
+        var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Prefabs.json")));
         foreach (var field in Serialized(typeof(PrefabStore)))
         {
             if (field.FieldType == typeof(GameObject))
             {
                 var prefab = NewObject(field.Name, assets, typeof(RectTransform));
                 var view = ViewFor(field.Name);
-                if (view != null) Blank(prefab.AddComponent(view), 0);
+                if (view != null)
+                {
+                    if (view == typeof(TopNotificationView)) prefab.AddComponent<ValueAnimator>(); // the view animates with its sibling
+                    var part = prefab.AddComponent(view);
+                    if (view.Assembly == Game) Blank(part, 0); else Fill(part);
+                    if (saved[field.Name] != null) JsonUtility.FromJsonOverwrite(saved[field.Name].ToString(), part);
+                }
                 field.SetValue(store, prefab);
             }
         }
         Fill(store);
     }
 
-    static readonly Dictionary<string, string> Views = new Dictionary<string, string>
+    // The prefabs whose view is not named after them, as their users look for it.
+    static readonly Dictionary<string, Type> Views = new Dictionary<string, Type>
     {
+        { "inspectCastleHeader", typeof(CastleHeaderView) }, { "topGradient", typeof(GradientView) }, { "bottomGradient", typeof(GradientView) },
+        { "crashPopup", typeof(GenericPopupView) }, { "shopPopup", typeof(PremiumShopPopupView) }, { "postRunReplayUI", typeof(PostRunReplayView) },
+        { "rewardExplanationPopup", typeof(PremiumRewardExplanationPopupView) }, { "signupLogin", typeof(SignupPopupView) },
+        { "heartExplanationPopup", typeof(StaticPopupView) }, { "scienceExplanationPopup", typeof(StaticPopupView) },
+        { "tutorialDiagramPopup", typeof(StaticPopupView) }, { "runLoopSlidePopup", typeof(FTUESlidePopupView) },
+        { "onboarding", typeof(OnBoardingView) }, { "advisorTapListener", typeof(TapListener) },
+        { "castleMapIndicator", typeof(CastleIndicatorView) }, { "barbarianMapIndicator", typeof(BarbarianCampIndicatorView) },
+        { "circularMapIndicator", typeof(CircleMapIndicatorView) }, { "textMapIndicator", typeof(TextIndicator) },
+        { "stolenResourceIndicator", typeof(ResourceStolenMapIndicatorView) },
+        { "headerResourceBump", typeof(TextMeshProUGUI) }, { "placeName", typeof(TextMeshProUGUI) },
+    };
+
+    // Templates inside views, by the component their users look for on each copy.
+    static readonly Dictionary<string, Type> Templates = new Dictionary<string, Type>
+    {
+        { "DistrictScrollView.template", typeof(DistrictOptionView) }, { "RunStatsView.splitTemplate", typeof(PostRunSplitView) },
+        { "RunHistoryPopupView.splitTemplate", typeof(PostRunSplitView) }, { "PrestigePopupView.eraUnlockTemplate", typeof(EraUnlockView) },
+        { "EraPopupView.unlockTemplate", typeof(EraUnlockView) }, { "RunHistoryPopupView.runTemplate", typeof(RunRowView) },
+        { "RunHistoryPopupView.monthTemplate", typeof(MonthRowView) }, { "PostRunHighlightView.statTemplate", typeof(PostRunHighlightStatView) },
+        { "PremiumShopPopupView.premiumProductTemplate", typeof(PremiumProductView) }, { "SmallShopPopupView.iapTemplate", typeof(SmallIAPView) },
+        { "GemShopView.gemProductTemplate", typeof(PremiumOptionView) },
     };
 
     static Type ViewFor(string prefab)
     {
-        if (Views.TryGetValue(prefab, out var named)) return Game.GetType(named);
+        if (Views.TryGetValue(prefab, out var named)) return named;
         var pascal = char.ToUpper(prefab[0]) + prefab.Substring(1);
         foreach (var candidate in new[] { pascal + "View", pascal + "PopupView", pascal })
         {
-            var type = Game.GetType(candidate);
-            if (type != null && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract) return type;
+            if (GameTypes.TryGetValue(candidate, out var type) && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract) return type;
         }
         return null;
     }
@@ -123,10 +154,15 @@ static class Scene
             var t = field.FieldType;
             object value = null;
             if (t == typeof(string)) value = "";
-            else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+            else if (t.IsArray && t.GetArrayRank() == 1) value = Array.CreateInstance(t.GetElementType(), 0);
             else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
             else if (t == typeof(Sprite)) value = BlankSprite();
             else if (t == typeof(Material)) value = new Material((Shader)null);
+            else if (t == typeof(TextAsset))
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, field.Name + ".txt");
+                value = new TextAsset(File.Exists(path) ? File.ReadAllText(path) : "");
+            }
             else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 value = Activator.CreateInstance(t);
@@ -144,7 +180,7 @@ static class Scene
         foreach (var field in Serialized(target.GetType()))
         {
             var value = field.GetValue(target);
-            if (value is Array array)
+            if (value is Array array && array.Rank == 1)
             {
                 for (int i = 0; i < array.Length; i++)
                 {
@@ -168,13 +204,19 @@ static class Scene
         {
             var t = field.FieldType;
             if (field.GetValue(view) as UnityEngine.Object != null) continue;
-            if (t == typeof(GameObject)) field.SetValue(view, NewObject(field.Name, view.gameObject, typeof(RectTransform)));
+            if (t == typeof(GameObject))
+            {
+                var child = NewObject(field.Name, view.gameObject, typeof(RectTransform));
+                if (Templates.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var template) && depth < 3) Blank(child.AddComponent(template), depth + 1);
+                field.SetValue(view, child);
+            }
             else if (t == typeof(Transform) || t == typeof(RectTransform)) field.SetValue(view, NewObject(field.Name, view.gameObject, typeof(RectTransform)).transform);
             else if (typeof(Component).IsAssignableFrom(t) && depth < 3)
             {
                 var concrete = Concrete(t);
                 if (concrete == null) continue;
                 var child = NewObject(field.Name, view.gameObject, typeof(RectTransform));
+                if (typeof(Selectable).IsAssignableFrom(concrete)) child.AddComponent<Image>(); // its target graphic
                 var part = child.AddComponent(concrete);
                 if (concrete.Assembly == Game) Blank(part, depth + 1); else Fill(part);
                 field.SetValue(view, part);

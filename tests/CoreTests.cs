@@ -2,10 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
+// MainManager without its scene boot (its own Awake and Update do nothing): the object the game's coroutines run on.
+public class BareMainManager : MainManager
+{
+    void Awake() { }
+    void Update() { }
+
+    static BareMainManager main;
+
+    public static MainManager Use()
+    {
+        if (main == null) main = new GameObject("CoreTestsMain").AddComponent<BareMainManager>();
+        MainManager.instance = main;
+        return main;
+    }
+}
+
 // The game's local save: CacheHandler files (with their version and PlayerPrefs copy) and LocalSave.
+[Collection("EngineLoop")]
 public class CoreSaveTests
 {
     // the phone's storage for this run (LocalSave keeps the folder it first saw)
@@ -61,5 +82,163 @@ public class CoreSaveTests
         File.Delete(path);
 
         Assert.Equal(new[] { "ann", "bob" }, handler.GetCache().Select(c => c.ownerName));
+    }
+}
+
+// The gem shop: premium products bought with the player's gems.
+[Collection("EngineLoop")]
+public class CoreShopTests
+{
+    // The shipped GameDesign asset, as the host loads it.
+    static GameDesign Design()
+    {
+        if (GameDesign.design != null) return GameDesign.design;
+        var path = Path.Combine(AppContext.BaseDirectory, "GameDesign.json");
+        for (var d = new DirectoryInfo(AppContext.BaseDirectory); !File.Exists(path) && d != null; d = d.Parent)
+            path = Path.Combine(d.FullName, "src", "Assets", "Resources", "GameDesign.json");
+        var json = File.ReadAllText(path);
+        var design = ScriptableObject.CreateInstance<GameDesign>();
+        JsonUtility.FromJsonOverwrite(json, design);
+        var root = JObject.Parse(json);
+        foreach (var field in typeof(GameDesign).GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
+        {
+            var asset = ScriptableObject.CreateInstance(field.FieldType);
+            JsonUtility.FromJsonOverwrite(root[field.Name].ToString(), asset);
+            field.SetValue(design, asset);
+        }
+        design.Initialize();
+        return design;
+    }
+
+    // MainManager whose world holds a new player with these gems, and a shop of two products.
+    static IAPManager Shop(int gems)
+    {
+        var design = Design();
+        var main = BareMainManager.Use();
+        main._clockManager = new ClockManager();
+        main._stateManager = new StateManager();
+        main._stateManager.worldState = new WorldState();
+        var player = PlayerModel.CreateNewPlayer(main._clockManager.seconds, "core-player");
+        player.premium = gems;
+        var all = new AllPlayerModel
+        {
+            player = player, empire = new List<PlayerHexModel>(), castles = new List<CastleModel>(),
+            economy = new Economy(main._clockManager.totalMilliseconds, design.economy, null),
+            events = new List<WorldEvent>(), runs = new List<RunSummaryModel>(), externalRuns = new List<ExternalRunModel>()
+        };
+        typeof(WorldState).GetMethod("_LoadPlayer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main._stateManager.worldState, new object[] { all });
+
+        IAPManager.premiumProducts = new Dictionary<string, PremiumProductModel>
+        {
+            { "x2", new PremiumProductModel { id = "x2", gemCost = 100, reward = new PermanentMultiplierReward(2) } },
+            { "warp", new PremiumProductModel { id = "warp", gemCost = 50, reward = new TimewarpReward(1) } }
+        };
+        var shop = new IAPManager();
+        shop.RecalculatePremiumProductCosts();
+        return shop;
+    }
+
+    [Fact]
+    public void EachMultiplierBoughtMakesTheNextOneCostAQuarterMore()
+    {
+        var shop = Shop(1000);
+        var player = MainManager.instance._stateManager.currentPlayer;
+        Assert.Equal(100, IAPManager.premiumProducts["x2"].actualGemCost);
+
+        shop.BuyPremiumProduct("x2");
+        Assert.Equal(900, player.premium);
+        Assert.Equal(1, player.multiplierBoughtCount);
+        Assert.Equal(2, MainManager.instance._stateManager.worldState.economy.reactPermanentMultiplier.Value);
+        Assert.Equal(125, IAPManager.premiumProducts["x2"].actualGemCost);
+
+        shop.BuyPremiumProduct("x2");
+        Assert.Equal(775, player.premium);
+        Assert.Equal(156, IAPManager.premiumProducts["x2"].actualGemCost); // 100 x 1.25^2, rounded down
+        Assert.Equal(50, IAPManager.premiumProducts["warp"].actualGemCost); // other products keep their price
+    }
+
+    [Fact]
+    public void AProductDearerThanTheGemsOwnedIsNotBought()
+    {
+        var shop = Shop(40);
+        var player = MainManager.instance._stateManager.currentPlayer;
+
+        shop.BuyPremiumProduct("warp");
+        shop.BuyPremiumProduct("unknown");
+
+        Assert.Equal(40, player.premium);
+        Assert.Empty(player.premiumItems);
+    }
+}
+
+// The UI state's queue of top notifications.
+[Collection("EngineLoop")]
+public class CoreUIStateTests
+{
+    readonly UIState state;
+    readonly PopupContainer popup;
+    readonly List<string> shown = new List<string>(), hidden = new List<string>();
+
+    // The UI the queue looks at: a popup container and the main controller (in normal mode, no screen queued).
+    public CoreUIStateTests()
+    {
+        var main = BareMainManager.Use();
+        main.willClose = false;
+        main._uiManager = new UIManager();
+        var go = new GameObject("popups", typeof(RectTransform));
+        var animator = go.AddComponent<PopupAnimator>();
+        animator.positionAnimator = ValueAnimator.Create(go, 0);
+        animator.overlayAlphaAnimator = ValueAnimator.Create(go, 0);
+        animator.background = new GameObject("background", typeof(RectTransform)).AddComponent<Image>();
+        popup = main._uiManager.popup = new PopupContainer(go);
+        var controller = (MainController) RuntimeHelpers.GetUninitializedObject(typeof(MainController));
+        typeof(MainController).GetField("rootController", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, new NormalRootController());
+        typeof(UIManager).GetField("main", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main._uiManager, controller);
+
+        state = new UIState();
+        state.Initialize();
+        state.onShowNotification += n => shown.Add(n.text);
+        state.onHideNotification += n => hidden.Add(n.text);
+    }
+
+    // game time passes; the state updates each frame, as StateManager does
+    void Wait(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 0.05f)
+        {
+            EngineLoop.Frame(0.05f);
+            state.Update();
+        }
+    }
+
+    [Fact]
+    public void NotificationsShowOneAtATimeFor2Point4Seconds()
+    {
+        state.AddNotification("first", null);
+        state.AddNotification("second", null);
+        Wait(0.3f);
+        Assert.Equal(new[] { "first" }, shown);
+
+        Wait(2.3f);
+        Assert.Equal(new[] { "first" }, hidden);
+        Assert.Equal(new[] { "first", "second" }, shown);
+
+        Wait(2.5f);
+        Assert.Equal(new[] { "first", "second" }, hidden);
+    }
+
+    [Fact]
+    public void ANotificationWaitsWhileAPopupIsShown()
+    {
+        var view = new GameObject("static", typeof(RectTransform)).AddComponent<StaticPopupView>();
+        view.doneButton = new GameObject("done", typeof(RectTransform)).AddComponent<Button>();
+        popup.ShowPopup(view.gameObject, isPrefab: false);
+        state.AddNotification("later", null);
+        Wait(3f);
+        Assert.Empty(shown);
+
+        popup.HidePopup();
+        Wait(3f);
+        Assert.Equal(new[] { "later" }, shown);
     }
 }

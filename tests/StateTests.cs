@@ -159,6 +159,19 @@ public class StateTests
     }
 
     [Fact]
+    public void LoadingAnotherSavedEconomyKeepsItsMultipliers()
+    {
+        var saved = NewEconomy();
+        saved.BuyStructure(0);
+        saved.AddAngels(50);
+        saved.ChangeCastleCount(2);
+        var current = NewEconomy(); // the economy already running when the player logs in
+        current.Reset(saved);
+        Assert.Equal(1, current.GetStructure(0).structureCount);
+        Assert.Equal(saved.profitPerHex.Value, current.profitPerHex.Value);
+    }
+
+    [Fact]
     public void PlacingRulesRefuseWithTheirReason()
     {
         lock (gate)
@@ -187,6 +200,36 @@ public class StateTests
             Assert.Equal(NoPlacingReason.CURRENT_LOCATION, world.CanPlaceBuildingForCurrent(settlement, 0, 0, true));
             Assert.Equal(NoPlacingReason.NO_OWNERSHIP, world.CanPlaceBuildingForCurrent(world.GetHex(x, y + 4), 1, 0, true));
             Assert.Equal(NoPlacingReason.CASTLE, world.CanPlaceBuildingForCurrent(castleHex, 1, 0, false));
+        }
+    }
+
+    [Fact]
+    public void PrestigeTurnsDistrictBuildingsIntoRuinsHoldingTheScience()
+    {
+        lock (gate)
+        {
+            var world = World(out var container);
+            HexGridMath.LatLonToXY(LAT, LON, out int x, out int y);
+            world.PlaceSettlementForCurrent(x, y, true);
+            world.AddCP(x + 1, y, 1, world.currentPlayer.userId);
+            world.PlaceBuildingForCurrent(x + 1, y, 1, 0); // the hunters' camp
+            Assert.Equal(1, world.GetHex(x + 1, y).playerHex.district);
+
+            var economy = world.economy;
+            economy.AddCoins(economy.GetCoinRequirementToPrestige());
+            BigInteger science = economy.extraAngels.Value;
+            Assert.True(science > 0);
+            world.Prestige();
+
+            Assert.Equal(1, economy.GetEraRank());
+            var camp = world.GetHex(x + 1, y).playerHex;
+            Assert.True(camp.isRuin && camp.HasStoredScience());
+            Assert.Equal(science, camp.storedScience);
+            Assert.False(world.GetSettlementHex().playerHex.isRuin);
+
+            world.CollectScience(camp);
+            Assert.Equal(science, economy.reactAngels.Value);
+            Assert.False(camp.HasBuilding());
         }
     }
 

@@ -21,7 +21,7 @@ namespace RAE.Location
         }
 
         readonly List<Fix> fixes = new List<Fix>();
-        double lastTimestamp = -1;
+        LocationInfo last;
         bool running = true;
 
         public bool isLocationEnabled()
@@ -67,8 +67,8 @@ namespace RAE.Location
         {
             if (!running || !Input.location.isEnabledByUser) return;
             var data = Input.location.lastData;
-            if (data.timestamp <= 0 || data.timestamp == lastTimestamp) return;
-            lastTimestamp = data.timestamp;
+            if (data.timestamp <= 0 || data.Equals(last)) return;
+            last = data;
             fixes.Add(new Fix
             {
                 latitude = data.latitude,

@@ -1,13 +1,13 @@
 // Stand-in for Unity's player loop and Time. EngineLoop is NOT a Unity API: it is the entry point the host
 // program (host/) drives in Unity's place:
-//   EngineLoop.SetDataPath(folder)      Application.persistentDataPath/temporaryCachePath/dataPath, PlayerPrefs file there
+//   EngineLoop.SetDataPath(folder)      Application.persistentDataPath; the PlayerPrefs file is read from there
 //   EngineLoop.Frame(deltaTime)         one frame: Time advances; finished web requests complete; pending Start;
-//                                       Update; due Invokes; due coroutines; LateUpdate; end-of-frame waits; due Destroys
+//                                       Update; due coroutines; LateUpdate; due Destroys
 //   EngineLoop.SendApplicationPause(b)  OnApplicationPause(b) to every live behaviour
 //   EngineLoop.SendApplicationQuit()    OnApplicationQuit() to every live behaviour (and saves PlayerPrefs)
 //   EngineLoop.quitRequested            set by Application.Quit() (the host may set it too)
 //   EngineLoop.rootObjects              the scene's root GameObjects, active or not
-//   EngineLoop.SetLocation(lat, lon, horizontalAccuracy) / SetLocationEnabled(bool) / SetHeading(deg)   feed Input.location/compass
+//   EngineLoop.SetLocation(lat, lon, horizontalAccuracy) / SetLocationEnabled(bool)   feed Input.location
 // Prefabs: keep them under an inactive object; they get no messages until Instantiate puts an active copy in the scene.
 using System;
 using System.Collections.Concurrent;
@@ -20,11 +20,8 @@ namespace UnityEngine
     {
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<(Object obj, float at)> s_Destroys = new List<(Object, float)>();
         static readonly ConcurrentQueue<Action> s_MainThread = new ConcurrentQueue<Action>();
-
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float at; public float repeat; }
 
         public static bool quitRequested { get; set; }
 
@@ -40,7 +37,6 @@ namespace UnityEngine
 
         public static void SetLocation(double lat, double lon, float horizontalAccuracy) { Input.location.Set(lat, lon, horizontalAccuracy); }
         public static void SetLocationEnabled(bool enabled) { Input.location.SetEnabled(enabled); }
-        public static void SetHeading(float degrees) { Input.compass.trueHeading = degrees; }
 
         public static void SendApplicationPause(bool paused) { foreach (var b in Live()) b.CallMessage("OnApplicationPause", paused); }
         public static void SendApplicationQuit()
@@ -60,11 +56,9 @@ namespace UnityEngine
                 if (!b.m_Started && b.isActiveAndEnabled) { b.m_Started = true; b.CallMessage("Start"); }
             foreach (var b in Live())
                 if (b.m_Started && b.isActiveAndEnabled) b.CallMessage("Update");
-            RunInvokes();
-            RunCoroutines(false);
+            RunCoroutines();
             foreach (var b in Live())
                 if (b.m_Started && b.isActiveAndEnabled) b.CallMessage("LateUpdate");
-            RunCoroutines(true);
             RunDestroys();
         }
 
@@ -83,34 +77,11 @@ namespace UnityEngine
             foreach (var c in s_Coroutines.ToArray())
                 if (ReferenceEquals(c.owner, owner) && !c.done && match(c)) c.Stop();
         }
-        static void RunCoroutines(bool endOfFrame)
+        static void RunCoroutines()
         {
             foreach (var c in s_Coroutines.ToArray())
-                if (c.Ready(endOfFrame)) c.Step();
+                if (c.Ready()) c.Step();
             s_Coroutines.RemoveAll(c => c.done);
-        }
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-        }
-        internal static void CancelInvokes(MonoBehaviour owner, string method)
-        {
-            s_Invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        }
-        static void RunInvokes()
-        {
-            foreach (var i in s_Invokes.OrderBy(i => i.at).ToArray())
-            {
-                if (!s_Invokes.Contains(i) || i.at > Time.time) continue;
-                if (i.owner.m_Destroyed) { s_Invokes.Remove(i); continue; }
-                if (i.repeat > 0) i.at += i.repeat; else s_Invokes.Remove(i);
-                i.owner.CallMessage(i.method);
-            }
         }
 
         internal static void ScheduleDestroy(Object obj, float t)
@@ -128,25 +99,20 @@ namespace UnityEngine
         }
     }
 
-    // advanced only by EngineLoop.Frame: game time (scaled), unscaled time and "real" time all follow the frames
+    // advanced only by EngineLoop.Frame
     public static class Time
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
-            unscaledTime += dt;
+            deltaTime = dt;
+            time += dt;
             realtimeSinceStartup += dt;
-            deltaTime = dt * timeScale;
-            time += deltaTime;
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input: keys and mouse (nothing is pressed), the location service and the compass (fed by
-// EngineLoop.SetLocation/SetLocationEnabled/SetHeading).
+// Stand-in for Unity's Input: keys and mouse (nothing is pressed), the compass (heading north) and the location
+// service (fed by EngineLoop.SetLocation/SetLocationEnabled).
 using System;
 
 namespace UnityEngine
@@ -37,7 +37,7 @@ namespace UnityEngine
     public class Compass
     {
         public bool enabled { get; set; }
-        public float trueHeading { get; internal set; }
+        public float trueHeading { get { return 0f; } }
     }
 
     public static class Input

@@ -60,8 +60,10 @@ namespace UnityEngine
                 p.Readable = true;
                 p.Writable = true;
                 var f = (FieldInfo)member;
-                if (f.FieldType == typeof(string) || f.FieldType.IsArray || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
-                    p.ValueProvider = new NullAsEmpty(f);
+                bool list = f.FieldType.IsArray || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>));
+                if (list || f.FieldType == typeof(string)) p.ValueProvider = new NullAsEmpty(f);
+                // as Unity: a list read from JSON replaces the old one; a nested object is filled in place
+                p.ObjectCreationHandling = list ? ObjectCreationHandling.Replace : ObjectCreationHandling.Reuse;
                 return p;
             }
             protected override JsonObjectContract CreateObjectContract(Type objectType)
@@ -117,7 +119,6 @@ namespace UnityEngine
         {
             ContractResolver = s_Resolver,
             Converters = { new ObjectRefConverter() },
-            ObjectCreationHandling = ObjectCreationHandling.Replace,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             MissingMemberHandling = MissingMemberHandling.Ignore,
         };

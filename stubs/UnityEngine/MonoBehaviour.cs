@@ -1,4 +1,4 @@
-// Stand-in for Unity's MonoBehaviour: messages by reflection, coroutines and Invoke, driven by EngineLoop.
+// Stand-in for Unity's MonoBehaviour: messages by reflection and coroutines, driven by EngineLoop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -64,7 +64,6 @@ namespace UnityEngine
             if (m_Destroyed) return;
             if (wasActive && m_Awoken && enabled) CallMessage("OnDisable");
             StopAllCoroutines();
-            CancelInvoke();
             if (m_Awoken) CallMessage("OnDestroy");
         }
         internal override void ResetForCopy() { m_Awoken = m_Started = m_Registered = false; }
@@ -87,14 +86,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
         public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c.root == routine); }
         public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
-
-        // ---- Invoke ----
-        public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { EngineLoop.CancelInvokes(this, null); }
-        public void CancelInvoke(string methodName) { EngineLoop.CancelInvokes(this, methodName); }
-        public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
     }
 
     public class YieldInstruction { }
@@ -109,16 +100,13 @@ namespace UnityEngine
         object m_Wait;
         int m_ResumeFrame;
         float m_ResumeTime;
-        internal bool atEndOfFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; m_Stack.Push(routine); }
         internal void Stop() { done = true; m_Stack.Clear(); }
 
-        internal bool Ready(bool endOfFramePhase)
+        internal bool Ready()
         {
             if (done) return false;
-            if (endOfFramePhase) return atEndOfFrame;
-            if (atEndOfFrame) return false;
             if (Time.frameCount < m_ResumeFrame) return false;
             if (m_Wait is WaitForSeconds) return Time.time >= m_ResumeTime;
             if (m_Wait is CustomYieldInstruction cy) return !cy.keepWaiting;
@@ -130,7 +118,6 @@ namespace UnityEngine
         internal void Step()
         {
             m_Wait = null;
-            atEndOfFrame = false;
             while (!done)
             {
                 if (owner.m_Destroyed) { Stop(); return; }
@@ -159,7 +146,6 @@ namespace UnityEngine
                 }
                 if (cur is AsyncOperation op) { m_Wait = op; m_ResumeFrame = Time.frameCount; return; }
                 if (cur is WaitForSeconds w) { m_Wait = w; m_ResumeTime = Time.time + w.m_Seconds; return; }
-                if (cur is WaitForEndOfFrame) { atEndOfFrame = true; return; }
                 return; // null or anything else: next frame
             }
         }
@@ -170,32 +156,13 @@ namespace UnityEngine
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
+    // yielded, it holds the coroutine while keepWaiting is true
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_Until;
-        public WaitForSecondsRealtime(float time) { m_Until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_Until; } }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
     }
 
     public class AsyncOperation : YieldInstruction

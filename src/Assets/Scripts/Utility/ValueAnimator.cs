@@ -25,8 +25,8 @@ public class ValueAnimator : MonoBehaviour
     private Queue<Animation> queue = new Queue<Animation>();
     private FloatReactiveProperty _value = new FloatReactiveProperty(0);
 
-    // frames left during which the animator still shows as animating after writing its final value
-    private int finalFrames;
+    // the frame the last final value was written in: the animator shows as animating until the next one is over
+    private int finishedFrame = -2;
 
     public float value
     {
@@ -41,7 +41,7 @@ public class ValueAnimator : MonoBehaviour
 
     public bool isAnimating
     {
-        get { return queue.Count > 0 || finalFrames > 0; }
+        get { return queue.Count > 0 || Time.frameCount <= finishedFrame + 1; }
     }
 
     public static ValueAnimator Create(GameObject go, float initialValue)
@@ -96,17 +96,13 @@ public class ValueAnimator : MonoBehaviour
         }
         queue.Clear();
         SetValue(target);
-        finalFrames = 1;
+        finishedFrame = Time.frameCount;
     }
 
     void Update()
     {
         if (queue.Count == 0)
         {
-            if (finalFrames > 0)
-            {
-                finalFrames--;
-            }
             return;
         }
 
@@ -132,7 +128,7 @@ public class ValueAnimator : MonoBehaviour
         {
             queue.Dequeue();
             SetValue(current.target);
-            finalFrames = 1;
+            finishedFrame = Time.frameCount;
             return;
         }
 

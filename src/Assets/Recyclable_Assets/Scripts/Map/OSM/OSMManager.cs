@@ -154,8 +154,8 @@ public class OSMManager : BaseManager
         float centerToMidCornerY = HexGridMath.CENTER_TO_MID_CORNER_Y / 360;
 
         // Useful variables to figure out which tiles we need
-        Vector2 topLeft = new Vector2(-pos.x - sideRadius, -pos.y + sideRadius);
-        Vector2 bottomRight = new Vector2(-pos.x + sideRadius, -pos.y - sideRadius);
+        Vector2 topLeft = new Vector2(-pos.x - sideRadius, -pos.y + topRadius);
+        Vector2 bottomRight = new Vector2(-pos.x + sideRadius, -pos.y - topRadius);
 
         // Containers
         List<Vector2> waterVerticesList = new List<Vector2>();
