@@ -19,7 +19,7 @@ static class Program
         while (!EngineLoop.quitRequested && (line = Console.ReadLine()) != null)
         {
             try { Run(line.Trim()); }
-            catch (Exception e) { Console.WriteLine("! " + e.Message); }
+            catch (Exception e) { Console.WriteLine("! " + e); }
         }
         EngineLoop.SendApplicationPause(true);
         EngineLoop.SendApplicationQuit();

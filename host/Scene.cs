@@ -99,7 +99,11 @@ static class Scene
                     if (view == typeof(TopNotificationView)) prefab.AddComponent<ValueAnimator>(); // the view animates with its sibling
                     var part = prefab.AddComponent(view);
                     if (view.Assembly == Game) Blank(part, 0); else Fill(part);
-                    if (saved[field.Name] != null) JsonUtility.FromJsonOverwrite(saved[field.Name].ToString(), part);
+                    if (saved[field.Name] != null)
+                    {
+                        JsonUtility.FromJsonOverwrite(saved[field.Name].ToString(), part);
+                        FillDeep(part, 0);
+                    }
                 }
                 field.SetValue(store, prefab);
             }

@@ -255,6 +255,9 @@ public class StateTests
             Assert.Equal(RunModelState.RUN_END, run.state);
             Assert.InRange(summary.distanceRun, 1150f, 1250f);
             Assert.Equal(360, summary.duration);
+            for (int i = 1; i < summary.actualRun.Count; i++) // 33 m gaps filled in with points at most 15 m apart
+                Assert.True(LatLonMath.CompensatedLatLonDistance((float) summary.actualRun[i - 1].lat, (float) summary.actualRun[i - 1].lon, (float) summary.actualRun[i].lat, (float) summary.actualRun[i].lon) <= 15.5f);
+            Assert.True(summary.actualRun.Count > 2 * points.Count);
             Assert.Single(summary.splits);
             Assert.InRange(summary.splits[0], 290, 310); // ~5 min per km
             Assert.True(summary.runHexPath.Count >= 3);

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Rules of the game's UI controllers: the popup queue and the tutorial's step order.
+[Collection("EngineLoop")]
 public class UiTests
 {
     static void Frames(int count)
