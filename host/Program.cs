@@ -55,6 +55,11 @@ static class Program
 
     static void Advance(int frames)
     {
-        for (int i = 0; i < frames && !EngineLoop.quitRequested; i++) EngineLoop.Frame(FrameTime);
+        for (int i = 0; i < frames && !EngineLoop.quitRequested; i++)
+        {
+            // Frames take real time while the game waits on the network, as on a phone.
+            if (EngineLoop.requestsInFlight > 0) System.Threading.Thread.Sleep((int)(FrameTime * 1000));
+            EngineLoop.Frame(FrameTime);
+        }
     }
 }

@@ -39,6 +39,7 @@ static class Scene
         FillStore(store);
         var manager = main.AddComponent<MainManager>();
         Fill(manager);
+        manager.UseIAP = true; // the phone's build sells gem packs through the store
         manager.gameDesign = LoadDesign();
         main.SetActive(true);
     }
@@ -103,6 +104,7 @@ static class Scene
                     {
                         JsonUtility.FromJsonOverwrite(saved[field.Name].ToString(), part);
                         FillDeep(part, 0);
+                        BlankArrays(part);
                     }
                 }
                 field.SetValue(store, prefab);
@@ -228,6 +230,21 @@ static class Scene
         }
     }
 
+    // Saved arrays of UI parts (buttons, texts) get a blank object for each element, named after the field.
+    static void BlankArrays(Component view)
+    {
+        foreach (var field in Serialized(view.GetType()))
+            if (field.GetValue(view) is Array array && typeof(Component).IsAssignableFrom(field.FieldType.GetElementType()))
+                for (int i = 0; i < array.Length; i++)
+                    if (array.GetValue(i) as UnityEngine.Object == null)
+                    {
+                        var concrete = Concrete(field.FieldType.GetElementType());
+                        var child = NewObject(field.Name + i, view.gameObject, typeof(RectTransform));
+                        if (typeof(Selectable).IsAssignableFrom(concrete)) child.AddComponent<Image>(); // its target graphic
+                        array.SetValue(child.AddComponent(concrete), i);
+                    }
+    }
+
     static Type Concrete(Type t)
     {
         if (t == typeof(TMP_Text)) return typeof(TextMeshProUGUI);
@@ -287,7 +304,8 @@ static class Scene
         var line = new string(' ', depth * 2) + t.name;
         var tmp = t.GetComponent<TMP_Text>();
         var text = t.GetComponent<Text>();
-        var shown = tmp != null ? tmp.text : text != null ? text.text : null;
+        var input = t.GetComponent<TMP_InputField>();
+        var shown = tmp != null ? tmp.text : text != null ? text.text : input != null ? input.text : null;
         if (!string.IsNullOrEmpty(shown)) line += " \"" + shown.Replace("\n", "\\n") + "\"";
         if (t.GetComponent<Button>() != null) line += " [button]";
         Console.WriteLine(line);

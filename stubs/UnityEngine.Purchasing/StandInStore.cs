@@ -1,4 +1,4 @@
-// Stand-in for the phone's app store behind Unity IAP (IStoreController): it knows the prices it is given and answers
+// Stand-in for the phone's app store behind Unity IAP (IStoreController): it knows its catalogue's prices and answers
 // every purchase UNPAID (OnPurchaseFailed) unless a test's own call has marked that product paid (MarkPaid).
 using System;
 using System.Collections.Generic;
@@ -15,8 +15,12 @@ namespace UnityEngine.Purchasing
 
     public class StandInStore : IStoreController, IExtensionProvider
     {
-        // The store's catalogue (product id -> price in USD), as set up in the store's console; set by the host or a test.
-        public static readonly Dictionary<string, decimal> prices = new Dictionary<string, decimal>();
+        // The store's catalogue (product id -> price in USD), as set up in the store's console for this app.
+        public static readonly Dictionary<string, decimal> prices = new Dictionary<string, decimal>
+        {
+            { "com.runanempire.starter", 3.99m }, { "com.runanempire.handful", 4.99m }, { "com.runanempire.pile", 9.99m },
+            { "com.runanempire.sack", 20.99m }, { "com.runanempire.chest", 54.99m }, { "com.runanempire.vault", 109.99m },
+        };
         static readonly HashSet<string> paid = new HashSet<string>();
 
         // A test's own call: the next purchase of this product is paid.

@@ -25,6 +25,9 @@ namespace UnityEngine
 
         public static bool quitRequested { get; set; }
 
+        // Web requests sent and not answered yet: while there are some, the host lets frames take real time.
+        public static int requestsInFlight { get; internal set; }
+
         // the scene's root objects (active or not), in creation order
         public static GameObject[] rootObjects { get { return GameObject.SceneObjects().Where(g => g.transform.parent == null).ToArray(); } }
 

@@ -69,6 +69,7 @@ namespace UnityEngine.Networking
         {
             if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
             m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            EngineLoop.requestsInFlight++;
             Run();
             return m_Operation;
         }
@@ -104,6 +105,7 @@ namespace UnityEngine.Networking
 
         void Finish(Result r, long code, byte[] body, Dictionary<string, string> headers, string err)
         {
+            EngineLoop.requestsInFlight--;
             result = r;
             responseCode = code;
             error = err;

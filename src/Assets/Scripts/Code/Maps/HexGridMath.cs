@@ -195,7 +195,7 @@ public static class HexGridMath
             return preCalculatedYToLat[targetY];
         }
 
-        if (targetY > -preCalculatedYToLat.Length)
+        if (targetY < 0 && targetY > -preCalculatedYToLat.Length)
         {
             return -preCalculatedYToLat[-targetY];
         }
