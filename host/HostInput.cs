@@ -22,6 +22,21 @@ static class HostInput
         foreach (var h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
     }
 
+    // A finger pressed down on (or lifted from) the object, for the buttons one holds.
+    public static void Press(GameObject go, bool down)
+    {
+        var data = new PointerEventData(EventSystem.current);
+        if (down) foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+        else foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
+        // a finger on a hex is also the mouse the map reads, at the hex's place on the screen
+        var hex = go.GetComponent<HexView>();
+        if (hex != null)
+        {
+            HexGridMath.XYToLatLon(hex.hexModel.x, hex.hexModel.y, out float lat, out float lon);
+            EngineLoop.SetMouse(hex.GetComponentInParent<HexMapView>().ScreenCoordForLatLon(new Vector2(lon, lat)), down);
+        }
+    }
+
     public static void Type(GameObject go, string text)
     {
         var tmp = go.GetComponent<TMP_InputField>();

@@ -36,7 +36,10 @@ static class Program
         {
             case "frames": Advance(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
             case "wait": Advance((int)Math.Ceiling(float.Parse(parts[1]) / FrameTime)); break;
+            case "click" when parts[1].StartsWith("GUI/"): GUI.press = line.Substring(6).Trim().Substring(4); Advance(1); break; // a button the OnGUI pass drew
             case "click": HostInput.Click(Scene.Require(line.Substring(6).Trim())); Advance(1); break;
+            case "type" when parts[1].StartsWith("GUI/field"): GUI.type[int.Parse(parts[1].Substring(9))] = parts.Length > 2 ? parts[2] : ""; Advance(1); break;
+            case "hold": var held = Scene.Require(parts[2]); HostInput.Press(held, true); Advance((int)Math.Ceiling(float.Parse(parts[1]) / FrameTime)); HostInput.Press(held, false); Advance(1); break;
             case "type": HostInput.Type(Scene.Require(parts[1]), parts.Length > 2 ? parts[2] : ""); Advance(1); break;
             case "location":
                 if (parts.Length > 1 && parts[1] == "off") EngineLoop.SetLocationEnabled(false);
@@ -49,7 +52,7 @@ static class Program
                 break;
             case "screen": Scene.Print(); break;
             case "quit": EngineLoop.quitRequested = true; break;
-            default: Console.WriteLine("! commands: frames N | wait SECONDS | click PATH | type PATH TEXT | location LAT LON [ACC] | location off | screen | quit"); break;
+            default: Console.WriteLine("! commands: frames N | wait SECONDS | click PATH | hold SECONDS PATH | type PATH TEXT | location LAT LON [ACC] | location off | screen | quit"); break;
         }
     }
 

@@ -39,7 +39,6 @@ static class Scene
         FillStore(store);
         var manager = main.AddComponent<MainManager>();
         Fill(manager);
-        manager.UseIAP = true; // the phone's build sells gem packs through the store
         manager.gameDesign = LoadDesign();
         main.SetActive(true);
     }
@@ -131,12 +130,19 @@ static class Scene
     // Templates inside views, by the component their users look for on each copy.
     static readonly Dictionary<string, Type> Templates = new Dictionary<string, Type>
     {
-        { "DistrictScrollView.template", typeof(DistrictOptionView) }, { "RunStatsView.splitTemplate", typeof(PostRunSplitView) },
+        { "DistrictScrollView.template", typeof(DistrictOptionView) }, { "PostRunRunStatsView.splitTemplate", typeof(PostRunSplitView) },
         { "RunHistoryPopupView.splitTemplate", typeof(PostRunSplitView) }, { "PrestigePopupView.eraUnlockTemplate", typeof(EraUnlockView) },
         { "EraPopupView.unlockTemplate", typeof(EraUnlockView) }, { "RunHistoryPopupView.runTemplate", typeof(RunRowView) },
         { "RunHistoryPopupView.monthTemplate", typeof(MonthRowView) }, { "PostRunHighlightView.statTemplate", typeof(PostRunHighlightStatView) },
         { "PremiumShopPopupView.premiumProductTemplate", typeof(PremiumProductView) }, { "SmallShopPopupView.iapTemplate", typeof(SmallIAPView) },
         { "GemShopView.gemProductTemplate", typeof(PremiumOptionView) },
+    };
+
+    // Templates the saved prefabs keep inactive (their users activate each copy).
+    static readonly HashSet<string> InactiveTemplates = new HashSet<string>
+    {
+        "PostRunRunStatsView.splitTemplate", "RunHistoryPopupView.splitTemplate", "RunHistoryPopupView.runTemplate",
+        "RunHistoryPopupView.monthTemplate", "PostRunHighlightView.statTemplate",
     };
 
     static Type ViewFor(string prefab)
@@ -214,6 +220,7 @@ static class Scene
             {
                 var child = NewObject(field.Name, view.gameObject, typeof(RectTransform));
                 if (Templates.TryGetValue(field.DeclaringType.Name + "." + field.Name, out var template) && depth < 3) Blank(child.AddComponent(template), depth + 1);
+                if (InactiveTemplates.Contains(field.DeclaringType.Name + "." + field.Name)) child.SetActive(false);
                 field.SetValue(view, child);
             }
             else if (t == typeof(Transform) || t == typeof(RectTransform)) field.SetValue(view, NewObject(field.Name, view.gameObject, typeof(RectTransform)).transform);
@@ -223,6 +230,7 @@ static class Scene
                 if (concrete == null) continue;
                 var child = NewObject(field.Name, view.gameObject, typeof(RectTransform));
                 if (typeof(Selectable).IsAssignableFrom(concrete)) child.AddComponent<Image>(); // its target graphic
+                if (concrete == typeof(Button)) NewObject("label", child, typeof(RectTransform), typeof(TextMeshProUGUI)); // its label
                 var part = child.AddComponent(concrete);
                 if (concrete.Assembly == Game) Blank(part, depth + 1); else Fill(part);
                 field.SetValue(view, part);
@@ -269,7 +277,8 @@ static class Scene
         return go;
     }
 
-    // An object by its path from a root ("UI/PopupContainer/genericPopup(Clone)/ok"), active ones only.
+    // An object by its path from a root ("UI/PopupContainer/genericPopup(Clone)/ok"), active ones only; "name#2" is the
+    // second active child of that name (copies of a template share theirs).
     public static GameObject Require(string path)
     {
         var names = path.Split('/');
@@ -277,8 +286,11 @@ static class Scene
         var t = root == null ? null : root.transform;
         for (int i = 1; i < names.Length && t != null; i++)
         {
+            var name = names[i];
+            var hash = name.LastIndexOf('#');
+            if (hash <= 0 || !int.TryParse(name.Substring(hash + 1), out var nth)) nth = 1; else name = name.Substring(0, hash);
             Transform next = null;
-            foreach (Transform c in t) if (c.name == names[i] && c.gameObject.activeInHierarchy) { next = c; break; }
+            foreach (Transform c in t) if (c.name == name && c.gameObject.activeInHierarchy && --nth == 0) { next = c; break; }
             t = next;
         }
         if (t == null) throw new Exception("nothing active at " + path);
@@ -296,6 +308,7 @@ static class Scene
     public static void Print()
     {
         foreach (var root in EngineLoop.rootObjects.Where(r => r.activeInHierarchy)) Print(root.transform, 0);
+        if (GUI.drawn.Count > 0) Console.WriteLine("GUI\n" + string.Join("\n", GUI.drawn.Select(d => "  " + d.Replace("\n", "\\n"))));
     }
 
     static void Print(Transform t, int depth)
@@ -308,6 +321,8 @@ static class Scene
         var shown = tmp != null ? tmp.text : text != null ? text.text : input != null ? input.text : null;
         if (!string.IsNullOrEmpty(shown)) line += " \"" + shown.Replace("\n", "\\n") + "\"";
         if (t.GetComponent<Button>() != null) line += " [button]";
+        var toggle = t.GetComponent<Toggle>();
+        if (toggle != null) line += toggle.isOn ? " [on]" : " [off]";
         Console.WriteLine(line);
         foreach (Transform c in t) Print(c, depth + 1);
     }

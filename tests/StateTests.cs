@@ -45,7 +45,7 @@ public class StateTests
 
     // MainManager (kept inactive: no scene to start) with the managers the states reach,
     // a fresh world state holding a new player, and the 3x3 tiles around Paris loaded.
-    static WorldState World(out WorldContainer container)
+    internal static WorldState World(out WorldContainer container)
     {
         Design();
         HexGridMath.Initialize();

@@ -1,14 +1,60 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using PRISAREN.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Rules of the game's UI controllers: the popup queue and the tutorial's step order.
+// The tutorial played through the host, then rules of the game's UI controllers: the popup queue and the tutorial's step order.
 [Collection("EngineLoop")]
 public class UiTests
 {
+    [Fact]
+    public void TheTutorialLeadsANewPlayerFromTheFirstCampThroughARunReminderAndTheFirstRun()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
+        var pre = "click UI/PopupContainer/preRunDirectionPopup(Clone)/";
+        var timer = "click UI/PopupContainer/setTimerPopup(Clone)/";
+        var run = string.Concat(Enumerable.Range(0, 12).Select(i =>
+            string.Format(System.Globalization.CultureInfo.InvariantCulture, "location {0:F5} {1:F5}\nwait 15\n", 48.8566 + 0.0009 * i, 2.3522 + 0.0004 * i)));
+        var output = Play.Run(Play.ToMainScreen +
+            "click UI/footer(Clone)/leftButton\nwait 2\n" +
+            "click UI/hexInspector(Clone)/cardContainer/districtCard(Clone)/buyButton\nwait 2\n" +
+            "click Map/MapRoot/Hexes/hex -1741,12477\nwait 1\n" +
+            "click UI/onboarding(Clone)/largeDoneButton\nwait 3\n" +
+            // the advisor hires a hunter on each tap until the coins run out, then sends the player back to the map
+            string.Concat(Enumerable.Repeat("click UI/advisorTapListener(Clone)\nwait 0.2\n", 6)) + "wait 3\n" +
+            // "I'm more of a walker", Ok, Next, Next, "Set a reminder for later"
+            pre + "choiceButtons2\n" + pre + "choiceButtons0\n" + pre + "choiceButtons0\n" + pre + "nextButton\n" +
+            pre + "choiceButtons1\nwait 2\n" +
+            timer + "dayUpButton\n" + timer + "confirmButton\nwait 1\nscreen\n" +
+            "click UI/ForegroundPopupContainer/genericPopup(Clone)/middleButton\nwait 2\n" +
+            // the first run, then its screens: highlight, yield, replay, share
+            "click UI/footer(Clone)/mainButton\nwait 6\n" + run + "screen\nhold 1.5 UI/footer(Clone)/mainButton\nwait 3\n" +
+            "click UI/postRunHighlight(Clone)/globalButton\nwait 1\nclick UI/postRunHighlight(Clone)/button\nwait 1\n" +
+            "click UI/postRunHighlight(Clone)/button\nwait 2\nclick UI/postRunYield(Clone)/okButton\nwait 2\n" +
+            "click UI/postRunReplayUI(Clone)/skipButton\nwait 2\nclick UI/postRunShare(Clone)/closeButton\nwait 5\nscreen\n" +
+            "click UI/footer(Clone)/leftButton\nwait 2\nscreen\nquit\n", dataDir: data);
+
+        Assert.Contains("FTUE_automation_explained", output);
+        Assert.Contains("mainText \"We'll send you a run reminder at", output);
+        Assert.Contains("TOMORROW\"", output);
+        Assert.Contains("Run_Reminder", output);
+        var prefs = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
+        Assert.InRange((long)prefs["RUN_REMINDER_KEY"] - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 23 * 3600, 24 * 3600 + 60);
+
+        // the run header counts the run, and after the run the advisor sends the player to hire more workers
+        Assert.Contains("runHeader(Clone)", output);
+        Assert.Contains("distanceText \"1.13KM\"", output);
+        Assert.Contains("FTUE_First_Run", output);
+        Assert.Contains("text \"Well run, my liege!", output);
+        var last = output.Substring(output.LastIndexOf("\nUI\n", StringComparison.Ordinal));
+        Assert.Contains("nameText \"Hunting Grounds\"", last);
+        Assert.DoesNotContain("advisor(Clone)", last);
+    }
+
     static void Frames(int count)
     {
         for (int i = 0; i < count; i++) EngineLoop.Frame(0.05f);

@@ -29,15 +29,29 @@ namespace UnityEngine
         public GUIStyle label { get; } = new GUIStyle();
     }
 
-    // OnGUI is never called here: nothing is drawn, no button is pressed, a text field keeps its text
+    // Nothing is drawn: EngineLoop.Frame runs the OnGUI pass and keeps what it drew as text (drawn), for the host to
+    // list; the host's input for the next pass is a press on the button with a text (press) or text typed into the
+    // n-th text field (type).
     public static class GUI
     {
         public static Color contentColor { get; set; } = Color.white;
         public static GUISkin skin { get; } = new GUISkin();
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static System.Collections.Generic.List<string> drawn { get; } = new System.Collections.Generic.List<string>();
+        public static string press;
+        public static readonly System.Collections.Generic.Dictionary<int, string> type = new System.Collections.Generic.Dictionary<int, string>();
+        static int s_Field;
+        internal static void BeginPass() { drawn.Clear(); s_Field = 0; }
+        internal static void EndPass() { press = null; type.Clear(); }
+        public static void Label(Rect position, string text) { drawn.Add("\"" + text + "\""); }
+        public static void Label(Rect position, string text, GUIStyle style) { Label(position, text); }
         public static void Box(Rect position, string text) { }
-        public static bool Button(Rect position, string text) { return false; }
-        public static string TextField(Rect position, string text) { return text; }
+        public static bool Button(Rect position, string text) { drawn.Add(text + " [button]"); return text == press; }
+        public static string TextField(Rect position, string text)
+        {
+            int n = s_Field++;
+            if (type.TryGetValue(n, out var typed)) text = typed;
+            drawn.Add("field" + n + " \"" + text + "\"");
+            return text;
+        }
     }
 }

@@ -2,12 +2,13 @@
 // program (host/) drives in Unity's place:
 //   EngineLoop.SetDataPath(folder)      Application.persistentDataPath; the PlayerPrefs file is read from there
 //   EngineLoop.Frame(deltaTime)         one frame: Time advances; finished web requests complete; pending Start;
-//                                       Update; due coroutines; LateUpdate; due Destroys
+//                                       Update; due coroutines; LateUpdate; OnGUI; due Destroys
 //   EngineLoop.SendApplicationPause(b)  OnApplicationPause(b) to every live behaviour
 //   EngineLoop.SendApplicationQuit()    OnApplicationQuit() to every live behaviour (and saves PlayerPrefs)
 //   EngineLoop.quitRequested            set by Application.Quit() (the host may set it too)
 //   EngineLoop.rootObjects              the scene's root GameObjects, active or not
 //   EngineLoop.SetLocation(lat, lon, horizontalAccuracy) / SetLocationEnabled(bool)   feed Input.location
+//   EngineLoop.SetMouse(screenPosition, down)   the mouse button 0 Input reports
 // Prefabs: keep them under an inactive object; they get no messages until Instantiate puts an active copy in the scene.
 using System;
 using System.Collections.Concurrent;
@@ -40,6 +41,7 @@ namespace UnityEngine
 
         public static void SetLocation(double lat, double lon, float horizontalAccuracy) { Input.location.Set(lat, lon, horizontalAccuracy); }
         public static void SetLocationEnabled(bool enabled) { Input.location.SetEnabled(enabled); }
+        public static void SetMouse(Vector2 screenPosition, bool down) { Input.SetMouse(screenPosition, down); }
 
         public static void SendApplicationPause(bool paused) { foreach (var b in Live()) b.CallMessage("OnApplicationPause", paused); }
         public static void SendApplicationQuit()
@@ -62,6 +64,10 @@ namespace UnityEngine
             RunCoroutines();
             foreach (var b in Live())
                 if (b.m_Started && b.isActiveAndEnabled) b.CallMessage("LateUpdate");
+            GUI.BeginPass();
+            foreach (var b in Live())
+                if (b.m_Started && b.isActiveAndEnabled) b.CallMessage("OnGUI");
+            GUI.EndPass();
             RunDestroys();
         }
 

@@ -21,6 +21,8 @@ namespace UnityEngine
     {
         bool m_Enabled = true, m_Started, m_HasFix;
         LocationInfo m_Last;
+        // the phone's clock: its time at start, then running with the app's real time
+        static readonly long s_Start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(Time.realtimeSinceStartup * 1000);
         public bool isEnabledByUser { get { return m_Enabled; } }
         public LocationServiceStatus status { get { return !m_Started ? LocationServiceStatus.Stopped : !m_Enabled ? LocationServiceStatus.Failed : m_HasFix ? LocationServiceStatus.Running : LocationServiceStatus.Initializing; } }
         public LocationInfo lastData { get { return m_Last; } }
@@ -29,7 +31,7 @@ namespace UnityEngine
         internal void Set(double lat, double lon, float accuracy)
         {
             m_HasFix = true;
-            m_Last = new LocationInfo { latitude = (float)lat, longitude = (float)lon, horizontalAccuracy = accuracy, timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0 };
+            m_Last = new LocationInfo { latitude = (float)lat, longitude = (float)lon, horizontalAccuracy = accuracy, timestamp = (s_Start + (long)(Time.realtimeSinceStartup * 1000)) / 1000.0 };
         }
         internal void SetEnabled(bool enabled) { m_Enabled = enabled; }
     }
@@ -45,13 +47,18 @@ namespace UnityEngine
         public static readonly LocationService location = new LocationService();
         public static readonly Compass compass = new Compass();
 
-        // no keyboard or mouse: nothing is ever pressed (the host clicks UI elements directly)
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        // no keyboard: nothing is ever pressed (the host clicks UI elements directly); the mouse is up unless the host
+        // presses it on the map (EngineLoop.SetMouse), Down/Up during the frame after it changed
+        static Vector3 s_MousePosition;
+        static bool s_Mouse;
+        static int s_MouseFrame = -1;
+        internal static void SetMouse(Vector2 position, bool down) { s_MousePosition = position; s_Mouse = down; s_MouseFrame = Time.frameCount + 1; }
+        public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButton(int button) { return button == 0 && s_Mouse; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && s_Mouse && s_MouseFrame == Time.frameCount; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && !s_Mouse && s_MouseFrame == Time.frameCount; }
     }
 }

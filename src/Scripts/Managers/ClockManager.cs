@@ -7,9 +7,12 @@ public class ClockManager : BaseManager
 {
     private static readonly DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
+    // The device's time when the app started; from there the clock runs with the app's real time.
+    private static readonly long startMilliseconds = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(UnityEngine.Time.realtimeSinceStartup * 1000);
+
     public long totalMilliseconds
     {
-        get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+        get { return startMilliseconds + (long)(UnityEngine.Time.realtimeSinceStartup * 1000); }
     }
 
     public new long seconds

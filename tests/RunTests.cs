@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// A run as a player makes it (issue 8): START, the countdown, location fixes along a loop capturing hexes, the
+// run header, hold to finish, the post-run screens, share, payout; resuming after a restart, the run history
+// and its replay; then the rules under them.
+public class RunTests
+{
+    // From the main screen, the tutorial up to the START button: build the hunting grounds, hear the advisor,
+    // answer the pre-run questions and choose the trial run.
+    const string ToStart = Play.ToMainScreen +
+        "click UI/footer(Clone)/leftButton\nwait 2\n" +
+        "click UI/hexInspector(Clone)/cardContainer/districtCard(Clone)/buyButton\nwait 3\n" +
+        "click UI/onboarding(Clone)/largeDoneButton\nwait 3\n" +
+        "click UI/advisorTapListener(Clone)\nwait 3\nclick UI/advisorTapListener(Clone)\nwait 3\n" +
+        "click UI/advisorTapListener(Clone)\nwait 3\nclick UI/advisorTapListener(Clone)\nwait 3\n" +
+        "click UI/PopupContainer/preRunDirectionPopup(Clone)/choiceButtons0\nwait 1\n" +
+        "click UI/PopupContainer/preRunDirectionPopup(Clone)/choiceButtons0\nwait 1\n" +
+        "click UI/PopupContainer/preRunDirectionPopup(Clone)/choiceButtons0\nwait 1\n" +
+        "click UI/PopupContainer/preRunDirectionPopup(Clone)/nextButton\nwait 1\n" +
+        "click UI/PopupContainer/preRunDirectionPopup(Clone)/choiceButtons0\nwait 3\n" +
+        "click UI/advisorTapListener(Clone)\nwait 2\n";
+
+    const string Start = "click UI/footer(Clone)/mainButton\nwait 1\nscreen\nwait 5\n";
+
+    // Hold to finish, then through the post-run screens: highlights, yield, run stats, replay, share.
+    const string FinishAndPostRun =
+        "hold 2 UI/footer(Clone)/mainButton\nwait 8\n" +
+        "click UI/postRunHighlight(Clone)/globalButton\nclick UI/postRunHighlight(Clone)/button\nwait 1\nscreen\n" +
+        "click UI/postRunHighlight(Clone)/button\nwait 3\nscreen\n" +
+        "click UI/postRunYield(Clone)/okButton\nwait 3\nscreen\n" +
+        "click UI/postRunRunStats(Clone)/button\nwait 3\n" +
+        "click UI/postRunReplayUI(Clone)/skipButton\nwait 2\n";
+
+    // A square loop of 800 m sides from the start point (north-east of it), a fix every 80 m at 5 m/s.
+    static string Loop(int fromSide = 0, int toSide = 4)
+    {
+        double lat0 = 48.8566, lon0 = 2.3522, mLat = 1 / 111320.0, mLon = 1 / (111320.0 * Math.Cos(lat0 * Math.PI / 180));
+        var corners = new[] { (0, 0), (800, 0), (800, 800), (0, 800), (0, 0) };
+        var input = new StringBuilder();
+        for (int side = fromSide; side < toSide; side++)
+            for (int i = 1; i <= 10; i++)
+            {
+                double x = corners[side].Item1 + (corners[side + 1].Item1 - corners[side].Item1) * i / 10.0;
+                double y = corners[side].Item2 + (corners[side + 1].Item2 - corners[side].Item2) * i / 10.0;
+                input.Append(FormattableString.Invariant($"location {lat0 + y * mLat:F6} {lon0 + x * mLon:F6}\nwait 16\n"));
+            }
+        return input.ToString();
+    }
+
+    static long Coins(string screen) => long.Parse(Regex.Match(screen, "countText \"([0-9,]+)\"").Groups[1].Value.Replace(",", ""));
+
+    static long Number(string output, string pattern) => long.Parse(Regex.Matches(output, pattern).Last().Groups[1].Value.Replace(",", ""));
+
+    [Fact]
+    public void LoopRunCapturesHexesShowsThePostRunScreensAndPaysAfterSubmit()
+    {
+        var output = Play.Run(ToStart + "screen\n" + Start + Loop() + "screen\n" + FinishAndPostRun +
+            "click UI/postRunShare(Clone)/shareButton\nwait 2\nclick UI/postRunShare(Clone)/closeButton\nwait 10\nscreen\nquit\n");
+        var before = output.Substring(0, output.IndexOf("Start_Run"));
+        var coinsBefore = Coins(before.Substring(before.LastIndexOf("header(Clone)")));
+        Assert.Contains("runCountdown(Clone)", output);
+
+        // the run header counts the hexes walked and their coins; the run ends as a loop with those hexes
+        var hexes = Number(output, "hexText \"(\\d+)\"");
+        Assert.True(hexes >= 6, "hexes " + hexes);
+        Assert.Matches("End_Run .*Distance=3\\.[0-2].*Hexes=" + hexes + ", Is_Loop=True", output);
+        Assert.Contains("label \"Total hexes affected\"", output);
+        var paid = Number(output, "totalGoldText \"\\+([0-9,]+)\"");
+        Assert.Matches("distanceText \"3\\.[0-2][0-9]KM\"", output);
+        Assert.Contains("numberText \"3\"", output); // three 1 km splits
+        Assert.Contains("[NativeShare] share sheet: My run!", output);
+        Assert.Contains("[WatchConnector] hexCount: " + hexes, output); // the watch follows the run
+        Assert.Contains("[WatchConnector] stopRun: stopRun", output);
+        Assert.Contains("Run_Replay", output);
+
+        // back on the main screen the coins of the run are paid
+        var after = output.Substring(output.LastIndexOf("Run_Replay"));
+        Assert.Equal(coinsBefore + paid, Coins(after.Substring(after.IndexOf("header(Clone)"))));
+        Assert.Contains("header(Clone)", after);
+    }
+
+    [Fact]
+    public void RunResumedAfterRestartEndsAndIsListedAndReplayedInTheHistory()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
+        var first = Play.Run(ToStart + Start + Loop(0, 2) + "screen\nquit\n", dataDir: data);
+        var hexes = Number(first, "hexText \"(\\d+)\"");
+        var distance = Regex.Matches(first, "distanceText \"([0-9.]+KM)\"").Last().Groups[1].Value;
+
+        var again = Play.Run("location 48.8566 2.3522\nwait 4\nscreen\n" +
+            "click UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\nscreen\n" + FinishAndPostRun +
+            "click UI/postRunShare(Clone)/closeButton\nwait 10\n" +
+            "click UI/header(Clone)/runsButton\nwait 3\nscreen\n" +
+            "click UI/runHistoryPopup(Clone)/historyContainer/runTemplate(Clone)/button\nwait 3\nscreen\nquit\n", dataDir: data);
+        Assert.Contains("titleText \"BACK UP RUN\"", again);
+        Assert.Contains("hexText \"" + hexes + "\"", again);
+        Assert.Contains("distanceText \"" + distance + "\"", again);
+        Assert.Contains("End_Run", again);
+
+        // the history lists the run with its hexes and coins, and inspecting it replays it on the map
+        var history = again.Substring(again.LastIndexOf("runHistoryPopup(Clone)"));
+        Assert.Contains("runTemplate(Clone)", history);
+        Assert.Matches("coinText \"\\+[0-9,]+\"", history);
+        Assert.Contains("postRunEndFlag(Clone)", history);
+        Assert.DoesNotContain("NullReferenceException", again);
+    }
+
+    [Fact]
+    public void CancellingARunGivesItsHeartBackAndKeepsNoBackup()
+    {
+        var world = StateTests.World(out _);
+        var run = MainManager.instance._stateManager.runState;
+        var hearts = world.currentPlayer.heart;
+        bool? forgotForCheating = null;
+        run.onRunForget += cheating => forgotForCheating = cheating;
+
+        run.StartRun(null, false); // as RunRootController starts a run: it takes a heart
+        world.ConsumeHeart();
+        Assert.Equal(RunModelState.RUNNING, run.state);
+        Assert.Equal(hearts - 1, world.currentPlayer.heart);
+
+        run.EndRunAndForget();
+        Assert.Equal(RunModelState.OFF, run.state);
+        Assert.Equal(hearts, world.currentPlayer.heart);
+        Assert.False(run.hasBackup);
+        Assert.False(forgotForCheating);
+        Assert.False(world.currentPlayer.UnderRunCooldown);
+    }
+
+    [Fact]
+    public void SplitsAreTheSecondsOfEachFullKilometreOrMile()
+    {
+        // 2.5 km due north at 4 m/s, a point every 100 m
+        var points = Enumerable.Range(0, 26).Select(i => new RunPointModel { lat = 48.8566 + i * 100 / 111320.0, lon = 2.3522, timestamp = 1000 + i * 25 }).ToList();
+        var metric = SplitCalculator.Calculate(points, false);
+        Assert.Equal(2, metric.Count);
+        Assert.All(metric, s => Assert.InRange(s, 245, 255));
+        Assert.Single(SplitCalculator.Calculate(points, true));
+        Assert.Empty(SplitCalculator.Calculate(points.Take(5).ToList(), false));
+        Assert.Empty(SplitCalculator.Calculate(null, false));
+    }
+}
