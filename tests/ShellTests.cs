@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Xunit;
 
 // The UI shell as a player meets it (issue 7): GPS-off popup, header, footer START checks, build menu,
@@ -14,6 +16,17 @@ public class ShellTests
         "click Map/MapRoot/Hexes/hex -1741,12477\nwait 1\n" +
         "click UI/onboarding(Clone)/largeDoneButton\nwait 3\n" +
         "click UI/hexInspector(Clone)/cardContainer/mainBuildingCard(Clone)/hireButton\nwait 1\n";
+
+    // From there: START, a run north over five hexes, hold to finish, then through the post-run screens.
+    const string RunNorth =
+        "click UI/footer(Clone)/mainButton\nwait 5\n" +
+        "location 48.8581 2.3522\nwait 6\nlocation 48.8596 2.3522\nwait 6\nlocation 48.8611 2.3522\nwait 6\n" +
+        "location 48.8626 2.3522\nwait 6\nlocation 48.8641 2.3522\nwait 6\nlocation 48.8656 2.3522\nwait 6\n" +
+        "location 48.8671 2.3522\nwait 6\nlocation 48.8686 2.3522\nwait 6\n" +
+        "hold 2 UI/footer(Clone)/mainButton\nwait 8\n" +
+        "click UI/postRunHighlight(Clone)/globalButton\nclick UI/postRunHighlight(Clone)/button\nwait 1\n" +
+        "click UI/postRunHighlight(Clone)/button\nwait 3\nclick UI/postRunYield(Clone)/okButton\nwait 3\n" +
+        "click UI/postRunReplayUI(Clone)/skipButton\nwait 3\nclick UI/postRunShare(Clone)/closeButton\nwait 5\n";
 
     static string NewDataDir() => Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
 
@@ -58,6 +71,20 @@ public class ShellTests
     }
 
     [Fact]
+    public void AfterARunStartIsOnCooldownAndAManagerIsBoughtOnItsCard()
+    {
+        var output = Play.Run(Play.ToMainScreen + BuildAndHire + RunNorth +
+            "click UI/footer(Clone)/mainButton\nwait 2\nscreen\nclick UI/PopupContainer/genericPopup(Clone)/leftButton\nwait 2\n" +
+            "click Map/MapRoot/Hexes/hex -1741,12477\nwait 2\n" +
+            "click UI/hexInspector(Clone)/cardContainer/automatorBuildingCard(Clone)/buyButton\nwait 3\n" +
+            "click Map/MapRoot/Hexes/hex -1741,12479\nwait 1\nclick UI/onboarding(Clone)/doneButton\nwait 3\nscreen\nquit\n");
+        Assert.Contains("titleText \"RUN COOLDOWN\"", output);
+        Assert.Contains("countText \"3,640\"", output); // 30 + 5 hexes x 722
+        Assert.Contains("countText \"3,390\"", output); // the trap makers cost 250
+        Assert.Contains("loopGO", output.Substring(output.LastIndexOf("TRAP MAKERS")));
+    }
+
+    [Fact]
     public void SettingsSwitchUnitsRenameTheSignedUpPlayerAndLogOut()
     {
         var popup = "UI/PopupContainer/signupLogin(Clone)/";
@@ -78,6 +105,23 @@ public class ShellTests
         Assert.Contains("emailText \"runner@example.org\"", output);
         Assert.Contains("usernameText \"speedy\"", output);
         Assert.Contains("[StateManager] Player created!", output); // logged out: a fresh player starts over
+    }
+
+    [Fact]
+    public void AnUpgradeBoughtSpendsItsPriceAndTriplesTheDistrictsProduction()
+    {
+        var design = (GameDesign) typeof(StateTests).GetMethod("Design", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        var economy = new Economy(0, design.economy, null);
+        economy.BuyStructure(0);
+        var upgrade = economy.upgradesAvailable.First(u => u.rank == 0 && u.costType == CurrencyType.COIN && u.type == UpgradeType.PROFIT_MULTIPLIER);
+        Assert.False(economy.BuyUpgrade(upgrade)); // not enough coins yet
+        economy.AddCoins(upgrade.cost);
+        BigInteger coins = economy.GetCoin(), perHex = economy.profitPerHex.Value;
+
+        Assert.True(economy.BuyUpgrade(upgrade));
+        Assert.Equal(coins - upgrade.cost, economy.GetCoin());
+        Assert.Equal(perHex * new BigInteger(3), economy.profitPerHex.Value); // "Increase profits x3"
+        Assert.DoesNotContain(upgrade, economy.upgradesAvailable);
     }
 
     [Fact]

@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 
 // The first launch's tutorial, moving a building, the era screens and the debug console played through the host, then the
-// rule the building placement rests on.
+// rules the building placement and the coins-since-away popup rest on.
 [Collection("EngineLoop")]
 public class TutorialTests
 {
@@ -101,5 +101,14 @@ public class TutorialTests
         Assert.False(new PlaceBuildingDescriptor { onCancel = done }.Validate());
         Assert.False(new PlaceBuildingDescriptor { onFinish = done, canCancel = true }.Validate());
         Assert.False(new PlaceBuildingDescriptor { onFinish = done, onCancel = done }.Validate());
+    }
+
+    [Fact]
+    public void TheCoinsSinceAwayProgressIsTheShareOfTheNextEraClampedToFull()
+    {
+        Assert.Equal(0.25f, CoinSinceAwayPopup.GetRatioAndClampTo01(250, 1000), 3);
+        Assert.Equal(0f, CoinSinceAwayPopup.GetRatioAndClampTo01(0, 5000000), 3);
+        Assert.Equal(1f, CoinSinceAwayPopup.GetRatioAndClampTo01(2000, 1000));
+        Assert.Equal(1f, CoinSinceAwayPopup.GetRatioAndClampTo01(new BigInteger("1000000000000000000000000"), 7));
     }
 }
