@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 static class Program
 {
     const float FrameTime = 1f / 30f;

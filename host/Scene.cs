@@ -65,7 +65,7 @@ static class Scene
     }
 
     // The GameDesign asset, read from the design data that ships with the game.
-    static GameDesign LoadDesign()
+    internal static GameDesign LoadDesign()
     {
         var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameDesign.json"));
         var design = ScriptableObject.CreateInstance<GameDesign>();

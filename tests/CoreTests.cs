@@ -90,25 +90,7 @@ public class CoreSaveTests
 public class CoreShopTests
 {
     // The shipped GameDesign asset, as the host loads it.
-    static GameDesign Design()
-    {
-        if (GameDesign.design != null) return GameDesign.design;
-        var path = Path.Combine(AppContext.BaseDirectory, "GameDesign.json");
-        for (var d = new DirectoryInfo(AppContext.BaseDirectory); !File.Exists(path) && d != null; d = d.Parent)
-            path = Path.Combine(d.FullName, "src", "Assets", "Resources", "GameDesign.json");
-        var json = File.ReadAllText(path);
-        var design = ScriptableObject.CreateInstance<GameDesign>();
-        JsonUtility.FromJsonOverwrite(json, design);
-        var root = JObject.Parse(json);
-        foreach (var field in typeof(GameDesign).GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
-        {
-            var asset = ScriptableObject.CreateInstance(field.FieldType);
-            JsonUtility.FromJsonOverwrite(root[field.Name].ToString(), asset);
-            field.SetValue(design, asset);
-        }
-        design.Initialize();
-        return design;
-    }
+    static GameDesign Design() => StateTests.Design();
 
     // MainManager whose world holds a new player with these gems, and a shop of two products.
     static IAPManager Shop(int gems)

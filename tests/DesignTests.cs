@@ -14,19 +14,7 @@ public class DesignTests
     // The GameDesign asset as the host loads it: the file's nested objects stand for the sub-assets it references.
     static GameDesign LoadDesign()
     {
-        var path = Path.Combine(AppContext.BaseDirectory, "GameDesign.json");
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); !File.Exists(path) && dir != null; dir = dir.Parent)
-            path = Path.Combine(dir.FullName, "src", "Assets", "Resources", "GameDesign.json");
-        var json = File.ReadAllText(path);
-        var design = ScriptableObject.CreateInstance<GameDesign>();
-        JsonUtility.FromJsonOverwrite(json, design);
-        var root = JObject.Parse(json);
-        foreach (var field in typeof(GameDesign).GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
-        {
-            var asset = ScriptableObject.CreateInstance(field.FieldType);
-            JsonUtility.FromJsonOverwrite(root[field.Name].ToString(), asset);
-            field.SetValue(design, asset);
-        }
+        var design = Scene.LoadDesign(); // as the host loads it
         design.Initialize();
         return design;
     }

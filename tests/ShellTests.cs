@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 // The UI shell as a player meets it (issue 7): GPS-off popup, header, footer START checks, build menu,
@@ -110,8 +109,7 @@ public class ShellTests
     [Fact]
     public void AnUpgradeBoughtSpendsItsPriceAndTriplesTheDistrictsProduction()
     {
-        var design = (GameDesign) typeof(StateTests).GetMethod("Design", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        var economy = new Economy(0, design.economy, null);
+        var economy = new Economy(0, StateTests.Design().economy, null);
         economy.BuyStructure(0);
         var upgrade = economy.upgradesAvailable.First(u => u.rank == 0 && u.costType == CurrencyType.COIN && u.type == UpgradeType.PROFIT_MULTIPLIER);
         Assert.False(economy.BuyUpgrade(upgrade)); // not enough coins yet

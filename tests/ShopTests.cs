@@ -121,23 +121,7 @@ public class ShopTests
 [Collection("EngineLoop")]
 public class ShopStoreTests
 {
-    static GameDesign Design()
-    {
-        if (GameDesign.design != null) return GameDesign.design;
-        var path = Path.Combine(AppContext.BaseDirectory, "GameDesign.json");
-        var json = File.ReadAllText(path);
-        var design = ScriptableObject.CreateInstance<GameDesign>();
-        JsonUtility.FromJsonOverwrite(json, design);
-        var root = JObject.Parse(json);
-        foreach (var field in typeof(GameDesign).GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
-        {
-            var asset = ScriptableObject.CreateInstance(field.FieldType);
-            JsonUtility.FromJsonOverwrite(root[field.Name].ToString(), asset);
-            field.SetValue(design, asset);
-        }
-        design.Initialize();
-        return design;
-    }
+    static GameDesign Design() => StateTests.Design();
 
     // A new player's world with a foreground popup container, and the IAP manager initialised against the store.
     static IAPManager Store(out PlayerModel player)

@@ -15,24 +15,12 @@ public class StateTests
     const float LAT = 48.8566f, LON = 2.3522f;
 
     // The shipped GameDesign asset, read the way the host reads it.
-    static GameDesign Design()
+    internal static GameDesign Design()
     {
         lock (gate)
         {
             if (GameDesign.design != null) return GameDesign.design;
-            var path = Path.Combine(AppContext.BaseDirectory, "GameDesign.json");
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); !File.Exists(path) && dir != null; dir = dir.Parent)
-                path = Path.Combine(dir.FullName, "src", "Assets", "Resources", "GameDesign.json");
-            var json = File.ReadAllText(path);
-            var design = ScriptableObject.CreateInstance<GameDesign>();
-            JsonUtility.FromJsonOverwrite(json, design);
-            var root = JObject.Parse(json);
-            foreach (var field in typeof(GameDesign).GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
-            {
-                var asset = ScriptableObject.CreateInstance(field.FieldType);
-                JsonUtility.FromJsonOverwrite(root[field.Name].ToString(), asset);
-                field.SetValue(design, asset);
-            }
+            var design = Scene.LoadDesign(); // as the host loads it
             design.Initialize();
             return design;
         }
