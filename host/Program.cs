@@ -52,9 +52,10 @@ static class Program
                     EngineLoop.SetLocation(double.Parse(p[1]), double.Parse(p[2]), p.Length > 3 ? float.Parse(p[3]) : 5f);
                 }
                 break;
+            case "watch": MainManager.instance.UnityMessageReceived("message from watch:" + line.Substring(6).Trim()); Advance(1); break; // as the watch plug-in sends it
             case "screen": Scene.Print(); break;
             case "quit": EngineLoop.quitRequested = true; break;
-            default: Console.WriteLine("! commands: frames N | wait SECONDS | click PATH | hold SECONDS PATH | type PATH TEXT | location LAT LON [ACC] | location off | screen | quit"); break;
+            default: Console.WriteLine("! commands: frames N | wait SECONDS | click PATH | hold SECONDS PATH | type PATH TEXT | location LAT LON [ACC] | location off | watch MESSAGE | screen | quit"); break;
         }
     }
 

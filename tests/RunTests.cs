@@ -58,6 +58,15 @@ public class RunTests
     static long Number(string output, string pattern) => long.Parse(Regex.Matches(output, pattern).Last().Groups[1].Value.Replace(",", ""));
 
     [Fact]
+    public void TheWatchStartsAndStopsARun()
+    {
+        var output = Play.Run(ToStart + "watch startRun\nwait 6\n" + Loop(0, 1) + "watch stopRun\nwait 8\nquit\n");
+        Assert.Contains("Start_Run", output);
+        Assert.Contains("[WatchConnector] hexCount", output);
+        Assert.Contains("End_Run", output);
+    }
+
+    [Fact]
     public void LoopRunCapturesHexesShowsThePostRunScreensAndPaysAfterSubmit()
     {
         var output = Play.Run(ToStart + "screen\n" + Start + Loop() + "screen\n" + FinishAndPostRun +
