@@ -8,7 +8,7 @@ using Xunit;
 
 // A run as a player makes it (issue 8): START, the countdown, location fixes along a loop capturing hexes, the
 // run header, hold to finish, the post-run screens, share, payout; resuming after a restart, the run history
-// and its replay; then the rules under them.
+// and its replay; a player's second run (cancelled, at car speed, its earnings doubled with gems); then the rules under them.
 public class RunTests
 {
     // From the main screen, the tutorial up to the START button: build the hunting grounds, hear the advisor,
@@ -37,8 +37,8 @@ public class RunTests
         "click UI/postRunRunStats(Clone)/button\nwait 3\n" +
         "click UI/postRunReplayUI(Clone)/skipButton\nwait 2\n";
 
-    // A square loop of 800 m sides from the start point (north-east of it), a fix every 80 m at 5 m/s.
-    static string Loop(int fromSide = 0, int toSide = 4)
+    // A square loop of 800 m sides from the start point (north-east of it), a fix every 80 m at 5 m/s (or `seconds` apart).
+    static string Loop(int fromSide = 0, int toSide = 4, int seconds = 16)
     {
         double lat0 = 48.8566, lon0 = 2.3522, mLat = 1 / 111320.0, mLon = 1 / (111320.0 * Math.Cos(lat0 * Math.PI / 180));
         var corners = new[] { (0, 0), (800, 0), (800, 800), (0, 800), (0, 0) };
@@ -48,10 +48,17 @@ public class RunTests
             {
                 double x = corners[side].Item1 + (corners[side + 1].Item1 - corners[side].Item1) * i / 10.0;
                 double y = corners[side].Item2 + (corners[side + 1].Item2 - corners[side].Item2) * i / 10.0;
-                input.Append(FormattableString.Invariant($"location {lat0 + y * mLat:F6} {lon0 + x * mLon:F6}\nwait 16\n"));
+                input.Append(FormattableString.Invariant($"location {lat0 + y * mLat:F6} {lon0 + x * mLon:F6}\nwait {seconds}\n"));
             }
         return input.ToString();
     }
+
+    // A second run: the saved game of a player whose first run was 13 h ago (its cooldown over); START, the loop slide, the countdown.
+    static string Rested(Action<PlayerModel> change) =>
+        ShopTests.Saved(p => { p.lastRunTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 13 * 3600; change(p); }, oneRun: true);
+
+    const string SecondStart = "location 48.8566 2.3522\nwait 3\nscreen\nclick UI/footer(Clone)/mainButton\nwait 1\n" +
+        "click UI/PopupContainer/runLoopSlidePopup(Clone)/doneButton\nwait 6\n";
 
     static long Coins(string screen) => long.Parse(Regex.Match(screen, "countText \"([0-9,]+)\"").Groups[1].Value.Replace(",", ""));
 
@@ -118,6 +125,48 @@ public class RunTests
         Assert.Matches("coinText \"\\+[0-9,]+\"", history);
         Assert.Contains("postRunEndFlag(Clone)", history);
         Assert.DoesNotContain("NullReferenceException", again);
+    }
+
+    [Fact]
+    public void ACancelledRunGivesItsHeartBackSoTheLastHeartStartsAnotherRun()
+    {
+        var output = Play.Run(SecondStart + Loop(0, 1) + "click UI/footer(Clone)/leftButton\nwait 1\nscreen\n" +
+            "click UI/PopupContainer/genericPopup(Clone)/leftButton\nwait 3\nclick UI/footer(Clone)/mainButton\nwait 1\nscreen\nquit\n",
+            dataDir: Rested(p => { p.heart = 1; p.lastHeartDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }));
+        Assert.Contains("titleText \"CANCEL RUN\"", output);
+        Assert.Contains("Run_Declined Reason=Cancelled", output);
+        Assert.DoesNotContain("No_Hearts", output);
+        Assert.DoesNotContain("End_Run", output);
+        Assert.Equal(2, Regex.Matches(output, "Start_Run").Count);
+    }
+
+    [Fact]
+    public void ASecondRunAtCarSpeedAsksAboutTransportAndPaysNothing()
+    {
+        var output = Play.Run(SecondStart + Loop(0, 4, 4) + "hold 2 UI/footer(Clone)/mainButton\nwait 3\nscreen\n" +
+            "click UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 8\nclick UI/postRunHighlight(Clone)/button\nwait 1\n" +
+            "click UI/postRunHighlight(Clone)/button\nwait 10\nscreen\nquit\n", dataDir: Rested(p => { }));
+        Assert.Contains("titleText \"WOAH THERE\"", output);
+        Assert.Matches("End_Run .*Cheat=Admitted, Hexes=([7-9]|1[0-9])", output);
+        Assert.DoesNotContain("doubleRunPopup", output);
+        Assert.Equal(Coins(output.Substring(output.IndexOf("header(Clone)"))), Coins(output.Substring(output.LastIndexOf("header(Clone)"))));
+    }
+
+    [Fact]
+    public void DoublingASecondRunsEarningsSpendsTheGemsAndPaysTwiceTheCoinsOnce()
+    {
+        const string Double = "UI/PopupContainer/doubleRunPopup(Clone)/mainButton";
+        var output = Play.Run(SecondStart + Loop() + FinishAndPostRun + "click UI/postRunShare(Clone)/closeButton\nwait 3\nscreen\n" +
+            "click " + Double + "\nwait 1\nscreen\nclick " + Double + "\nclick " + Double + "\nwait 10\nscreen\nquit\n",
+            dataDir: Rested(p => p.premium = 1000));
+        var earned = long.Parse(Regex.Match(output, "runEarningText \"([0-9,]+)\"").Groups[1].Value.Replace(",", ""));
+        Assert.Contains("mainButtonText \"DOUBLE EARNING (100 GEMS)\"", output);
+        Assert.Contains("titleText \"EARNINGS DOUBLED!\"", output);
+        Assert.Equal(2 * earned, Number(output, "runEarningText \"([0-9,]+)\""));
+        var after = output.Substring(output.LastIndexOf("header(Clone)"));
+        Assert.Equal(Coins(output.Substring(output.IndexOf("header(Clone)"))) + 2 * earned, Coins(after));
+        var gems = 1000 - 100 + Number(output, "Gem_Collected=(\\d+)"); // the run's gem crates are added
+        Assert.Matches("gemIndicator\\s+button \\[button\\]\\s+label\\s+countText \"" + gems + "\"", after);
     }
 
     [Fact]

@@ -27,7 +27,7 @@ public class ShopTests
         return data;
     });
 
-    static string Saved(Action<PlayerModel> change, bool oneRun = false)
+    internal static string Saved(Action<PlayerModel> change, bool oneRun = false)
     {
         var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
