@@ -32,6 +32,8 @@ static class Scene
         NewObject("DebugCorner", ui, typeof(RectTransform), typeof(Image), typeof(Button));
         Blank(NewObject("DebugConsole", ui, typeof(RectTransform), typeof(DebugConsoleView)).GetComponent<DebugConsoleView>(), 0);
 
+        NewObject("Main Camera", null, typeof(EZCameraShake.CameraShaker)); // the prestige shakes it
+
         var main = new GameObject("MainManager");
         main.SetActive(false);
         var store = main.AddComponent<PrefabStore>();
@@ -52,8 +54,6 @@ static class Scene
             Console.WriteLine("! no scene " + name);
             return false;
         }
-        assets = new GameObject("__assets__");
-        assets.SetActive(false);
         var go = new GameObject(name);
         go.SetActive(false);
         var behaviour = go.AddComponent(type);
