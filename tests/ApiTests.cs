@@ -97,6 +97,18 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
+    public void LoginWithTheServerDownFailsWithoutASession()
+    {
+        server.Stop();
+
+        var error = Login("ann@example.com", "longpassword");
+
+        Assert.Equal(0, error.status); // no answer at all
+        Assert.Equal(APIError.Type.ServerError, error.type);
+        Assert.False(SessionResource.LoggedIn);
+    }
+
+    [Fact]
     public void ValidateUsernameTellsTakenFromFree()
     {
         Signup("ann@example.com", "ann_runs", "longpassword");

@@ -84,9 +84,10 @@ public class ShellTests
     }
 
     [Fact]
-    public void SettingsSwitchUnitsRenameTheSignedUpPlayerAndLogOut()
+    public void SettingsSwitchUnitsRenameTheSignedUpPlayerLogOutAndLogInAgain()
     {
         var popup = "UI/PopupContainer/signupLogin(Clone)/";
+        var login = "UI/PopupContainer/loginPopup(Clone)/";
         var output = Play.Run(Play.ToMainScreen +
             "click UI/header(Clone)/settingsButton\nwait 1\n" +
             "click UI/footer(Clone)/unitsButton\nwait 1\nclick UI/footer(Clone)/imperialToggle\nwait 1\nscreen\n" +
@@ -97,13 +98,18 @@ public class ShellTests
             "click " + popup + "signupButton\nwait 3\n" +
             "click UI/footer(Clone)/usernameButton\nwait 1\ntype UI/footer(Clone)/usernameField speedy\n" +
             "click UI/footer(Clone)/backButton\nwait 2\nscreen\n" +
-            "click UI/footer(Clone)/logoutButton\nwait 1\nclick UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\nquit\n");
+            "click UI/footer(Clone)/logoutButton\nwait 1\nclick UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\n" +
+            Play.ToMainScreen.Substring(Play.ToMainScreen.IndexOf("click")) + "click UI/header(Clone)/settingsButton\nwait 1\n" +
+            "click UI/footer(Clone)/loginButton\nwait 1\ntype " + login + "emailField runner@example.org\n" +
+            "type " + login + "passwordField secret123\nclick " + login + "loginButton\nwait 4\nscreen\nquit\n");
         Assert.Contains("settingsTitleText \"UNITS OF MEASUREMENT\"", output);
         Assert.Contains("imperialToggle [on]", output);
         Assert.Contains("metricToggle [off]", output);
         Assert.Contains("emailText \"runner@example.org\"", output);
         Assert.Contains("usernameText \"speedy\"", output);
         Assert.Contains("[StateManager] Player created!", output); // logged out: a fresh player starts over
+        var loggedIn = output.Substring(output.IndexOf("[StateManager] Player created!"));
+        Assert.Contains("usernameText \"speedy\"", loggedIn); // logged in again from the login popup: the account comes back
     }
 
     [Fact]
