@@ -58,8 +58,7 @@ namespace TileServer
                 if (tileParts.Count == 0) { continue; }
 
                 List<uint> geometry = feature.type == "point" ? PointGeometry(tileParts)
-                                    : feature.type == "line" ? LineGeometry(tileParts)
-                                    : PolygonGeometry(tileParts);
+                                    : PathGeometry(tileParts, feature.type != "line");
                 if (!layerFeatures.ContainsKey(feature.layer))
                 {
                     layerOrder.Add(feature.layer);
@@ -139,7 +138,8 @@ namespace TileServer
             return g;
         }
 
-        static List<uint> LineGeometry(List<List<long[]>> parts)
+        // Lines, or polygon rings (closed): each part a MoveTo, a LineTo over the rest of its points.
+        static List<uint> PathGeometry(List<List<long[]>> parts, bool closed)
         {
             var g = new List<uint>();
             long cx = 0, cy = 0;
@@ -149,21 +149,7 @@ namespace TileServer
                 AddDelta(g, part[0], ref cx, ref cy);
                 g.Add(Command(LINE_TO, part.Count - 1));
                 for (int i = 1; i < part.Count; i++) { AddDelta(g, part[i], ref cx, ref cy); }
-            }
-            return g;
-        }
-
-        static List<uint> PolygonGeometry(List<List<long[]>> rings)
-        {
-            var g = new List<uint>();
-            long cx = 0, cy = 0;
-            foreach (var ring in rings)
-            {
-                g.Add(Command(MOVE_TO, 1));
-                AddDelta(g, ring[0], ref cx, ref cy);
-                g.Add(Command(LINE_TO, ring.Count - 1));
-                for (int i = 1; i < ring.Count; i++) { AddDelta(g, ring[i], ref cx, ref cy); }
-                g.Add(Command(CLOSE_PATH, 1));
+                if (closed) { g.Add(Command(CLOSE_PATH, 1)); }
             }
             return g;
         }
