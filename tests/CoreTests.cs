@@ -83,6 +83,22 @@ public class CoreSaveTests
 
         Assert.Equal(new[] { "ann", "bob" }, handler.GetCache().Select(c => c.ownerName));
     }
+
+    [Fact]
+    public void EqualNumbersInASaveEachComeBackWithTheirOwnValue()
+    {
+        var economy = new Economy(0, StateTests.Design().economy, null);
+        economy.GetStructure(0).AddStructure(3);
+        economy.GetStructure(1).AddStructure(3);
+        economy.RemoveAllCoins();
+        economy.AddCoins(1000); // coins and lifetime coins both 1000
+
+        LocalSave.save.CacheEconomy(economy);
+        var loaded = LocalSave.save.GetEconomy();
+
+        Assert.Equal(new BigInteger[] { 3, 3 }, new[] { loaded.GetStructure(0).structureCount, loaded.GetStructure(1).structureCount });
+        Assert.Equal(new BigInteger[] { 1000, 1000 }, new[] { loaded.GetCoin(), loaded.GetLifetimeCoin() });
+    }
 }
 
 // The gem shop: premium products bought with the player's gems.

@@ -6,7 +6,7 @@ using UnityEngine;
 // The game's own big number (coins, science, costs). Immutable: every operator returns a new instance.
 // Saved as plain digits so the BinaryFormatter caches stay readable.
 [Serializable]
-public class BigInteger
+public class BigInteger : ISerializable
 {
     // Display unit for coins: set from the current coin rank (1, 1 000 000, ...)
     public static BigInteger coinBaseValue = new BigInteger(1);
@@ -22,7 +22,6 @@ public class BigInteger
         "Qad", "Qid", "Sxd", "Spd", "Ocd", "Nod", "Vg"
     };
 
-    [SerializeField] private string digits;
     [NonSerialized] private System.Numerics.BigInteger value;
 
     public BigInteger(int value)
@@ -45,16 +44,16 @@ public class BigInteger
         this.value = value;
     }
 
-    [OnSerializing]
-    void OnSerializing(StreamingContext context)
+    BigInteger(SerializationInfo info, StreamingContext context)
     {
-        digits = ToNumberString();
+        string digits = info.GetString("digits");
+        value = string.IsNullOrEmpty(digits) ? System.Numerics.BigInteger.Zero : System.Numerics.BigInteger.Parse(digits, CultureInfo.InvariantCulture);
     }
 
-    [OnDeserialized]
-    void OnDeserialized(StreamingContext context)
+    // each instance writes its own digits (an [OnSerializing] callback would run once for all equal instances)
+    public void GetObjectData(SerializationInfo info, StreamingContext context)
     {
-        value = string.IsNullOrEmpty(digits) ? System.Numerics.BigInteger.Zero : System.Numerics.BigInteger.Parse(digits, CultureInfo.InvariantCulture);
+        info.AddValue("digits", ToNumberString());
     }
 
     public bool IsZero { get { return value.IsZero; } }
