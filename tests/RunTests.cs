@@ -8,7 +8,7 @@ using Xunit;
 
 // A run as a player makes it (issue 8): START, the countdown, location fixes along a loop capturing hexes, the
 // run header, hold to finish, the post-run screens, share, payout; resuming after a restart, the run history
-// and its replay; a player's second run (cancelled, at car speed, its earnings doubled with gems); then the rules under them.
+// and its replay; a player's second run (cancelled, at car speed, its earnings doubled with gems, around a castle); then the rules under them.
 public class RunTests
 {
     // From the main screen, the tutorial up to the START button: build the hunting grounds, hear the advisor,
@@ -38,9 +38,9 @@ public class RunTests
         "click UI/postRunReplayUI(Clone)/skipButton\nwait 2\n";
 
     // A square loop of 800 m sides from the start point (north-east of it), a fix every 80 m at 5 m/s (or `seconds` apart).
-    static string Loop(int fromSide = 0, int toSide = 4, int seconds = 16)
+    static string Loop(int fromSide = 0, int toSide = 4, int seconds = 16, double lat0 = 48.8566, double lon0 = 2.3522)
     {
-        double lat0 = 48.8566, lon0 = 2.3522, mLat = 1 / 111320.0, mLon = 1 / (111320.0 * Math.Cos(lat0 * Math.PI / 180));
+        double mLat = 1 / 111320.0, mLon = 1 / (111320.0 * Math.Cos(lat0 * Math.PI / 180));
         var corners = new[] { (0, 0), (800, 0), (800, 800), (0, 800), (0, 0) };
         var input = new StringBuilder();
         for (int side = fromSide; side < toSide; side++)
@@ -125,6 +125,53 @@ public class RunTests
         Assert.Matches("coinText \"\\+[0-9,]+\"", history);
         Assert.Contains("postRunEndFlag(Clone)", history);
         Assert.DoesNotContain("NullReferenceException", again);
+    }
+
+    // A player of the castle era settled in the stand-in map's town (where the stand-in server has its castles), a run behind them.
+    static string CastleEraPlayer()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
+        Play.Run(Play.ToMainScreen.Replace("48.8566 2.3522", "47.266 11.40") + "click UI/footer(Clone)/leftButton\nwait 2\n" +
+            "click UI/hexInspector(Clone)/cardContainer/districtCard(Clone)/buyButton\nwait 2\n" +
+            "click UI/onboarding(Clone)/largeDoneButton\nwait 3\nquit\n", dataDir: data);
+        var design = StateTests.Design().economy;
+        var economies = new CacheHandler<Economy>("economy cache", Path.Combine(data, "economy.dat"), 1);
+        var economy = economies.GetSingleCache();
+        economy.Load(design, null);
+        while (economy.GetEraRank() < design.castleEra) economy.Force_Prestige();
+        economy.AddStructure(0, 1);
+        economies.Cache(economy, true);
+        var players = new CacheHandler<PlayerModel>("player cache", Path.Combine(data, "players.dat"), 3);
+        var player = players.GetSingleCache();
+        player.lastRunTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 13 * 3600;
+        players.Cache(player, true);
+        new CacheHandler<List<RunSummaryModel>>("run cache", Path.Combine(data, "runCache.dat"))
+            .Cache(new List<RunSummaryModel> { new RunSummaryModel { startDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600, duration = 600 } }, true);
+        return data;
+    }
+
+    [Fact]
+    public void ALoopAroundAFreeCastleCapturesItForThePlayerWhoSignsUpToHoldIt()
+    {
+        const string Signup = "UI/PopupContainer/signupLogin(Clone)/", Login = "UI/PopupContainer/loginPopup(Clone)/";
+        var output = Play.Run("location 47.266 11.40\nwait 3\nscreen\nclick UI/advisor(Clone)/button\nwait 1\n" +
+            "click UI/footer(Clone)/mainButton\nwait 1\nclick UI/PopupContainer/runLoopSlidePopup(Clone)/doneButton\nwait 6\n" +
+            Loop(lat0: 47.266, lon0: 11.40) + FinishAndPostRun + "click UI/postRunShare(Clone)/closeButton\nwait 3\nscreen\n" +
+            "click UI/advisor(Clone)/button\nwait 1\ntype " + Signup + "usernameField castellan\ntype " + Signup + "emailField castellan@example.org\n" +
+            "click " + Signup + "nextButton\nwait 1\ntype " + Signup + "passwordField secret123\ntype " + Signup + "confirmPasswordField secret123\n" +
+            "click " + Signup + "signupButton\nwait 2\nclick UI/PopupContainer/privacyPolicyPopup(Clone)/button\nwait 12\nscreen\n" +
+            "click UI/header(Clone)/settingsButton\nwait 1\nclick UI/footer(Clone)/logoutButton\nwait 1\nclick UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\n" +
+            Play.ToMainScreen.Substring(Play.ToMainScreen.IndexOf("click")) + "click UI/header(Clone)/settingsButton\nwait 1\n" +
+            "click UI/footer(Clone)/loginButton\nwait 1\ntype " + Login + "emailField castellan@example.org\n" +
+            "type " + Login + "passwordField secret123\nclick " + Login + "loginButton\nwait 6\nscreen\nquit\n", dataDir: CastleEraPlayer());
+        Assert.Contains("text \"My liege, our empire is now strong enough to capture castles!", output);
+        Assert.Contains("Castles_Captured=1", output);
+        Assert.Contains("text \"Fantastic, you captured our empire's first castle!", output); // no email yet: sign up to hold it
+        var perHex = Regex.Matches(output, "coinPerLoopText \"([0-9,]+)/HEX\"").Select(m => long.Parse(m.Groups[1].Value.Replace(",", ""))).ToList();
+        Assert.Equal(2 * perHex.First(), perHex.Last()); // the castle doubles the profit per hex
+        // logged in again, the server gives back the player's castle (the last profit per hex above is also after this login)
+        var loggedIn = output.Substring(output.LastIndexOf("[StateManager] Player created!"));
+        Assert.Matches("castleIndicator\\s+button \\[button\\]\\s+label\\s+countText \"1\"", loggedIn);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the game's own REST server (the one PRISAREN.API talks to): an HttpListener on loopback
 // keeping accounts, sessions, players and their lists, runs, castles, hex and tile meshes and purchases in memory.
+// Its world starts from world.json beside it: a few castles (free or held by another account) and forests.
 // It answers every route the client calls, from what was sent to it. It has no admin password (the admin
 // route always refuses) and cannot reach Google Play, the App Store or Strava, so it confirms no receipt and links no Strava account.
 using System;
@@ -88,6 +89,17 @@ namespace GameServer
         Thread thread;
 
         public string Url { get; private set; }
+
+        public StandInGameServer()
+        {
+            using (var stream = typeof(StandInGameServer).Assembly.GetManifestResourceStream("GameServer/world.json"))
+            using (var reader = new StreamReader(stream))
+            {
+                var world = JObject.Parse(reader.ReadToEnd());
+                foreach (JObject castle in world["castles"]) castles[Key((int) castle["x"], (int) castle["y"])] = castle;
+                foreach (JObject forest in world["forests"]) forests[Key((int) forest["x"], (int) forest["y"])] = forest;
+            }
+        }
 
         // urlPrefix like "http://127.0.0.1:8080/"
         public void Start(string urlPrefix)
