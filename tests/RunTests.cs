@@ -54,8 +54,8 @@ public class RunTests
     }
 
     // A second run: the saved game of a player whose first run was 13 h ago (its cooldown over); START, the loop slide, the countdown.
-    static string Rested(Action<PlayerModel> change) =>
-        ShopTests.Saved(p => { p.lastRunTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 13 * 3600; change(p); }, oneRun: true);
+    static string Rested(Action<PlayerModel> change, string from = null) =>
+        ShopTests.Saved(p => { p.lastRunTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 13 * 3600; change(p); }, oneRun: true, from: from);
 
     const string SecondStart = "location 48.8566 2.3522\nwait 3\nscreen\nclick UI/footer(Clone)/mainButton\nwait 1\n" +
         "click UI/PopupContainer/runLoopSlidePopup(Clone)/doneButton\nwait 6\n";
@@ -130,10 +130,7 @@ public class RunTests
     // A player of the castle era settled in the stand-in map's town (where the stand-in server has its castles), a run behind them.
     static string CastleEraPlayer()
     {
-        var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
-        Play.Run(Play.ToMainScreen.Replace("48.8566 2.3522", "47.266 11.40") + "click UI/footer(Clone)/leftButton\nwait 2\n" +
-            "click UI/hexInspector(Clone)/cardContainer/districtCard(Clone)/buyButton\nwait 2\n" +
-            "click UI/onboarding(Clone)/largeDoneButton\nwait 3\nquit\n", dataDir: data);
+        var data = Rested(p => { }, ShopTests.Built("47.266 11.40"));
         var design = StateTests.Design().economy;
         var economies = new CacheHandler<Economy>("economy cache", Path.Combine(data, "economy.dat"), 1);
         var economy = economies.GetSingleCache();
@@ -141,29 +138,21 @@ public class RunTests
         while (economy.GetEraRank() < design.castleEra) economy.Force_Prestige();
         economy.AddStructure(0, 1);
         economies.Cache(economy, true);
-        var players = new CacheHandler<PlayerModel>("player cache", Path.Combine(data, "players.dat"), 3);
-        var player = players.GetSingleCache();
-        player.lastRunTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 13 * 3600;
-        players.Cache(player, true);
-        new CacheHandler<List<RunSummaryModel>>("run cache", Path.Combine(data, "runCache.dat"))
-            .Cache(new List<RunSummaryModel> { new RunSummaryModel { startDate = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600, duration = 600 } }, true);
         return data;
     }
 
     [Fact]
     public void ALoopAroundAFreeCastleCapturesItForThePlayerWhoSignsUpToHoldIt()
     {
-        const string Signup = "UI/PopupContainer/signupLogin(Clone)/", Login = "UI/PopupContainer/loginPopup(Clone)/";
+        const string Signup = "UI/PopupContainer/signupLogin(Clone)/";
         var output = Play.Run("location 47.266 11.40\nwait 3\nscreen\nclick UI/advisor(Clone)/button\nwait 1\n" +
             "click UI/footer(Clone)/mainButton\nwait 1\nclick UI/PopupContainer/runLoopSlidePopup(Clone)/doneButton\nwait 6\n" +
             Loop(lat0: 47.266, lon0: 11.40) + FinishAndPostRun + "click UI/postRunShare(Clone)/closeButton\nwait 3\nscreen\n" +
             "click UI/advisor(Clone)/button\nwait 1\ntype " + Signup + "usernameField castellan\ntype " + Signup + "emailField castellan@example.org\n" +
             "click " + Signup + "nextButton\nwait 1\ntype " + Signup + "passwordField secret123\ntype " + Signup + "confirmPasswordField secret123\n" +
             "click " + Signup + "signupButton\nwait 2\nclick UI/PopupContainer/privacyPolicyPopup(Clone)/button\nwait 12\nscreen\n" +
-            "click UI/header(Clone)/settingsButton\nwait 1\nclick UI/footer(Clone)/logoutButton\nwait 1\nclick UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\n" +
-            Play.ToMainScreen.Substring(Play.ToMainScreen.IndexOf("click")) + "click UI/header(Clone)/settingsButton\nwait 1\n" +
-            "click UI/footer(Clone)/loginButton\nwait 1\ntype " + Login + "emailField castellan@example.org\n" +
-            "type " + Login + "passwordField secret123\nclick " + Login + "loginButton\nwait 6\nscreen\nquit\n", dataDir: CastleEraPlayer());
+            "click UI/header(Clone)/settingsButton\nwait 1\n" + ShellTests.LogOutAndLogInAgain("castellan@example.org", "secret123") +
+            "wait 2\nscreen\nquit\n", dataDir: CastleEraPlayer());
         Assert.Contains("text \"My liege, our empire is now strong enough to capture castles!", output);
         Assert.Contains("Castles_Captured=1", output);
         Assert.Contains("text \"Fantastic, you captured our empire's first castle!", output); // no email yet: sign up to hold it

@@ -27,6 +27,16 @@ public class ShellTests
         "click UI/postRunHighlight(Clone)/button\nwait 3\nclick UI/postRunYield(Clone)/okButton\nwait 3\n" +
         "click UI/postRunReplayUI(Clone)/skipButton\nwait 3\nclick UI/postRunShare(Clone)/closeButton\nwait 5\n";
 
+    // From the settings page: log out, go through the first launch again, then log in from the login popup.
+    internal static string LogOutAndLogInAgain(string email, string password)
+    {
+        var login = "UI/PopupContainer/loginPopup(Clone)/";
+        return "click UI/footer(Clone)/logoutButton\nwait 1\nclick UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\n" +
+            Play.ToMainScreen.Substring(Play.ToMainScreen.IndexOf("click")) + "click UI/header(Clone)/settingsButton\nwait 1\n" +
+            "click UI/footer(Clone)/loginButton\nwait 1\ntype " + login + "emailField " + email + "\n" +
+            "type " + login + "passwordField " + password + "\nclick " + login + "loginButton\nwait 4\n";
+    }
+
     static string NewDataDir() => Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
 
     [Fact]
@@ -87,7 +97,6 @@ public class ShellTests
     public void SettingsSwitchUnitsRenameTheSignedUpPlayerLogOutAndLogInAgain()
     {
         var popup = "UI/PopupContainer/signupLogin(Clone)/";
-        var login = "UI/PopupContainer/loginPopup(Clone)/";
         var output = Play.Run(Play.ToMainScreen +
             "click UI/header(Clone)/settingsButton\nwait 1\n" +
             "click UI/footer(Clone)/unitsButton\nwait 1\nclick UI/footer(Clone)/imperialToggle\nwait 1\nscreen\n" +
@@ -98,10 +107,7 @@ public class ShellTests
             "click " + popup + "signupButton\nwait 3\n" +
             "click UI/footer(Clone)/usernameButton\nwait 1\ntype UI/footer(Clone)/usernameField speedy\n" +
             "click UI/footer(Clone)/backButton\nwait 2\nscreen\n" +
-            "click UI/footer(Clone)/logoutButton\nwait 1\nclick UI/PopupContainer/genericPopup(Clone)/rightButton\nwait 3\n" +
-            Play.ToMainScreen.Substring(Play.ToMainScreen.IndexOf("click")) + "click UI/header(Clone)/settingsButton\nwait 1\n" +
-            "click UI/footer(Clone)/loginButton\nwait 1\ntype " + login + "emailField runner@example.org\n" +
-            "type " + login + "passwordField secret123\nclick " + login + "loginButton\nwait 4\nscreen\nquit\n");
+            LogOutAndLogInAgain("runner@example.org", "secret123") + "screen\nquit\n");
         Assert.Contains("settingsTitleText \"UNITS OF MEASUREMENT\"", output);
         Assert.Contains("imperialToggle [on]", output);
         Assert.Contains("metricToggle [off]", output);

@@ -16,22 +16,24 @@ public class ShopTests
     const string Shop = "UI/PopupContainer/shopPopup(Clone)";
     const string Reopen = "location 48.8566 2.3522\nwait 3\n";
 
-    // A player who built the hunting grounds of the first launch; a copy of the saved game for each test, changed
-    // through the game's own save as a past session would have left it.
-    static readonly Lazy<string> built = new Lazy<string>(() =>
+    // A player who built the hunting grounds of the first launch (at this location); a copy of the saved game for each test,
+    // changed through the game's own save as a past session would have left it.
+    internal static string Built(string location = "48.8566 2.3522")
     {
         var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
-        Play.Run(Play.ToMainScreen + "click UI/footer(Clone)/leftButton\nwait 2\n" +
+        Play.Run(Play.ToMainScreen.Replace("48.8566 2.3522", location) + "click UI/footer(Clone)/leftButton\nwait 2\n" +
             "click UI/hexInspector(Clone)/cardContainer/districtCard(Clone)/buyButton\nwait 2\n" +
             "click UI/onboarding(Clone)/largeDoneButton\nwait 3\nquit\n", dataDir: data);
         return data;
-    });
+    }
 
-    internal static string Saved(Action<PlayerModel> change, bool oneRun = false)
+    static readonly Lazy<string> built = new Lazy<string>(() => Built());
+
+    internal static string Saved(Action<PlayerModel> change, bool oneRun = false, string from = null)
     {
         var data = Path.Combine(Path.GetTempPath(), "rae-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
-        foreach (var file in Directory.GetFiles(built.Value)) File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        foreach (var file in Directory.GetFiles(from ?? built.Value)) File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
         var players = new CacheHandler<PlayerModel>("player cache", Path.Combine(data, "players.dat"), 3);
         var player = players.GetSingleCache();
         change(player);
