@@ -12,6 +12,9 @@ static class Program
 
     static int Main(string[] args)
     {
+        // The game's clock and the location fixes' times both count from the app's start, so take it once for both.
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ClockManager).TypeHandle);
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LocationService).TypeHandle);
         Settings.Apply();
         var scene = args.Length > 0 ? args[0] : null;
         if (scene == null) Scene.LoadMain(); else if (!Scene.LoadHarness(scene)) return 1;
