@@ -144,13 +144,11 @@ public class RunTests
     [Fact]
     public void ALoopAroundAFreeCastleCapturesItForThePlayerWhoSignsUpToHoldIt()
     {
-        const string Signup = "UI/PopupContainer/signupLogin(Clone)/";
         var output = Play.Run("location 47.266 11.40\nwait 3\nscreen\nclick UI/advisor(Clone)/button\nwait 1\n" +
             "click UI/footer(Clone)/mainButton\nwait 1\nclick UI/PopupContainer/runLoopSlidePopup(Clone)/doneButton\nwait 6\n" +
             Loop(lat0: 47.266, lon0: 11.40) + FinishAndPostRun + "click UI/postRunShare(Clone)/closeButton\nwait 3\nscreen\n" +
-            "click UI/advisor(Clone)/button\nwait 1\ntype " + Signup + "usernameField castellan\ntype " + Signup + "emailField castellan@example.org\n" +
-            "click " + Signup + "nextButton\nwait 1\ntype " + Signup + "passwordField secret123\ntype " + Signup + "confirmPasswordField secret123\n" +
-            "click " + Signup + "signupButton\nwait 2\nclick UI/PopupContainer/privacyPolicyPopup(Clone)/button\nwait 12\nscreen\n" +
+            "click UI/advisor(Clone)/button\nwait 1\n" + ShellTests.SignUp("castellan", "castellan@example.org", "secret123") +
+            "wait 2\nclick UI/PopupContainer/privacyPolicyPopup(Clone)/button\nwait 12\nscreen\n" +
             "click UI/header(Clone)/settingsButton\nwait 1\n" + ShellTests.LogOutAndLogInAgain("castellan@example.org", "secret123") +
             "wait 2\nscreen\nquit\n", dataDir: CastleEraPlayer());
         Assert.Contains("text \"My liege, our empire is now strong enough to capture castles!", output);

@@ -27,6 +27,16 @@ public class ShellTests
         "click UI/postRunHighlight(Clone)/button\nwait 3\nclick UI/postRunYield(Clone)/okButton\nwait 3\n" +
         "click UI/postRunReplayUI(Clone)/skipButton\nwait 3\nclick UI/postRunShare(Clone)/closeButton\nwait 5\n";
 
+    // In the open sign-up popup: name and email, next, the password twice, sign up.
+    internal static string SignUp(string username, string email, string password)
+    {
+        var popup = "UI/PopupContainer/signupLogin(Clone)/";
+        return "type " + popup + "usernameField " + username + "\ntype " + popup + "emailField " + email + "\n" +
+            "click " + popup + "nextButton\nwait 1\n" +
+            "type " + popup + "passwordField " + password + "\ntype " + popup + "confirmPasswordField " + password + "\n" +
+            "click " + popup + "signupButton\n";
+    }
+
     // From the settings page: log out, go through the first launch again, then log in from the login popup.
     internal static string LogOutAndLogInAgain(string email, string password)
     {
@@ -96,15 +106,11 @@ public class ShellTests
     [Fact]
     public void SettingsSwitchUnitsRenameTheSignedUpPlayerLogOutAndLogInAgain()
     {
-        var popup = "UI/PopupContainer/signupLogin(Clone)/";
         var output = Play.Run(Play.ToMainScreen +
             "click UI/header(Clone)/settingsButton\nwait 1\n" +
             "click UI/footer(Clone)/unitsButton\nwait 1\nclick UI/footer(Clone)/imperialToggle\nwait 1\nscreen\n" +
             "click UI/footer(Clone)/backButton\nwait 1\nclick UI/footer(Clone)/signupButton\nwait 1\n" +
-            "type " + popup + "usernameField runner_one\ntype " + popup + "emailField runner@example.org\n" +
-            "click " + popup + "nextButton\nwait 1\n" +
-            "type " + popup + "passwordField secret123\ntype " + popup + "confirmPasswordField secret123\n" +
-            "click " + popup + "signupButton\nwait 3\n" +
+            SignUp("runner_one", "runner@example.org", "secret123") + "wait 3\n" +
             "click UI/footer(Clone)/usernameButton\nwait 1\ntype UI/footer(Clone)/usernameField speedy\n" +
             "click UI/footer(Clone)/backButton\nwait 2\nscreen\n" +
             LogOutAndLogInAgain("runner@example.org", "secret123") + "screen\nquit\n");
