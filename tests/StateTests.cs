@@ -135,6 +135,28 @@ public class StateTests
     }
 
     [Fact]
+    public void PrestigeAndResetShowTheFirstUnlockLevelAgain()
+    {
+        int first = Design().economy.unlockThresholds[0];
+        foreach (bool prestige in new[] { true, false })
+        {
+            var economy = NewEconomy();
+            var hunters = economy.GetStructure(0);
+            economy.AddCoins(1000000000000000L);
+            for (int i = 0; i < first + 2; i++) Assert.True(economy.BuyStructure(0));
+            Assert.Equal(1, hunters.reactUnlockLevel.Value);
+
+            if (prestige) economy.Force_Prestige(); else economy.Reset(0);
+            Assert.Equal(0, hunters.reactUnlockLevel.Value); // the building cards show the first level again
+            Assert.Equal(0f, hunters.upgradeProgress.Value);
+            economy.AddCoins(1000000L);
+            Assert.True(economy.BuyStructure(0));
+            Assert.Equal(0, hunters.reactUnlockLevel.Value);
+            Assert.Equal(1f / first, hunters.upgradeProgress.Value);
+        }
+    }
+
+    [Fact]
     public void CastlesAndScienceMultiplyProfit()
     {
         var economy = NewEconomy();

@@ -136,6 +136,8 @@ public class Structure
         reactLastLoopDate.Value = -1;
 
         unlockLevel = 0;
+        reactUnlockLevel.Value = unlockLevel;
+        upgradeProgress.Value = GetUpgradeProgress();
         castleMultiplier = 10;
         angelProfitMultiplier = 100;
         profitMultiplier = 1;
@@ -304,6 +306,8 @@ public class Structure
         reactStructureCount.Value = structureCount;
         reactLastLoopDate.Value = -1;
         reactHasManager.Value = false;
+        reactUnlockLevel.Value = unlockLevel;
+        upgradeProgress.Value = GetUpgradeProgress();
         profitMultiplier = 1;
         reactDurationMultiplier.Value = 1f;
         RecalculateProfitPerLoop();
