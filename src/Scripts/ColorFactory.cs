@@ -79,7 +79,7 @@ public static class ColorFactory
             int last = thresholds[thresholds.Length - 1], first = thresholds[0];
             if (cp >= last) { return colors[1]; }
             if (cp < first) { return colors[0]; }
-            return InterpolateRGBA(colors[1], colors[0], (float)cp / (float)last);
+            return InterpolateRGBA(colors[1], colors[0], (float)(cp - first) / (float)(last - first));
         }
 
         int i = 0;

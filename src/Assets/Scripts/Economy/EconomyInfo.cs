@@ -99,7 +99,7 @@ public class EconomyInfo : ScriptableObject
             if (unlockThresholds[unlockThresholdIndex] >= unlockThresholds[unlockThresholdIndex + 1])
             {
                 Debug.LogError("[EconomyInfo] Unlock threshold needs to be strictly increasing");
-                unlockThresholds[unlockThresholdIndex + 1] = 2 * unlockThresholds[unlockThresholdIndex];
+                unlockThresholds[unlockThresholdIndex + 1] = Mathf.Max(2 * unlockThresholds[unlockThresholdIndex], unlockThresholds[unlockThresholdIndex] + 1);
             }
         }
 
@@ -117,7 +117,7 @@ public class EconomyInfo : ScriptableObject
     {
         int currentEraIndex = eras.ToList().FindIndex(era => era.id == id);
 
-        if (currentEraIndex < (eras.Length - 1)) return eras[currentEraIndex + 1];
+        if (currentEraIndex >= 0 && currentEraIndex < (eras.Length - 1)) return eras[currentEraIndex + 1];
 
         return null;
     }

@@ -45,7 +45,7 @@ public class GameDesign : ScriptableObject
             if (customDict.ContainsKey(key))
             {
                 Debug.LogError("Redundant custom asset for type=" + key);
-                return;
+                continue;
             }
 
             customDict[key] = item;

@@ -49,22 +49,22 @@ public class GraphicsDesign : ScriptableObject
     {
         int colorCount = thresholds.Length;
 
-        if (ownedColors.Length != colorCount && ownedColors.Length > 2)
+        if (ownedColors.Length != colorCount && ownedColors.Length != 2)
         {
             Debug.LogError("[HexDesign] Owned Colors must have 2 or " + colorCount + " colors");
         }
 
-        if (ownedCoastColors.Length != colorCount && ownedCoastColors.Length > 2)
+        if (ownedCoastColors.Length != colorCount && ownedCoastColors.Length != 2)
         {
             Debug.LogError("[HexDesign] Owned Coast Colors must have 2 or " + colorCount + " colors");
         }
 
-        if (enemyOwnedColors.Length != colorCount && enemyOwnedColors.Length > 2)
+        if (enemyOwnedColors.Length != colorCount && enemyOwnedColors.Length != 2)
         {
             Debug.LogError("[HexDesign] Enemy Owned Colors must have 2 or " + colorCount + " colors");
         }
 
-        if (enemyOwnedCoastColors.Length != colorCount && enemyOwnedCoastColors.Length > 2)
+        if (enemyOwnedCoastColors.Length != colorCount && enemyOwnedCoastColors.Length != 2)
         {
             Debug.LogError("[HexDesign] Enemy Owned Coast Colors must have 2 or " + colorCount + " colors");
         }

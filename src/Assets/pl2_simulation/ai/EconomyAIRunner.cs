@@ -58,7 +58,7 @@ public class EconomyAIRunner : IEconomyAIRunner
 				Debug.LogError("Can't wait for a negative or null period of time");
 			}
 
-			this.waitTime = this.simulation.SimulateUpTo(hours * 3600 * 1000, end);
+			this.waitTime = this.simulation.SimulateUpTo(hours * 3600L * 1000L, end);
 		}
 	}
 }

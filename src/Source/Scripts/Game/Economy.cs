@@ -130,7 +130,7 @@ public class Economy
 
         for (int i = 0; i < _structures.Length; i++)
         {
-            StructureInfo structureInfo = economyInfo.structures.First(s => s.rank == _structures[i].rank);
+            StructureInfo structureInfo = economyInfo.structures.FirstOrDefault(s => s.rank == _structures[i].rank);
 
             if (structureInfo != null)
             {
@@ -203,11 +203,13 @@ public class Economy
 
         internalDate.Value = _internalDate;
         reactCoin.Value = _coin;
+        reactLifetimeCoin.Value = _lifetimeCoin;
         extraAngels.Value = new BigInteger(0);
         reactAngels.Value = new BigInteger(0);
         buyMultiplier.Value = 1;
         ResetAvailableUpgrades();
         castleCount = 0;
+        reactCastleCount.Value = castleCount;
     }
 
     public void Reset(Economy economy)
@@ -540,13 +542,13 @@ public class Economy
 
     public bool CanBuildRank0()
     {
-        return _coin > _structures[0].cost.Value;
+        return _coin >= _structures[0].cost.Value;
     }
 
     public bool CanBeImproved(int rank)
     {
         Structure structure = _structures[rank];
-        return structure.structureCount > 0 && _coin > structure.cost.Value;
+        return structure.structureCount > 0 && _coin >= structure.cost.Value;
     }
 
     public IObservable<bool> CanBeImprovedObservable(int rank)
@@ -936,6 +938,7 @@ public class Economy
         ResetAngelMultiplier();
 
         _lifetimeCoin = new BigInteger(0);
+        reactLifetimeCoin.Value = _lifetimeCoin;
         extraAngels.Value = new BigInteger(0);
         _coin = new BigInteger(economyInfo.startCoins);
         reactCoin.Value = _coin;
