@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -223,6 +224,29 @@ public class RunTests
         Assert.False(run.hasBackup);
         Assert.False(forgotForCheating);
         Assert.False(world.currentPlayer.UnderRunCooldown);
+    }
+
+    [Fact]
+    public void AnImportedRunIsProcessedUnderTheRunCooldownAndStopsTheLocationService()
+    {
+        var world = StateTests.World(out _);
+        var run = MainManager.instance._stateManager.runState;
+        world.currentPlayer.lastRunTime = MainManager.clockManager.seconds; // ran a moment ago
+        RunSummaryModel summary = null;
+        run.onRunEnd += s => summary = s;
+
+        // an imported 1 km due north at 4 m/s, a point every 100 m, an hour ago
+        long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600;
+        run.ProcessRun("strava-1", Enumerable.Range(0, 11).Select(i => new RunPointModel { lat = 48.8566 + i * 100 / 111320.0, lon = 2.3522, timestamp = start + i * 25 }).ToList());
+        Assert.Equal(RunModelState.RUN_END, run.state);
+        Assert.True(summary.runHexPath.Count >= 3, "hexes " + summary.runHexPath.Count);
+        Assert.Equal(250, summary.duration);
+
+        // the run is over: the background location service records no more fixes
+        var service = RAE.Location.LocationServiceFactory.GetService();
+        int fixes = Regex.Matches(service.getLocations(0), "latitude").Count;
+        UnityEngine.EngineLoop.SetLocation(48.87, 2.36, 5);
+        Assert.Equal(fixes, Regex.Matches(service.getLocations(0), "latitude").Count);
     }
 
     [Fact]

@@ -233,24 +233,25 @@ public class RunState : State
     /// </summary>
     /// <param name="target"></param>
     /// <param name="useBackup"></param>
-    public void StartRun(PlayerModel target, bool useBackup)
+    /// <param name="ignoreCooldown">true for a run processed afterwards (ProcessRun)</param>
+    public void StartRun(PlayerModel target, bool useBackup, bool ignoreCooldown = false)
     {
         //We only use the backup when requested, if not we nulify the backup
         if (!useBackup)
         {
             ClearRunBackup();
         }
-        StartRun(target, runBackup);
+        StartRun(target, runBackup, ignoreCooldown);
 
     }
 
-    private void StartRun(PlayerModel target, RunBackupModel backup)
+    private void StartRun(PlayerModel target, RunBackupModel backup, bool ignoreCooldown)
     {
         if (_state != RunModelState.OFF) {
             Debug.LogError("[RunState] Trying to start a new run but a run is already taking place");
             return;
         }
-        if (stateManager.worldState.currentPlayer.UnderRunCooldown && backup == null) {
+        if (stateManager.worldState.currentPlayer.UnderRunCooldown && backup == null && !ignoreCooldown) {
             Debug.LogError("[RunState] Can't run: current player is under run cooldown");
             return;
         }
@@ -407,17 +408,22 @@ public class RunState : State
     /// </summary>
     public void ProcessRun(string id, List<RunPointModel> points)
     {
-        StartRun(null, false);
+        if (_state != RunModelState.OFF) {
+            Debug.LogError("[RunState] Trying to process a run but a run is already taking place");
+            return;
+        }
+        StartRun(null, false, true);
         if (points.Count > 0) startGlobalSecond = (long)points.Min(p => p.timestamp); // the points are from the past
         foreach(RunPointModel rp in points.OrderBy(p => p.timestamp) )
         {
             UpdatePosition(false, (float)rp.lat, (float)rp.lon, (float)rp.horizontalAccuracy, rp.timestamp, rp.velocity);
         }
+        bgLocationService.stop();
         _state = RunModelState.RUN_END;
         int durationRunning = 0;
         if (points.Count >= 2)
         {
-            durationRunning = (int)(points[points.Count - 1].timestamp - points[0].timestamp);
+            durationRunning = (int)(points.Max(p => p.timestamp) - points.Min(p => p.timestamp));
         }
         runSummary = stateManager.worldState.ProcessHexRun(
             runSeed, 
