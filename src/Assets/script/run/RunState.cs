@@ -555,13 +555,13 @@ public class RunState : State
     private System.Collections.IEnumerator SubmitRunAnimation()
     {
         ClearRunBackup();
-        targetPlayer = null;
 
         //Reset state
         _state = RunModelState.OFF;
 
         currentPlayer.lastRunTime = seconds;
         stateManager.worldState.ApplyRunEffects(currentPlayer, targetPlayer, runSummary, true, stateManager.worldState.economy.CanCaptureCastle() && !runSummary.isCheating);
+        targetPlayer = null;
         stateManager.worldState.RemoveCrates();
         runSummary.requireSend = true;
         stateManager.worldState.sendToServerASAP = true;
