@@ -249,6 +249,31 @@ public class RunTests
         Assert.Equal(fixes, Regex.Matches(service.getLocations(0), "latitude").Count);
     }
 
+    // A post-run view as its prefab has it (blank UI parts), on a world with a new player and a UI of the phone's height.
+    static T PostRunView<T>(out WorldState world) where T : UnityEngine.Component
+    {
+        world = StateTests.World(out _);
+        var ui = MainManager.instance._uiManager = new UIManager();
+        var uiGO = new UnityEngine.GameObject("UI", typeof(UnityEngine.RectTransform));
+        uiGO.GetComponent<UnityEngine.RectTransform>().sizeDelta = new UnityEngine.Vector2(1080, 1920);
+        typeof(UIManager).GetField("uiGOTransform", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ui, uiGO.GetComponent<UnityEngine.RectTransform>());
+        var view = new UnityEngine.GameObject(typeof(T).Name, typeof(UnityEngine.RectTransform)).AddComponent<T>();
+        typeof(Scene).GetMethod("Blank", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { view, 0 });
+        return view;
+    }
+
+    [Fact]
+    public void TappingTheRunStatsButtonTwiceWhileTheySlideOutStartsOneReplay()
+    {
+        var view = PostRunView<PRISAREN.Views.PostRun.PostRunRunStatsView>(out _);
+        int replays = 0;
+        view.Setup(() => { view.Destroy(true); replays++; }, new RunSummaryModel()); // as PostRunController goes on to the replay
+        view.button.onClick.Invoke();
+        UnityEngine.EngineLoop.Frame(0.05f);
+        view.button.onClick.Invoke();
+        Assert.Equal(1, replays);
+    }
+
     [Fact]
     public void SplitsAreTheSecondsOfEachFullKilometreOrMile()
     {

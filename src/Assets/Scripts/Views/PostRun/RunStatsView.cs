@@ -46,6 +46,7 @@ namespace PRISAREN.Views.PostRun {
 			metricLabel.text = currentPlayer.useImperial ? "MI" : "KM";
 
 			button.onClick.AddListener(delegate () {
+				if (dead) return;
 				onDone.Invoke();
 			});
 
