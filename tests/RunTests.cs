@@ -275,6 +275,23 @@ public class RunTests
     }
 
     [Fact]
+    public void TheEmpireStatsCountTheRunsHexesClaimedAndReinforced()
+    {
+        var view = PostRunView<PRISAREN.Views.PostRun.PostRunEmpireStatsView>(out var world);
+        HexGridMath.LatLonToXY(48.8566f, 2.3522f, out int x, out int y);
+        world.PlaceSettlementForCurrent(x, y, true); // the player's own hex
+        view.Setup(() => { }, new RunSummaryModel
+        {
+            runHexPath = new List<RunHexModel> { new RunHexModel(x, y, 0, 3), new RunHexModel(x + 1, y, 25, 3), new RunHexModel(x + 2, y, 50, 3) },
+            hexSurrounded = new List<Point> { new Point(x + 1, y + 1) },
+        });
+        for (int i = 0; i < 30; i++) UnityEngine.EngineLoop.Frame(0.05f);
+        Assert.Equal("3", view.hexesClaimedText.text);
+        Assert.Equal("1", view.hexesReinforcedText.text);
+        Assert.Equal("4", view.hexesAffectedText.text);
+    }
+
+    [Fact]
     public void SplitsAreTheSecondsOfEachFullKilometreOrMile()
     {
         // 2.5 km due north at 4 m/s, a point every 100 m

@@ -1,3 +1,4 @@
+using System.Linq;
 using static Easing;
 using RAE.Models;
 using TMPro;
@@ -27,6 +28,10 @@ namespace PRISAREN.Views.PostRun {
    stat3Animator = ValueAnimator.Create(gameObject, 0);
    positionAnimator = ValueAnimator.Create(gameObject, 0);
 
+   // claimed: the run's hexes that were not the player's yet; reinforced: those that were
+   int hexesClaimed = run.runHexPath.Select(h => h.point).Concat(run.hexSurrounded).Count(p => stateManager.worldState.GetHex(p.x, p.y)?.playerHex?.ownerId != currentPlayer.userId);
+   stat1Animator.QueueAnimation(hexesClaimed, 1, 0, Exponential.InOut);
+   stat2Animator.QueueAnimation(run.hexesAffectedCount - hexesClaimed, 1, 0, Exponential.InOut);
    stat3Animator.QueueAnimation(run.hexesAffectedCount, 1, 0, Exponential.InOut);
    hexAffectedTemplate.SetActive(false);
    resourceSectionGO.SetActive(false);
