@@ -59,6 +59,12 @@ public class RunMapController : HexMapController
                 ShowBattleResult(hexView, stateManager.worldState.economy.profitPerHex.Value);
                 missingBattles.RemoveAt(0);
             }
+            else
+            {
+                //Not loaded yet: let the next missing battle go first
+                missingBattles.RemoveAt(0);
+                missingBattles.Add(key);
+            }
         }
     }
 
@@ -71,6 +77,7 @@ public class RunMapController : HexMapController
             if (hexView != null && battles.ContainsKey(hexModel.key))
             {
                 ShowBattleResult(hexView, stateManager.worldState.economy.profitPerHex.Value);
+                missingBattles.Remove(hexModel.key);
             }
         }
 
@@ -345,7 +352,7 @@ public class RunMapController : HexMapController
             if (!battles.ContainsKey(HexModel.Key(point)))
             {
                 var runHexModel = run.GetSurroundedRunHexModel(point.x, point.y);
-                SimulateBattle(stateManager.runState.runSeed, null, point.x, point.y, runHexModel.speed, coinPerHex);
+                SimulateBattle(run.runSeed, null, point.x, point.y, runHexModel.speed, coinPerHex);
                 if (!cancelled)
                 {
                     yield return new WaitForSeconds(0.05f);
