@@ -35,6 +35,8 @@ namespace PRISAREN.Views.PostRun {
 
 		private bool bigFooter;
 
+		private Texture2D runTexture;
+
 		public void Setup(RunSummaryModel run) {
 			this.shareButton.onClick.AddListener(Share);
 			this.shareButton2.onClick.AddListener(Share);
@@ -65,6 +67,7 @@ namespace PRISAREN.Views.PostRun {
 			if(this.shareRoutine != null)
 				StopCoroutine(shareRoutine); 
 			uiManager.foregroundPopup.HidePopup(spinnerId);
+			GameObject.Destroy(runTexture);
 			GameObject.Destroy(this.gameObject);
 		}
 
@@ -98,11 +101,14 @@ namespace PRISAREN.Views.PostRun {
 					CalculateScreenshotBound(originalTexture.width, originalTexture.height, UnityEngine.Screen.height, bigFooter ? 250 : 85, 95, out squareX, out squareY, out squareSize);
 
 					Color[] pixels = originalTexture.GetPixels(squareX, squareY, squareSize, squareSize);
+					GameObject.Destroy(originalTexture);
 					Texture2D newTexture = new Texture2D (squareSize, squareSize);
 					newTexture.SetPixels (pixels);
 					newTexture.Apply ();
 					Sprite newSprite = Sprite.Create(newTexture, new Rect(0, 0, squareSize, squareSize), Vector2.zero);
 
+					GameObject.Destroy(runTexture);
+					runTexture = newTexture;
 					this.runImage.sprite = newSprite;
 					loading = false;
 
