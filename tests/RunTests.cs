@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -223,6 +224,71 @@ public class RunTests
         Assert.False(run.hasBackup);
         Assert.False(forgotForCheating);
         Assert.False(world.currentPlayer.UnderRunCooldown);
+    }
+
+    [Fact]
+    public void AnImportedRunIsProcessedUnderTheRunCooldownAndStopsTheLocationService()
+    {
+        var world = StateTests.World(out _);
+        var run = MainManager.instance._stateManager.runState;
+        world.currentPlayer.lastRunTime = MainManager.clockManager.seconds; // ran a moment ago
+        RunSummaryModel summary = null;
+        run.onRunEnd += s => summary = s;
+
+        // an imported 1 km due north at 4 m/s, a point every 100 m, an hour ago
+        long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600;
+        run.ProcessRun("strava-1", Enumerable.Range(0, 11).Select(i => new RunPointModel { lat = 48.8566 + i * 100 / 111320.0, lon = 2.3522, timestamp = start + i * 25 }).ToList());
+        Assert.Equal(RunModelState.RUN_END, run.state);
+        Assert.True(summary.runHexPath.Count >= 3, "hexes " + summary.runHexPath.Count);
+        Assert.Equal(250, summary.duration);
+
+        // the run is over: the background location service records no more fixes
+        var service = RAE.Location.LocationServiceFactory.GetService();
+        int fixes = Regex.Matches(service.getLocations(0), "latitude").Count;
+        UnityEngine.EngineLoop.SetLocation(48.87, 2.36, 5);
+        Assert.Equal(fixes, Regex.Matches(service.getLocations(0), "latitude").Count);
+    }
+
+    // A post-run view as its prefab has it (blank UI parts), on a world with a new player and a UI of the phone's height.
+    static T PostRunView<T>(out WorldState world) where T : UnityEngine.Component
+    {
+        world = StateTests.World(out _);
+        var ui = MainManager.instance._uiManager = new UIManager();
+        var uiGO = new UnityEngine.GameObject("UI", typeof(UnityEngine.RectTransform));
+        uiGO.GetComponent<UnityEngine.RectTransform>().sizeDelta = new UnityEngine.Vector2(1080, 1920);
+        typeof(UIManager).GetField("uiGOTransform", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ui, uiGO.GetComponent<UnityEngine.RectTransform>());
+        var view = new UnityEngine.GameObject(typeof(T).Name, typeof(UnityEngine.RectTransform)).AddComponent<T>();
+        typeof(Scene).GetMethod("Blank", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { view, 0 });
+        return view;
+    }
+
+    [Fact]
+    public void TappingTheRunStatsButtonTwiceWhileTheySlideOutStartsOneReplay()
+    {
+        var view = PostRunView<PRISAREN.Views.PostRun.PostRunRunStatsView>(out _);
+        int replays = 0;
+        view.Setup(() => { view.Destroy(true); replays++; }, new RunSummaryModel()); // as PostRunController goes on to the replay
+        view.button.onClick.Invoke();
+        UnityEngine.EngineLoop.Frame(0.05f);
+        view.button.onClick.Invoke();
+        Assert.Equal(1, replays);
+    }
+
+    [Fact]
+    public void TheEmpireStatsCountTheRunsHexesClaimedAndReinforced()
+    {
+        var view = PostRunView<PRISAREN.Views.PostRun.PostRunEmpireStatsView>(out var world);
+        HexGridMath.LatLonToXY(48.8566f, 2.3522f, out int x, out int y);
+        world.PlaceSettlementForCurrent(x, y, true); // the player's own hex
+        view.Setup(() => { }, new RunSummaryModel
+        {
+            runHexPath = new List<RunHexModel> { new RunHexModel(x, y, 0, 3), new RunHexModel(x + 1, y, 25, 3), new RunHexModel(x + 2, y, 50, 3) },
+            hexSurrounded = new List<Point> { new Point(x + 1, y + 1) },
+        });
+        for (int i = 0; i < 30; i++) UnityEngine.EngineLoop.Frame(0.05f);
+        Assert.Equal("3", view.hexesClaimedText.text);
+        Assert.Equal("1", view.hexesReinforcedText.text);
+        Assert.Equal("4", view.hexesAffectedText.text);
     }
 
     [Fact]
