@@ -175,6 +175,38 @@ public class ShopStoreTests
     }
 
     [Fact]
+    public void AClosedShopStopsFollowingTheCoinsAndScience()
+    {
+        var main = MainManager.instance;
+        main._iapManager = Store(out _);
+        var animator = UiTests.NewPopupAnimator();
+        main._uiManager.popup = new PopupContainer(animator.gameObject);
+        var assets = new GameObject("assets");
+        assets.SetActive(false);
+        var prefab = new GameObject("shopPopup", typeof(RectTransform));
+        prefab.transform.SetParent(assets.transform, false);
+        // its UI as the host fills a saved prefab's
+        typeof(Scene).GetMethod("Blank", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { prefab.AddComponent<PremiumShopPopupView>(), 0 });
+        PrefabStore.store.shopPopup = prefab;
+        var economy = main._stateManager.worldState.economy;
+
+        PremiumShopPopupController.ShowPremiumShop("test");
+        UiTests.Frames(20);
+        var view = (PremiumShopPopupView)animator.currentPopup;
+        economy.AddCoins(new BigInteger(1000));
+        Assert.Equal(economy.GetCoin().ToPrettyCoinString(), view.coinText.text);
+        string coins = view.coinText.text, science = view.scienceText.text;
+
+        view.closeButton.onClick.Invoke();
+        UiTests.Frames(20);
+        Assert.True(view == null, "the closed shop is destroyed");
+        economy.AddCoins(new BigInteger(5000));
+        economy.AddAngels(new BigInteger(7));
+        Assert.Equal(coins, view.coinText.text);
+        Assert.Equal(science, view.scienceText.text);
+    }
+
+    [Fact]
     public void ATimeWarpBoughtWithGemsPaysTheDaysOfEarningsItPromises()
     {
         var shop = Store(out var player);

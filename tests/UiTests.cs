@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The tutorial played through the host, then rules of the game's UI controllers: the popup queue and the tutorial's step order.
+// The tutorial played through the host, then rules of the game's UI controllers: the popup queue, the hold button and the tutorial's step order.
 [Collection("EngineLoop")]
 public class UiTests
 {
@@ -55,12 +55,12 @@ public class UiTests
         Assert.DoesNotContain("advisor(Clone)", last);
     }
 
-    static void Frames(int count)
+    internal static void Frames(int count)
     {
         for (int i = 0; i < count; i++) EngineLoop.Frame(0.05f);
     }
 
-    static PopupAnimator NewPopupAnimator()
+    internal static PopupAnimator NewPopupAnimator()
     {
         var go = new GameObject("popup-animator", typeof(RectTransform));
         var animator = go.AddComponent<PopupAnimator>();
@@ -127,6 +127,42 @@ public class UiTests
 
         Assert.False(animator.showingPopup);
         Assert.Null(animator.currentPopup);
+    }
+
+    [Fact]
+    public void AQueuedPopupHiddenByItsIdEndsWithoutTheViewAndResultOfThePopupBeforeIt()
+    {
+        BareMainManager.Use();
+        var container = new PopupContainer(NewPopupAnimator().gameObject);
+        var first = NewStaticPopup("first");
+        var ended = new List<(string, int)>();
+
+        container.ShowPopup(first.gameObject, (v, r) => ended.Add((v.name, r)), isPrefab: false);
+        Frames(20);
+        first.result = 3;
+        int queuedId = container.ShowPopup(NewStaticPopup("queued").gameObject, (v, r) => ended.Add((v == null ? null : v.name, r)), isPrefab: false);
+        container.HidePopup(queuedId);
+        Frames(20);
+
+        Assert.Equal(new[] { ("first", 3), ((string)null, 0) }, ended);
+        Assert.False(container.showingPopup);
+    }
+
+    [Fact]
+    public void AHoldButtonKeepsTheHoldDurationItsCallerSetUp()
+    {
+        var button = new GameObject("hold", typeof(RectTransform)).AddComponent<ClickAndHoldButton>();
+        button.Setup(3);
+        int held = 0;
+        button.onDurationClick = () => held++;
+        Frames(2);
+
+        button.OnPointerDown(null);
+        Frames(40); // 2 s
+        Assert.Equal(0, held);
+        Frames(30); // 3.5 s
+        Assert.Equal(1, held);
+        button.OnPointerUp(null);
     }
 
     [Fact]

@@ -89,13 +89,15 @@ public class PremiumShopPopupController : PopupController
         stateManager.worldState.economy.reactCoin.Subscribe(v =>
         {
             view.coinText.text = v.ToPrettyCoinString();
-        });
+        })
+            .AddTo(view.gameObject);
         
         
         stateManager.worldState.economy.reactAngels.Subscribe(v =>
         {
             view.scienceText.text = v.ToPrettyString();
-        });
+        })
+            .AddTo(view.gameObject);
 
         if (openToGemShop)
         {
