@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The UI shell as a player meets it (issue 7): GPS-off popup, header, footer START checks, build menu,
@@ -138,6 +141,35 @@ public class ShellTests
         Assert.Equal(coins - upgrade.cost, economy.GetCoin());
         Assert.Equal(perHex * new BigInteger(3), economy.profitPerHex.Value); // "Increase profits x3"
         Assert.DoesNotContain(upgrade, economy.upgradesAvailable);
+    }
+
+    [Fact]
+    public void TheDistrictCardShowsTheRisingCostOfEachStructureBoughtOnIt()
+    {
+        var world = StateTests.World(out _);
+        var economy = world.economy;
+        economy.BuyStructure(0); // the first one is placed on the map; those after it are bought on the card
+        economy.AddCoins(new BigInteger(100000));
+        var go = new GameObject("districtCard", typeof(RectTransform));
+        var card = go.AddComponent<DistrictCardView>();
+        card.rectTransform = (RectTransform)go.transform;
+        card.mainButton = go.AddComponent<Button>();
+        card.noBuildingBackground = new GameObject("noBuildingBackground");
+        card.nameText = go.AddComponent<TextMeshProUGUI>();
+        card.buildingImage = go.AddComponent<Image>();
+        card.buyImage = card.buildingImage;
+        card.buyButton = new GameObject("buyButton").AddComponent<Button>();
+        card.costText = new GameObject("costText").AddComponent<TextMeshProUGUI>();
+        card._Inject("0", 0);
+        string first = card.costText.text;
+
+        card.buyButton.onClick.Invoke();
+        card.buyButton.onClick.Invoke();
+
+        Assert.True(economy.GetStructure(0).structureCount == 3);
+        Assert.NotEqual(first, card.costText.text);
+        Assert.Equal(economy.GetStructure(0).cost.Value.ToPrettyCoinString(), card.costText.text);
+        card.Destroy();
     }
 
     [Fact]

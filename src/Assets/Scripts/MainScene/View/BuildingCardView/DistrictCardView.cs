@@ -45,7 +45,9 @@ public class DistrictCardView : BuildingCardView {
         }).AddTo(disposables);
 
         
-        costText.text = model.cost.Value.ToPrettyCoinString();
+        model.cost.Subscribe(delegate (BigInteger c) {
+            costText.text = c.ToPrettyCoinString();
+        }).AddTo(disposables);
         buyButton.onClick.AddListener(delegate () {
             stateManager.worldState.BuyStructure(rank, true, false);
         });
