@@ -47,7 +47,7 @@ public class ClickAndHoldButton : MonoBehaviour, IPointerDownHandler, IPointerUp
 
     private void Start()
     {
-        Setup(1);
+        if (expectedDuration == 0) Setup(1);
     }
 
     /// <summary>

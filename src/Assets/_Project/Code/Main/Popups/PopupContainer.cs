@@ -52,7 +52,7 @@ public class PopupContainer : RAEObject {
         }
         else if (animator.nextPopupId == id || animator.currentPopupId == id) {
             animator.HidePopup(id);
-            if (animator.currentPopup != null) {
+            if (animator.currentPopup != null && animator.currentPopupId == id) {
                 CallCallback(animator.currentPopup, animator.currentPopup.result);
             }
             else {
