@@ -61,7 +61,7 @@ public class RaidInspectionView : MonoBehaviour {
     }
 
     void SetRaider(String username, int level) {
-        headerText.text = "YOU WERE RAIDED BY " + username.ToUpper() + ", LEVEL " + level;
+        headerText.text = "YOU WERE RAIDED BY " + username?.ToUpper() + ", LEVEL " + level;
         raiderUsernameText.text = String.IsNullOrEmpty(username) ? username : username.ToUpper();
         raiderLevelText.text = "LEVEL " + level;
     }

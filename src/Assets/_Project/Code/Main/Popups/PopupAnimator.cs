@@ -68,6 +68,9 @@ public class PopupAnimator : MonoBehaviour {
                 background.raycastTarget = true;
                 return nextPopupId;
             case PopupContainerState.DISAPPEARING:
+                if (nextPopup != null && !_isPrefab) {
+                    Destroy(nextPopup);
+                }
                 _isPrefab = isPrefab;
                 nextPopup = popup;
                 nextPopupCallback = callback;

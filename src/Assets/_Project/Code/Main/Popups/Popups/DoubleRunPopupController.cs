@@ -43,7 +43,7 @@ public class DoubleRunPopupController : PopupController {
         }
         else if (GemRequiredToDouble()) { // if player not have enough money then ask user buy gem
             if (Consts.USE_IAP || Consts.DEBUG || Consts.INTERNAL) {
-				var gemsRequiredToAfford = GameDesign.design.premiumForDoubling;
+				var gemsRequiredToAfford = GameDesign.design.premiumForDoubling - currentPlayer.premium;
 				var subTitle = string.Format("You need {0} more gems to double your run", gemsRequiredToAfford);
 				SmallShopPopupController.ShowSmallShop(gemsRequiredToAfford, subTitle, "double-run-profit", true);
             }
