@@ -75,7 +75,7 @@ public class MainManager : MonoBehaviour {
   void Awake () {
     if (instance != null) {
       Debug.LogError("Trying to create a MainManager when their is already one");
-      Destroy(this);
+      Destroy(gameObject);
       return;
     }
     instance = this;

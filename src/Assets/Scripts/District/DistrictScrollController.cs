@@ -28,7 +28,7 @@ public class DistrictScrollController : RAEObject, DistrictScrollDelegate {
             structure.canBuy.Subscribe((bool canBuy) =>
             {
                 view.ShowCanBuy(s.rank, canBuy);
-            });
+            }).AddTo(view.gameObject);
 
             Observable.Interval(TimeSpan.FromSeconds(1)).Subscribe((_) =>
             {

@@ -14,6 +14,7 @@ public static class LoadImageUtility
         Texture2D texture = new Texture2D(2, 2);
         if (!texture.LoadImage(File.ReadAllBytes(path)))
         {
+            Object.Destroy(texture);
             return null;
         }
 

@@ -56,4 +56,10 @@ public class Particle : MonoBehaviour
             this.transform.localScale = new Vector3(this.scaleX * scale, this.scaleY * scale, 1);
         }
     }
+
+    void OnDestroy()
+    {
+        Destroy(GetComponent<MeshFilter>().mesh);
+        Destroy(GetComponent<MeshRenderer>().material);
+    }
 }

@@ -17,6 +17,12 @@ public class OnboardingMapController : HexMapController {
         stateManager.worldState.onFailedToPlaceStronghold += HandleFailedPlaceStronghold;
     }
 
+    public override void OnEnd() {
+        base.OnEnd();
+        stateManager.worldState.onPlaceStronghold -= HandlePlaceStronghold;
+        stateManager.worldState.onFailedToPlaceStronghold -= HandleFailedPlaceStronghold;
+    }
+
     public override void HandleHexTap(HexModel hexModel, HexView view) {
         stateManager.worldState.PlaceSettlementForCurrent(hexModel.x, hexModel.y, initialPlacing);
     }

@@ -82,12 +82,12 @@ public class AdvisorController : RAEObject {
     }
 
     public void NudgeDown() {
-        nudgeAmount = -20;
+        nudgeAmount = -35;
         rect.anchoredPosition = new Vector2(rect.anchoredPosition.x, (isHeaderVisible ? -60 : -10) - 35);
     }
 
     public void DoubleNudgeDown() {
-        nudgeAmount = -70;
+        nudgeAmount = -80;
         rect.anchoredPosition = new Vector2(rect.anchoredPosition.x, (isHeaderVisible ? -60 : -10) - 80);
     }
 
@@ -126,6 +126,7 @@ public class AdvisorController : RAEObject {
 
     public void Destroy() {
         GameObject.Destroy(view.gameObject);
+        GameObject.Destroy(tapListener.gameObject);
     }
 
     public int ShowWithText(bool singleUse, string text, string buttonText, Action okCallback = null) {
