@@ -391,7 +391,7 @@ public class UIManager : BaseManager
 
     public void OnceCameraShake()
     {
-        CameraShaker.Instance.ShakeOnce(CAMERA_SHAKE_MAGNITUDE, CAMERA_SHAKE_ROUGHNESS, CAMERA_SHAKE_MAGNITUDE, CAMERA_SHAKE_MAGNITUDE);
+        CameraShaker.Instance.ShakeOnce(CAMERA_SHAKE_MAGNITUDE, CAMERA_SHAKE_ROUGHNESS, CAMERA_SHAKE_FADE_IN, CAMERA_SHAKE_FADE_OUT);
     }
 
     #region Pre Game Screen

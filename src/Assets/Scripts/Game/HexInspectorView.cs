@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,6 +48,7 @@ public class HexInspectorView : PRISARENMonoBehaviour
 	private CardHandler cards;
 
 	private ValueAnimator positionAnimator;
+	private Dictionary<Button, HexInspectorArrowType> arrowTypes = new Dictionary<Button, HexInspectorArrowType>();
 
 	public event Action onClickLeftArrow;
 	public event Action onClickRightArrow;
@@ -216,10 +218,13 @@ public class HexInspectorView : PRISARENMonoBehaviour
 
 	private void SetArrowType (Button button, Image notificationImage, Image image, HexInspectorArrowType type)
 	{
+		arrowTypes[button] = type;
 		switch (type) {
 		case HexInspectorArrowType.HIDDEN:
 			DoAfterDelay (0.1f, () => {
-				button.gameObject.SetActive(false); 
+				if (arrowTypes[button] == HexInspectorArrowType.HIDDEN) {
+					button.gameObject.SetActive(false); 
+				}
 			});
 			break;
 		case HexInspectorArrowType.DISABLED:

@@ -60,6 +60,7 @@ public class CoinImage : Image
         {
             allImages = new List<CoinImage>();
             currentCoin = PrefabStore.store.coinIcon;
+            currentLargeCoin = GameDesign.design.artDesign.largeCoins[0];
         }
     }
 

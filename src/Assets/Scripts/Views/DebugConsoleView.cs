@@ -22,6 +22,8 @@ public class DebugConsoleView : PRISARENMonoBehaviour {
     private static float currentY = 10f;
     private float targetLat = 0f;
     private float targetLon = 0f;
+    private string targetLatText = "0";
+    private string targetLonText = "0";
 
     private long totalTimeSimulated = 0;
 
@@ -248,8 +250,10 @@ public class DebugConsoleView : PRISARENMonoBehaviour {
         }
 
         Label ("Lat lon");
-        float.TryParse(TextField ("target lat", targetLat.ToString()), out targetLat);
-        float.TryParse(TextField ("target lon", targetLon.ToString()), out targetLon);
+        targetLatText = TextField ("target lat", targetLatText);
+        targetLonText = TextField ("target lon", targetLonText);
+        float.TryParse(targetLatText, out targetLat);
+        float.TryParse(targetLonText, out targetLon);
         if (Button ("Go to lat=" + targetLat + " lon=" + targetLon)) {
             uiManager.CenterOnLatLon(targetLat, targetLon, true);
         }

@@ -557,7 +557,7 @@ public class FooterView : PRISARENMonoBehaviour
             backArrowImage.enabled = true;
             backCrossImage.enabled = false;
             settingsTitleText.text = "UNITS OF MEASUREMENT";
-            currentGO = usernameGO;
+            currentGO = unitsGO;
             settingXAnimator.ClearQueue();
             settingXAnimator.QueueAnimation(-rect.rect.width, 0.3f);
         }

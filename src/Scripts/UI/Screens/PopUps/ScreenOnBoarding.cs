@@ -141,6 +141,7 @@ public class OnBoardingView : RAEMonoBehaviour {
 	/// </summary>
 	public void HideIndication() {
 		indicationText.gameObject.SetActive(false);
+		lastIndicationTime = float.NegativeInfinity;
 	}
 
 	/// <summary>

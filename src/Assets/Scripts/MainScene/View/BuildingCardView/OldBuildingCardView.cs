@@ -67,7 +67,7 @@ public abstract class BuildingCardView : RAEMonoBehaviour, IPointerDownHandler, 
 
         // scale
         if (scaleAnimator != null && scaleAnimator.isAnimating) {
-            rectTransform.localScale = new Vector2(scaleAnimator.value, scaleAnimator.value);
+            rectTransform.localScale = new Vector3(scaleAnimator.value, scaleAnimator.value, BASE_SCALE);
         }
     }
 
