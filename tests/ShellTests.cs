@@ -145,9 +145,9 @@ public class ShellTests
     {
         HexGridMath.Initialize();
         Assert.Equal(0f, HexGridMath.LatForY(0));
-        float north = HexGridMath.LatForY(32000); // beyond 80°N, where the table stops
+        float north = HexGridMath.LatForY(70000); // beyond 89°N, where the table stops
         Assert.InRange(north, 80f, 90f);
         Assert.Equal(-HexGridMath.LatForY(100), HexGridMath.LatForY(-100)); // south mirrors north
-        Assert.True(HexGridMath.LatForY(-32000) < -80f);
+        Assert.True(HexGridMath.LatForY(-70000) < -80f);
     }
 }

@@ -31,7 +31,7 @@ public static class HexGridMath
         }
 
         List<float> preCalculations = new List<float>();
-        for (float lat = LAT_ORIGIN; lat < 80; lat += Mathf.Cos(Mathf.PI * lat / 180) * HEX_RADIUS * 1.5f)
+        for (float lat = LAT_ORIGIN; lat < 89; lat += Mathf.Cos(Mathf.PI * lat / 180) * HEX_RADIUS * 1.5f)
         {
             preCalculations.Add(lat);
         }
@@ -404,7 +404,7 @@ public static class HexGridMath
                 {
                     #region DiagonalMove
                     points.Add(new Point(x1 + (int)Mathf.Sign(dx) * x, currentY));
-                    points.Add(new Point(x1 + (int)Mathf.Sign(dx) * x, currentY + 1));
+                    points.Add(new Point(x1 + (int)Mathf.Sign(dx) * x, currentY + (int)Mathf.Sign(dy)));
                     offsetX--;
                     currentDotCount = 0;
                     currentY += (int)Mathf.Sign(dy);
@@ -430,7 +430,7 @@ public static class HexGridMath
                 {
                     #region DiagonalMove
                     points.Add(new Point(currentX, y1 + (int)Mathf.Sign(dy) * y));
-                    points.Add(new Point(currentX + 1, y1 + (int)Mathf.Sign(dy) * y));
+                    points.Add(new Point(currentX + (int)Mathf.Sign(dx), y1 + (int)Mathf.Sign(dy) * y));
                     offsetY--;
                     currentDotCount = 0;
                     currentX += (int)Mathf.Sign(dx);
