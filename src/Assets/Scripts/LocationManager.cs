@@ -84,7 +84,10 @@ public class LocationManager : BaseManager
 
 		if (heading != 0f || t - lastNonZeroHeadingDate < 5f)
 		{
-			lastNonZeroHeadingDate = t;
+			if (heading != 0f)
+			{
+				lastNonZeroHeadingDate = t;
+			}
 			lastHeading = heading + 45f;
 		}
 	}

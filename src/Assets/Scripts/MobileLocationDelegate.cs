@@ -136,7 +136,7 @@ public class MobileLocationDelegate : ILocationDelegate
 
 	public override void StartQuerying()
 	{
-		if (Input.location.status != LocationServiceStatus.Running && Input.location.status == LocationServiceStatus.Initializing)
+		if (Input.location.status != LocationServiceStatus.Running && Input.location.status != LocationServiceStatus.Initializing)
 		{
 			Input.location.Start();
 		}
