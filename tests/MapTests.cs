@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Reflection;
+using PRISAREN.API;
 using PRISAREN.OSMMesh;
 using TileServer;
 using UnityEngine;
@@ -19,6 +21,15 @@ public class MapTests
         double n = Math.Pow(2, z), r = lat * Math.PI / 180;
         y = (int)((1 - Math.Log(Math.Tan(r) + 1 / Math.Cos(r)) / Math.PI) / 2 * n);
         return (int)((lon + 180) / 360 * n);
+    }
+
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     static float Area(List<Vector3> verts, List<int> tris)
@@ -205,6 +216,112 @@ public class MapTests
                 HexGridMath.XYToLatLon(n.x, n.y, out cLat, out cLon);
                 Assert.True(own <= LatLonMath.LatLonDistance(cLat, cLon, lat, lon) + 0.01f, "point " + i + " is nearer to hex " + n.x + "," + n.y);
             }
+        }
+    }
+
+    [Fact]
+    public void LinesBetweenCellsStayBetweenTheirEndsInEveryDirection()
+    {
+        foreach (var (dx, dy) in new[] { (4, 2), (4, -2), (-4, 2), (-4, -2), (2, 4), (2, -4), (-2, 4), (-2, -4) })
+        {
+            Assert.All(HexGridMath.GridInterpolation(0, 0, dx, dy), p =>
+            {
+                Assert.InRange(p.x, Math.Min(0, dx), Math.Max(0, dx));
+                Assert.InRange(p.y, Math.Min(0, dy), Math.Max(0, dy));
+            });
+        }
+    }
+
+    [Fact]
+    public void LatitudesUpToTheLimitFindTheirOwnRow()
+    {
+        HexGridMath.Initialize();
+        foreach (float lat in new[] { 47.266f, 82f, 84.9f, -83f })
+        {
+            float rowHeight = Mathf.Cos(lat * Mathf.Deg2Rad) * HexGridMath.HEX_RADIUS * 1.5f;
+            Assert.InRange(HexGridMath.LatForY(HexGridMath.yForLat(lat)) - lat, -rowHeight / 2, rowHeight / 2);
+        }
+    }
+
+    // the phone's compass, as the game reads it (the stand-in's points north)
+    class Compass : MobileLocationDelegate
+    {
+        public float reading;
+        public override float heading { get { return reading; } }
+    }
+
+    [Fact]
+    public void QueryingStartsAgainAndAQuietCompassGivesWayToTheRunDirection()
+    {
+        var phone = new Compass();
+        EngineLoop.SetLocationEnabled(true);
+        EngineLoop.SetLocation(LAT, LON, 5);
+        Input.location.Start();
+        phone.StopQuerying();
+        Assert.False(phone.querying);
+        phone.StartQuerying();
+        Assert.True(phone.querying);
+
+        var manager = new LocationManager();
+        typeof(LocationManager).GetField("location", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, phone);
+        phone.reading = -30;
+        manager.Update();
+        Assert.Equal(15f, manager.heading);
+        phone.reading = 0;
+        for (int i = 0; i < 8; i++)
+        {
+            EngineLoop.Frame(1f);
+            manager.Update();
+        }
+        EngineLoop.SetLocation(LAT, LON + 0.001, 5); // a step east
+        manager.Update();
+        Assert.Equal(-90f, manager.heading, 2);
+    }
+
+    [Fact]
+    public void ALoadedTileHidesAndFreesItsMeshesWhenDropped()
+    {
+        var server = new StandInTileServer();
+        string url = "http://127.0.0.1:" + FreePort() + "/";
+        server.Start(url);
+        OSMServer.tileUrl = url + "data/v3/";
+        Resource.BASE_URL = "http://127.0.0.1:" + FreePort(); // no game server: the tile's meshes are made here
+        var main = BareMainManager.Use();
+        main._osmManager = new OSMManager();
+        main._osmManager.Init(() => { });
+        try
+        {
+            int y, x = Tile(12, LON, LAT, out y);
+            var tile = new GameObject("tile").AddComponent<OSMTileView>();
+            bool loaded = false;
+            tile.Initialize(new GameObject("osm").AddComponent<OSMMapView>(), 12, x, y, () => loaded = true, () => { });
+            for (int i = 0; i < 1000 && !loaded; i++)
+            {
+                EngineLoop.Frame(0.02f);
+                MainManager.osmManager.Update();
+                Thread.Sleep(2);
+            }
+            Assert.True(loaded);
+            tile.Hide();
+            Assert.False(tile.gameObject.activeSelf);
+
+            var meshes = tile.GetComponent<OSMMeshesView>();
+            Mesh roads = meshes.roadsMesh, water = meshes.waterMesh;
+            Assert.True(roads.triangles.Length > 0);
+            meshes.CleanUp();
+            EngineLoop.Frame(0.02f);
+            Assert.True(roads == null && water == null);
+
+            meshes.Initialize(new List<int> { 0, 1, 2 }, new List<Vector2> { Vector2.zero, Vector2.up, Vector2.right }, null, null, 0, 0, false);
+            roads = meshes.roadsMesh;
+            UnityEngine.Object.Destroy(tile.gameObject);
+            EngineLoop.Frame(0.02f);
+            EngineLoop.Frame(0.02f);
+            Assert.True(roads == null);
+        }
+        finally
+        {
+            server.Stop();
         }
     }
 }

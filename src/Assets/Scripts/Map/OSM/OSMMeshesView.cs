@@ -37,8 +37,18 @@ public class OSMMeshesView : MonoBehaviour {
       Destroy(waterGO);
       waterGO = null;
     }
+    if (roadsMesh != null) {
+      Destroy(roadsMesh);
+    }
+    if (waterMesh != null) {
+      Destroy(waterMesh);
+    }
     roadsMesh = null;
     waterMesh = null;
+  }
+
+  void OnDestroy() {
+    CleanUp();
   }
 
   private GameObject CreateMeshObject(string name, List<int> tris, List<Vector2> verts, float z, Material material, bool bakeCollider) {

@@ -124,9 +124,9 @@ public class OSMTileView : RAEMonoBehaviour {
     transform.localPosition = new Vector3(0, 0, 0);
     transform.localScale = new Vector3(1, 1, 0.1f);
 
-    Show();
-
     loaded = true;
+
+    Show();
   }
 
   void InitializeBG() {
@@ -167,6 +167,12 @@ public class OSMTileView : RAEMonoBehaviour {
 
     filter.mesh = bgMesh;
     bgMeshRenderer.sharedMaterial = ColorFactory.mapBackgroundMaterial;
+  }
+
+  void OnDestroy() {
+    if (bgMesh != null) {
+      Destroy(bgMesh);
+    }
   }
 
   public void Hide() {
