@@ -125,7 +125,7 @@ namespace UnityEngine.Networking
 namespace UnityEngine
 {
     // the old WWW class: a GET that a coroutine yields until done
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly UnityWebRequest m_Request;
 
@@ -138,6 +138,8 @@ namespace UnityEngine
         public bool isDone { get { return m_Request.isDone; } }
         public override bool keepWaiting { get { return !isDone; } }
         public byte[] bytes { get { return isDone ? (m_Request.downloadHandler.data ?? new byte[0]) : new byte[0]; } }
+        public string error { get { return isDone ? m_Request.error : null; } }
+        public void Dispose() { m_Request.Dispose(); }
         // as Unity's WWW: the status line under "STATUS" plus the response headers (names upper-cased)
         public Dictionary<string, string> responseHeaders
         {

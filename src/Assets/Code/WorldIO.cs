@@ -355,7 +355,8 @@ public class WorldIO : RAEObject {
                                 },
                                 () => {
                                     // failed to fetch, force failure as there's no fallback
-                                    // effectivel disable all doneIncrement calls
+                                    // effectivel disable all doneIncrement calls, and report the failure once
+                                    if (doneCount < 0) return;
                                     doneCount -= 1000000;
                                     failure();
                                 }

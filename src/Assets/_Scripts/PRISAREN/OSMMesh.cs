@@ -387,9 +387,10 @@ namespace PRISAREN.OSMMesh
                                 }
 
                                 int rank = 6;
-                                if (properties.ContainsKey("rank") && (feature.GetValue("rank") is string))
+                                int parsedRank;
+                                if (properties.ContainsKey("rank") && int.TryParse(Convert.ToString(feature.GetValue("rank"), System.Globalization.CultureInfo.InvariantCulture), out parsedRank))
                                 {
-                                    int.TryParse((string)feature.GetValue("rank"), out rank);
+                                    rank = parsedRank;
                                 }
 
                                 // get the single point

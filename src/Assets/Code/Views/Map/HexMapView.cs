@@ -181,7 +181,7 @@ public class HexMapView : RAEMonoBehaviour {
             animationTime = -1;
             focus += (FocusScreen() - oldFocusScreen) / pixelsPerUnit;
         } else if (animationTime < 0) {
-            Vector2 shown = focus + (oldFocusScreen - FocusScreen()) / pixelsPerUnit;
+            Vector2 shown = focus + (FocusScreen() - oldFocusScreen) / pixelsPerUnit;
             Vector2 target = focus;
             focus = shown;
             MoveTo(target, zoom, true);

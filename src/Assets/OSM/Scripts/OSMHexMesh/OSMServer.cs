@@ -127,7 +127,7 @@ namespace PRISAREN.OSMMesh
             string urlString = tileUrl + zoom + "/" + x + "/" + y + ".pbf.pict?key=" + tileKey;
 
             // Make request
-            WWW www = new WWW(urlString);
+            using WWW www = new WWW(urlString);
 
             // Wait for it
             yield return www;
@@ -187,7 +187,7 @@ namespace PRISAREN.OSMMesh
             {
 
                 // Call failure method
-                failure(null);
+                failure(www.error);
 
                 // Remove from queue
                 instance.hexMeshesServerRequestQueue.Remove(request);
