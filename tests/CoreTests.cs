@@ -240,3 +240,65 @@ public class CoreUIStateTests
         Assert.Equal(new[] { "later" }, shown);
     }
 }
+
+// The world state loading a player and changing its empire (WorldState, WorldContainer, WorldModel).
+[Collection("EngineLoop")]
+public class CoreWorldTests
+{
+    static readonly MethodInfo loadPlayer = typeof(WorldState).GetMethod("_LoadPlayer", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    [Fact]
+    public void APlayerLoadedWithoutEconomyOrEmpireGetsAFreshEconomyAndAnEmptyEmpire()
+    {
+        StateTests.World(out _);
+        var main = MainManager.instance;
+        var state = main._stateManager.worldState = new WorldState();
+
+        loadPlayer.Invoke(state, new object[] { new AllPlayerModel { player = PlayerModel.CreateNewPlayer(main._clockManager.seconds, "lost-1") } });
+        Assert.NotNull(state.economy);
+        Assert.Empty(state.currentPlayer.empireHexes);
+
+        // loaded again after a reset: the state keeps its own economy
+        var economy = state.economy;
+        state.Reset();
+        loadPlayer.Invoke(state, new object[] { new AllPlayerModel { player = PlayerModel.CreateNewPlayer(main._clockManager.seconds, "lost-2") } });
+        Assert.Same(economy, state.economy);
+        Assert.Equal("lost-2", state.currentPlayer.userId);
+    }
+
+    [Fact]
+    public void LosingAllPointsOfAShownHexIsAnOwnershipChange()
+    {
+        var state = StateTests.World(out _);
+        var hex = state.GetAllHexes().First();
+        var ownershipChanges = new List<bool>();
+        state.onCPChange += (h, ownershipChange) => ownershipChanges.Add(ownershipChange);
+
+        state.AddCP(hex.x, hex.y, 2, state.currentPlayer.userId);
+        state.AddCP(hex.x, hex.y, -2, state.currentPlayer.userId);
+
+        Assert.Null(hex.playerHex);
+        Assert.Empty(state.currentPlayer.empireHexes);
+        Assert.Equal(new[] { true, true }, ownershipChanges); // taken, then lost
+    }
+
+    [Fact]
+    public void PrestigeTurnsBuildingsOutsideTheLoadedMapToRuinsToo()
+    {
+        var state = StateTests.World(out var container);
+        var shown = state.GetAllHexes().First();
+        var far = new PlayerHexModel { x = shown.x + 1000, y = shown.y, ownerId = state.currentPlayer.userId, district = 1, building = 1, CP = 1 };
+        shown.playerHex = new PlayerHexModel { x = shown.x, y = shown.y, ownerId = state.currentPlayer.userId, district = 2, building = 1, CP = 1 };
+        state.currentPlayer.empireHexes.Add(far);
+        state.currentPlayer.empireHexes.Add(shown.playerHex);
+
+        container.ClearChanges();
+        container.TurnNonMainDistrictBuildingToRuins(new BigInteger(101));
+
+        Assert.True(far.isRuin && shown.playerHex.isRuin);
+        Assert.Equal(new BigInteger(101), far.storedScience + shown.playerHex.storedScience);
+        var reset = Assert.Single(container.GetChanges().OfType<HexReset>());
+        Assert.Equal(new[] { shown }, reset.resetHexes);
+    }
+}
+

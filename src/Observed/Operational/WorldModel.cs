@@ -105,6 +105,7 @@ public class WorldModel
             {
                 player.empireHexes.Remove(hexModel.playerHex);
                 hexModel.playerHex = null;
+                return true;
             }
             return false;
         }

@@ -69,11 +69,15 @@ public class WorldState : State, PremiumOwner {
 			allPlayerModel.castles = new List<CastleModel> ();
 		}
 
-		allPlayerModel.economy.economyInfo = GameDesign.design.economy;
-		foreach(PlayerHexModel hex in allPlayerModel.empire) {
+		if (allPlayerModel.economy != null) {
+			allPlayerModel.economy.economyInfo = GameDesign.design.economy;
+		}
+		foreach(PlayerHexModel hex in allPlayerModel.empire ?? new List<PlayerHexModel>()) {
 			hex.ownerId = allPlayerModel.player.userId;
 		}
-		allPlayerModel.economy.Validate();
+		if (allPlayerModel.economy != null) {
+			allPlayerModel.economy.Validate();
+		}
 
 		if (allPlayerModel.empire != null && allPlayerModel.economy != null) {
 			RemoveExtraneousBuildings(allPlayerModel.empire, allPlayerModel.economy);
@@ -102,7 +106,7 @@ public class WorldState : State, PremiumOwner {
 				this.economy.Load(GameDesign.design.economy, this);
 			}
 		}
-		else {
+		else if (allPlayerModel.economy != null) {
 			economy.Reset(allPlayerModel.economy);
 		}
 		this.economy.ChangeCastleCount (System.Linq.Enumerable.Count (player.castles, c => c.ownerName == player.name));
@@ -496,7 +500,7 @@ public class WorldState : State, PremiumOwner {
 			economy.AddAngels(playerHex.storedScience);
 			playerHex.storedScience = null;
 			if(playerHex.HasBuilding() && playerHex.isRuin) {
-				world.RemoveBuilding(playerHex.district, playerHex.building);
+				Run(() => world.RemoveBuilding(playerHex.district, playerHex.building));
 			}
 
 			HexModel hex = GetHex(playerHex.x, playerHex.y);
@@ -552,7 +556,7 @@ public class WorldState : State, PremiumOwner {
 		PlayerHexModel playerHex = currentPlayer.empireHexes.Find(h => h.district == district && h.building == building);
 		if(playerHex != null) {
 			HexModel hex = GetHex(playerHex.x, playerHex.y);
-			if(hex.playerHex == playerHex) { // Check reference equality to make sure they point to the same hex
+			if(hex != null && hex.playerHex == playerHex) { // Check reference equality to make sure they point to the same hex
 				return hex;
 			}
 		}

@@ -938,7 +938,7 @@ public class WorldContainer : RAEObject
                 }
 
                 HexModel hexModel = this.GetHex(building.x, building.y);
-                if (hexModel.playerHex == building)
+                if (hexModel != null && hexModel.playerHex == building)
                 {
                     changedHexes.Add(hexModel);
                 }
