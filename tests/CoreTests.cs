@@ -302,3 +302,41 @@ public class CoreWorldTests
     }
 }
 
+// Manager start-up: the state manager's first sync with the server.
+[Collection("EngineLoop")]
+public class CoreStartTests
+{
+    [Fact]
+    public void FirstLaunchWhoseKeptAccountCannotBeFetchedStartsWithANewPlayer()
+    {
+        StateTests.Design();
+        HexGridMath.Initialize();
+        var main = BareMainManager.Use();
+        main._clockManager = new ClockManager();
+        var stateManager = main._stateManager = new StateManager();
+        // a session kept from an earlier launch, but no player saved beside it; the server can't be reached
+        LocalSave.save.ClearCache(true);
+        LocalSave.save.CacheSession(new PRISAREN.API.SessionResource { accessToken = "kept-access", refreshToken = "kept-refresh" });
+        var serverUrl = PRISAREN.API.Resource.BASE_URL;
+        PRISAREN.API.Resource.BASE_URL = "http://127.0.0.1:1";
+        try
+        {
+            var initialized = false;
+            stateManager.Init(() => initialized = true);
+            for (var i = 0; i < 500 && !initialized; i++)
+            {
+                EngineLoop.Frame(0.02f);
+                System.Threading.Thread.Sleep(2);
+            }
+
+            Assert.True(initialized);
+            Assert.NotNull(stateManager.currentPlayer);
+            Assert.NotNull(stateManager.worldState.economy);
+        }
+        finally
+        {
+            PRISAREN.API.Resource.BASE_URL = serverUrl;
+            PRISAREN.API.SessionResource.Logout();
+        }
+    }
+}

@@ -116,6 +116,7 @@ public class StateManager : BaseManager {
 
   public void SignUp(string email, string password, string username, System.Action<SignUpError> callback) {
     if (currentPlayer == null) {
+      callback(SignUpError.UNKNOWN_ERROR);
       return;
     }
     PlayerResource.Signup(email, username, password, mainManager, () => {
@@ -238,6 +239,8 @@ public class StateManager : BaseManager {
         onInit();
       }, () => {
         Debug.Log("[APIManager] Failed to create an account");
+        // the failed login dropped the session: start with a new player, as after a logout
+        this.CreatePlayer(onInit, onInit);
       });
     }
   }
