@@ -171,6 +171,23 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
+    public void SaveReportsAListTheServerRefused()
+    {
+        Signup("ann@example.com", "ann_runs", "longpassword");
+        Login("ann@example.com", "longpassword");
+        var player = new PlayerResource("ann@example.com", "ann_runs", 7);
+        player.districts.Add(new DistrictResource("0", 12, 100, true));
+        var results = new List<string>();
+
+        player.Save(host, () => results.Add("saved"), err => results.Add(err.type.ToString()));
+        SessionResource.Logout(); // the session ends while the player is on its way: its lists go without one
+        RunUntil(() => results.Count > 0);
+        for (var i = 0; i < 50; i++) { EngineLoop.Frame(0.02f); Thread.Sleep(2); }
+
+        Assert.Equal(new[] { APIError.Type.AuthenticationNotAuthorized.ToString() }, results);
+    }
+
+    [Fact]
     public void ExpiredAccessTokenIsRefreshedAndTheRequestRetried()
     {
         Signup("ann@example.com", "ann_runs", "longpassword");

@@ -158,8 +158,7 @@ namespace PRISAREN.API
             );
 
             HandleRequest(request, context, () => { 
-                SaveChildren(context);
-                if (success != null) success();
+                SaveChildren(context, success, failure);
             }, failure);
         }
 
@@ -167,7 +166,7 @@ namespace PRISAREN.API
         {
             var request = new CreateRequest(
                     () => {
-                        var request = GenerateGetRequest("/admin/player?email=" + email);
+                        var request = GenerateGetRequest("/admin/player?email=" + WWW.EscapeURL(email));
                         request.SetRequestHeader("Authorization", masterServerPassword);
 
                         return request;
@@ -192,28 +191,46 @@ namespace PRISAREN.API
             HandleRequest(request, context, success, failure);
         }
 
-        private void SaveChildren(MonoBehaviour context)
+        // success or the first failure once every list sent has been answered
+        private void SaveChildren(MonoBehaviour context, Action success, Action<APIError> failure)
         {
+            var pending = 1;
+            APIError error = null;
+            Action done = () => {
+                if (--pending > 0) return;
+                if (error == null) { if (success != null) success(); }
+                else if (failure != null) failure(error);
+            };
+            Action<APIError> failed = (err) => {
+                if (error == null) error = err;
+                done();
+            };
             if (districts != null)
             {
-                DistrictResource.SaveAll(districts, context);
+                pending++;
+                DistrictResource.SaveAll(districts, context, done, failed);
             }
             if (upgrades != null)
             {
-                UpgradeResource.SaveAll(upgrades, context);
+                pending++;
+                UpgradeResource.SaveAll(upgrades, context, done, failed);
             }
             if (playerHexes != null)
             {
-                PlayerHexResource.SaveAll(playerHexes, context);
+                pending++;
+                PlayerHexResource.SaveAll(playerHexes, context, done, failed);
             }
             if (tutorialFlags != null)
             {
-                TutorialFlagResource.SaveAll(tutorialFlags, context);
+                pending++;
+                TutorialFlagResource.SaveAll(tutorialFlags, context, done, failed);
             }
             if (premiums != null)
             {
-                PremiumResource.SaveAll(premiums, context);
+                pending++;
+                PremiumResource.SaveAll(premiums, context, done, failed);
             }
+            done();
         }
 
         private UnityWebRequest GenerateSaveRequest()
