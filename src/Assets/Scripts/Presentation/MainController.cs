@@ -80,6 +80,7 @@ public class MainController : RAEObject {
 
     if(player != null && player.empireHexes==null){
       UnityEngine.Debug.LogError("[MainController] Failed to switch to other empire: player needs to have empireHexes to be presented");
+      return;
     }
 
     if (player != null && player.userId != currentPlayer.userId) {

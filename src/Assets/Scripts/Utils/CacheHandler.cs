@@ -125,11 +125,10 @@ public class CacheHandler<X> where X : class
         try
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Create(path);
-
-            bf.Serialize(file, cache);
-
-            file.Close();
+            using (FileStream file = File.Create(path))
+            {
+                bf.Serialize(file, cache);
+            }
             File.WriteAllText(path + "_version", expectedVersion.ToString());
 
             // FALLBACK SAVE
@@ -171,11 +170,10 @@ public class CacheHandler<X> where X : class
         try
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Create(path);
-
-            bf.Serialize(file, cache);
-
-            file.Close();
+            using (FileStream file = File.Create(path))
+            {
+                bf.Serialize(file, cache);
+            }
             File.WriteAllText(path + "_version", expectedVersion.ToString());
 
             // FALLBACK CACHE
