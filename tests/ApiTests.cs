@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using GameServer;
 using PRISAREN.API;
@@ -19,10 +17,7 @@ public class ApiTests : IDisposable
 
     public ApiTests()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint) listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Play.FreePort();
 
         server.Start("http://127.0.0.1:" + port + "/");
         Resource.BASE_URL = "http://127.0.0.1:" + port;

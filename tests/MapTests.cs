@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Reflection;
 using PRISAREN.API;
@@ -23,15 +21,6 @@ public class MapTests
         return (int)((lon + 180) / 360 * n);
     }
 
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     static float Area(List<Vector3> verts, List<int> tris)
     {
         float area = 0;
@@ -46,10 +35,7 @@ public class MapTests
     [Fact]
     public void TileFromTheTileServerBecomesRoadWaterAndPlaceMeshes()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        int port = Play.FreePort();
         var server = new StandInTileServer();
         server.Start("http://127.0.0.1:" + port + "/");
         OSMServer.tileUrl = "http://127.0.0.1:" + port + "/data/v3/";
@@ -282,10 +268,10 @@ public class MapTests
     public void ALoadedTileHidesAndFreesItsMeshesWhenDropped()
     {
         var server = new StandInTileServer();
-        string url = "http://127.0.0.1:" + FreePort() + "/";
+        string url = "http://127.0.0.1:" + Play.FreePort() + "/";
         server.Start(url);
         OSMServer.tileUrl = url + "data/v3/";
-        Resource.BASE_URL = "http://127.0.0.1:" + FreePort(); // no game server: the tile's meshes are made here
+        Resource.BASE_URL = "http://127.0.0.1:" + Play.FreePort(); // no game server: the tile's meshes are made here
         var main = BareMainManager.Use();
         main._osmManager = new OSMManager();
         main._osmManager.Init(() => { });

@@ -39,7 +39,7 @@ static class Play
         return output.Result + error.Result;
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
