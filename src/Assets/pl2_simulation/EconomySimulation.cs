@@ -19,7 +19,7 @@ public class EconomySimulationSession
 		this.time = time;
 		this.day = time / (24 * 3600 * 1000);
 		this.hour = (time - this.day * 24 * 3600 * 1000) / (3600 * 1000);
-		this.buildingsBuilt = new int[13];
+		this.buildingsBuilt = new int[Economy.BUILDING_COUNT];
 	}
 
 	public IEnumerable<string> GetLogs()

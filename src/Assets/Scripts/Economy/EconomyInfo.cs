@@ -33,7 +33,7 @@ public class EconomyInfo : ScriptableObject
         for (int eraIndex = 0; eraIndex < eras.Length; ++eraIndex)
         {
             eras[eraIndex].rank = eraIndex;
-            eras[eraIndex].highestBuildingRank = Mathf.Clamp(eras[eraIndex].highestBuildingRank, 0, 12);
+            eras[eraIndex].highestBuildingRank = Mathf.Clamp(eras[eraIndex].highestBuildingRank, 0, Economy.BUILDING_MAX_RANK);
 
             if (eras[eraIndex].highestBuildingRank < previousHighestBuildingRank)
             {
@@ -47,9 +47,9 @@ public class EconomyInfo : ScriptableObject
             eras[eraIndex].CalculateCoinRequirement();
         }
 
-        if (structures.Length < 13)
+        if (structures.Length < Economy.BUILDING_COUNT)
         {
-            Debug.LogError("[EconomyInfo] There must be exactly " + 13 + " districts");
+            Debug.LogError("[EconomyInfo] There must be exactly " + Economy.BUILDING_COUNT + " districts");
         }
 
         for (int structureIndex = 0; structureIndex < structures.Length; ++structureIndex)

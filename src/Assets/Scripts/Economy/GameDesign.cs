@@ -28,7 +28,7 @@ public class GameDesign : ScriptableObject
     {
         design = this;
         graphicsDesign.Initialize();
-        artDesign.Initialize(13);
+        artDesign.Initialize(Economy.BUILDING_COUNT);
         economy.Initialize();
         InitGameDesignDict(terrains, out terrainInfos, defaultInfo => defaultInfo.type);
     }

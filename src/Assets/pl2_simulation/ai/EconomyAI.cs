@@ -18,7 +18,7 @@ public abstract class EconomyAI
 
 	protected void BuyAllManager(EconomySimulation simulation)
 	{
-		for (int rank = 12; rank >= 0; rank--)
+		for (int rank = Economy.BUILDING_MAX_RANK; rank >= 0; rank--)
 		{
 			simulation.BuyManager(rank);
 		}
@@ -29,7 +29,7 @@ public abstract class EconomyAI
 	{
 		Economy economy = simulation.economy;
 
-		for (int rank = 12; rank >= 0; rank--)
+		for (int rank = Economy.BUILDING_MAX_RANK; rank >= 0; rank--)
 		{
 			Structure structure = economy.GetStructure(rank);
 

@@ -56,13 +56,13 @@ public class GamerAI : EconomyAI
 
 			if (nextOpenAppDay < nextRunDay)
 			{
-				int hours = (nextOpenAppDay - day) * 24;
+				int hours = (nextOpenAppDay - day) * DAY;
 				yield return hours;
 
 				day = nextOpenAppDay;
 			} else
 			{
-				int hours = (nextRunDay - day) * 24;
+				int hours = (nextRunDay - day) * DAY;
 				yield return hours;
 
 				day = nextRunDay;

@@ -32,7 +32,7 @@ public class RegularRunnerAI : EconomyAI
 
 			this.BasicStrategy(simulation);
 
-			yield return runInterval * 24;
+			yield return runInterval * DAY;
 		}
 	}
 }

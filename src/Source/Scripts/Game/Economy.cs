@@ -1103,7 +1103,7 @@ public class Economy
 
         // lets A/B test the initial coins required to prestige
         if (currentEra == 0) {
-            threshold = threshold * ABTest.Fetch("first_era_coins_required").GetInt() / 100;
+            threshold = threshold * ABTest.Fetch(ABTest.FIRST_ERA_COINS_REQUIRED).GetInt() / 100;
         }
         return threshold;
     }
