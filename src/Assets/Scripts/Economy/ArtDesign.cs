@@ -43,14 +43,14 @@ public class ArtDesign : ScriptableObject
 
             for (int districtRank = 0; districtRank < era.producers.Length; ++districtRank)
             {
-                ProductionDistrictArt region0ProductionDistrict = era0.producers[districtRank];
-                ProductionDistrictArt region1ProductionDistrict = era.producers[districtRank];
+                ProductionDistrictArt era0Producer = era0.producers[districtRank];
+                ProductionDistrictArt eraProducer = era.producers[districtRank];
 
-                region1ProductionDistrict.automator = region0ProductionDistrict.automator;
-                region1ProductionDistrict.coinUpgrade = region0ProductionDistrict.coinUpgrade;
-                region1ProductionDistrict.gemUpgrade = region0ProductionDistrict.gemUpgrade;
-                region1ProductionDistrict.main = region0ProductionDistrict.main;
-                region1ProductionDistrict.scienceUpgrade = region0ProductionDistrict.scienceUpgrade;
+                eraProducer.automator = era0Producer.automator;
+                eraProducer.coinUpgrade = era0Producer.coinUpgrade;
+                eraProducer.gemUpgrade = era0Producer.gemUpgrade;
+                eraProducer.main = era0Producer.main;
+                eraProducer.scienceUpgrade = era0Producer.scienceUpgrade;
             }
         }
     }
