@@ -36,8 +36,7 @@ public class GameObjectPool<X> where X : MonoBehaviour
         }
 
         obj.SetActive(true);
-        X component = obj.GetComponent<X>();
-        return component;
+        return obj.GetComponent<X>();
     }
 
     public void Free(GameObject obj)

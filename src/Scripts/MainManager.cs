@@ -57,8 +57,7 @@ public class MainManager : MonoBehaviour {
     Consts.DEBUG = BuildType == BuildType.DEBUG;
     Consts.INTERNAL = BuildType == BuildType.INTERNAL;
     if (instance == null) instance = this;
-    LocalSave save = LocalSave.save;
-    save.ClearCache(true, false);
+    LocalSave.save.ClearCache(true, false);
     Debug.Log("[MainManager] Logged out");
   }
 
@@ -67,8 +66,7 @@ public class MainManager : MonoBehaviour {
     Consts.DEBUG = BuildType == BuildType.DEBUG;
     Consts.INTERNAL = BuildType == BuildType.INTERNAL;
     if (instance == null) instance = this;
-    LocalSave save = LocalSave.save;
-    save.ClearCache(true, true);
+    LocalSave.save.ClearCache(true, true);
     Debug.Log("[MainManager] Cache cleared");
   }
 
@@ -273,7 +271,7 @@ public class MainManager : MonoBehaviour {
   [Header("Game design")]
   public GameDesign gameDesign;
 
-  [Header("v2.15.1")]
+  [Header(Consts.versionString)]
   public BuildType BuildType;
   public bool UseIAP;
   public bool QuickMode;
