@@ -10,7 +10,7 @@ namespace RAE.WorldGeneration
 
         int tileSize;
 
-        public Generator4(int tileSize = 16)
+        public Generator4(int tileSize = Consts.Map.HEX_TILE_SIZE)
         {
             this.tileSize = tileSize;
         }

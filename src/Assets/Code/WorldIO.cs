@@ -51,7 +51,7 @@ public class WorldIO : RAEObject {
         this.world = world;
         loadingTiles = new HashSet<string>();
         loadingHexTiles = new HashSet<string>();
-        generator = new Generator4(16);
+        generator = new Generator4(Consts.Map.HEX_TILE_SIZE);
         syncer = new Syncer(stateManager);
     }
 
@@ -172,19 +172,19 @@ public class WorldIO : RAEObject {
         foreach (Point tile in tiles) {
             if (Time.time < ignoreHexMeshRequestUntil) {
                 SignalHexes(
-                    Mathf.Max(tile.x * 16, minx),
-                    Mathf.Min((tile.x + 1) * 16 - 1, maxx),
-                    Mathf.Max(tile.y * 16, miny),
-                    Mathf.Min((tile.y + 1) * 16 - 1, maxy),
+                    Mathf.Max(tile.x * Consts.Map.HEX_TILE_SIZE, minx),
+                    Mathf.Min((tile.x + 1) * Consts.Map.HEX_TILE_SIZE - 1, maxx),
+                    Mathf.Max(tile.y * Consts.Map.HEX_TILE_SIZE, miny),
+                    Mathf.Min((tile.y + 1) * Consts.Map.HEX_TILE_SIZE - 1, maxy),
                     false
                 );
             } else {
                 TryLoadTile(tile.x, tile.y, () => {
                     SignalHexes(
-                        Mathf.Max(tile.x * 16, minx),
-                        Mathf.Min((tile.x + 1) * 16 - 1, maxx),
-                        Mathf.Max(tile.y * 16, miny),
-                        Mathf.Min((tile.y + 1) * 16 - 1, maxy),
+                        Mathf.Max(tile.x * Consts.Map.HEX_TILE_SIZE, minx),
+                        Mathf.Min((tile.x + 1) * Consts.Map.HEX_TILE_SIZE - 1, maxx),
+                        Mathf.Max(tile.y * Consts.Map.HEX_TILE_SIZE, miny),
+                        Mathf.Min((tile.y + 1) * Consts.Map.HEX_TILE_SIZE - 1, maxy),
                         true
                     );
                 });
@@ -215,8 +215,8 @@ public class WorldIO : RAEObject {
 
                 // important to set the seed based on the tile so the same chunks are generated everytime
                 UnityEngine.Random.InitState(tileX ^ tileY);
-                generator.Generate(16, tileX, tileY, hexes);
-                world.SetWorldHexesInHexTile(16, tileX, tileY, hexes);
+                generator.Generate(Consts.Map.HEX_TILE_SIZE, tileX, tileY, hexes);
+                world.SetWorldHexesInHexTile(Consts.Map.HEX_TILE_SIZE, tileX, tileY, hexes);
 
                 LoadBackendHexTile(tileX, tileY, done);
             }, () => {
@@ -238,10 +238,10 @@ public class WorldIO : RAEObject {
             done();
         } else {
             loadingHexTiles.Add(key);
-            var minx = tileX * 16;
-            var maxx = (tileX + 1) * 16 - 1;
-            var miny = tileY * 16;
-            var maxy = (tileY + 1) * 16 - 1;
+            var minx = tileX * Consts.Map.HEX_TILE_SIZE;
+            var maxx = (tileX + 1) * Consts.Map.HEX_TILE_SIZE - 1;
+            var miny = tileY * Consts.Map.HEX_TILE_SIZE;
+            var maxy = (tileY + 1) * Consts.Map.HEX_TILE_SIZE - 1;
             ThingOnHexResource.FindAllWithinBounds(
                 minx, maxx, miny, maxy, MainManager.instance,
                 list => {
@@ -280,11 +280,11 @@ public class WorldIO : RAEObject {
     private void GetTileRealWorldInfo(int tileX, int tileY,
         Action<HexModel[,]> success, Action failure) {
 
-        HexModel[,] hexes = new HexModel[16, 16];
-        int maxy = (tileY + 1) * 16;
-        int miny = tileY * 16;
-        int minx = tileX * 16;
-        int maxx = (tileX + 1) * 16;
+        HexModel[,] hexes = new HexModel[Consts.Map.HEX_TILE_SIZE, Consts.Map.HEX_TILE_SIZE];
+        int maxy = (tileY + 1) * Consts.Map.HEX_TILE_SIZE;
+        int miny = tileY * Consts.Map.HEX_TILE_SIZE;
+        int minx = tileX * Consts.Map.HEX_TILE_SIZE;
+        int maxx = (tileX + 1) * Consts.Map.HEX_TILE_SIZE;
 
         GetOrCreateMeshesInArea(miny, maxy, minx, maxx, hexes, () => {
             success(hexes);
@@ -512,10 +512,10 @@ public class WorldIO : RAEObject {
     static List<Point> AreaToHexTile(int minx, int maxx, int miny, int maxy) {
         List<Point> list = new List<Point>();
         //INDEXES, NOT point indexes
-        minx = Mathf.FloorToInt(minx / 16f);
-        maxx = Mathf.FloorToInt(maxx / 16f);
-        miny = Mathf.FloorToInt(miny / 16f);
-        maxy = Mathf.FloorToInt(maxy / 16f);
+        minx = Mathf.FloorToInt(minx / (float)Consts.Map.HEX_TILE_SIZE);
+        maxx = Mathf.FloorToInt(maxx / (float)Consts.Map.HEX_TILE_SIZE);
+        miny = Mathf.FloorToInt(miny / (float)Consts.Map.HEX_TILE_SIZE);
+        maxy = Mathf.FloorToInt(maxy / (float)Consts.Map.HEX_TILE_SIZE);
         for (int x = minx; x <= maxx; x++) {
             for (int y = miny; y <= maxy; y++) {
                 list.Add(new Point(x, y));
