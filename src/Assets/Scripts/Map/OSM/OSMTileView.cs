@@ -88,7 +88,7 @@ public class OSMTileView : RAEMonoBehaviour {
     // get zoom level
     int currZoom = viewDelegate.GetZoomLevel();
 
-    if (currZoom == zoom || (currZoom > 11 && zoom == 11)) {
+    if (currZoom == zoom || (currZoom > OSMMapView.MAX_TILE_ZOOM && zoom == OSMMapView.MAX_TILE_ZOOM)) {
       tileOSMPlacesView.Show();
     } else {
       tileOSMPlacesView.Hide();
@@ -112,8 +112,8 @@ public class OSMTileView : RAEMonoBehaviour {
         roadVertices,
         waterTris,
         waterVertices,
-        -0.02f,
-        -0.01f,
+        Consts.Map.ROADS_Z,
+        Consts.Map.WATER_Z,
         true //should bake collider
       );
     }
@@ -138,7 +138,7 @@ public class OSMTileView : RAEMonoBehaviour {
     bg = new GameObject();
     bg.name = "bg";
     bg.transform.parent = this.transform;
-    bg.transform.localPosition = new Vector3((float)positionX, (float)positionY, 0);
+    bg.transform.localPosition = new Vector3(positionX, positionY, 0);
     bg.transform.localScale = new Vector3(1, 1, 1);
     
     MeshFilter filter = bg.AddComponent<MeshFilter>();
