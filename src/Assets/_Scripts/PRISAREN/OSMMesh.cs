@@ -400,9 +400,9 @@ namespace PRISAREN.OSMMesh
                                 for (int g = 0; g < feature.GeometryCommands.Count; g++)
                                 {
                                     uint geomCmd = feature.GeometryCommands[g];
-                                    uint geomCmdId = geomCmd >> 3;
+                                    uint geomCmdRepeat = geomCmd >> 3;
 
-                                    for (int c = 0; c < geomCmdId; c++)
+                                    for (int c = 0; c < geomCmdRepeat; c++)
                                     {
                                         g += 1;
                                         long x = (feature.GeometryCommands[g] >> 1) ^ (-(feature.GeometryCommands[g] & 1));

@@ -104,8 +104,8 @@ namespace PRISAREN.OSMMesh
                                     uint command = feature.GeometryCommands[i];
 
                                     // Command id and repeat
-                                    uint commandId = ((uint)command & 0x7);
-                                    uint commandRepeat = ((uint)command >> 3);
+                                    uint commandId = (command & 0x7);
+                                    uint commandRepeat = (command >> 3);
 
                                     // MoveTo command
                                     if (commandId == MOVE_TO_COMMAND)
