@@ -77,8 +77,7 @@ public class MobileLocationDelegate : ILocationDelegate
 	}
 	
 	BackgroundLatLon[] _GetBackgroundLatLon(long time) {
-		var b = locationManager.JSONToBackgroundLatLon(bgLocationService.getLocations(time));
-		return b;
+		return locationManager.JSONToBackgroundLatLon(bgLocationService.getLocations(time));
 	}
 	
 	public override BackgroundLatLon[] GetBackgroundLatLon(long since)
@@ -104,8 +103,7 @@ public class MobileLocationDelegate : ILocationDelegate
 
 	public override bool HasBackgroundLatLon()
 	{
-		bool hasBackgroundLatLon = backgroundLatLons != null;
-		return hasBackgroundLatLon;
+		return backgroundLatLons != null;
 	}
 	
 	
