@@ -98,8 +98,8 @@ public class HexInspectorController : RAEObject
         {
             castleInspectorView.inspectedHex = hex;
 
-            bool hasMultipleCastles = currentPlayer.castles == null ? false : currentPlayer.castles.Count > 0;
-            castleInspectorView.Show(true, hasMultipleCastles);
+            bool hasCastles = currentPlayer.castles == null ? false : currentPlayer.castles.Count > 0;
+            castleInspectorView.Show(true, hasCastles);
             DoAfterDelay(0.02f, () =>
             {
                 castleInspectorView.MoveToCard(hex.castle, true);

@@ -270,8 +270,8 @@ namespace PRISAREN.Tutorial {
 			this.rootUI.hexInspectorController.ClearArrowOnCard();
 			this.rootUI.hexInspectorController.AddArrowOnClose();
 
-			bool context = ABTest.Fetch("trap_mention").GetInt() == 0;
-			string text = context
+			bool skipTrapMention = ABTest.Fetch("trap_mention").GetInt() == 0;
+			string text = skipTrapMention
 				? "Very good! Let's return to the map..."
 				: "Very good! After your run you can unlock the Trap Makers and earn some bonus coins whilst you put your feet up!";
 

@@ -330,7 +330,7 @@ public class FooterView : PRISARENMonoBehaviour
         }
     }
 
-    public void SetProfitPerHex(BigInteger integer)
+    public void SetProfitPerHex(BigInteger profitPerHex)
     {
     }
 
