@@ -66,7 +66,7 @@ public class UpgradeBuildingCardView : BuildingCardView
                     return;
                 }
             }
-            if(upgrade.costType == CurrencyType.PREMIUM && upgrade.cost > (BigInteger)currentPlayer.premium)
+            if(upgrade.costType == CurrencyType.PREMIUM && upgrade.cost > currentPlayer.premium)
             {
                 string buildingName = Buildings.GetName(district, building);
                 SmallShopPopupController.ShowSmallShop(BigInteger.ToInt32(upgrade.cost), "You need " + upgrade.cost.ToPrettyString() + " more gems to buy \"" + buildingName + "\"", "insufficient-gems-to-buy-upgrade-building", false);

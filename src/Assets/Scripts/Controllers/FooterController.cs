@@ -92,8 +92,6 @@ public class FooterController : RAEObject, FooterViewDelegate
 
     public string GetMainButtonText()
     {
-        PlayerModel otherPlayer = stateManager.worldState.otherPlayer;
-
         if (showCooldown && currentPlayer != null)
         {
             return stateManager.worldState.GetRunCooldown().ToString();

@@ -232,7 +232,7 @@ namespace PRISAREN.Tutorial {
 			AdvisorToBack();
 			this.onUnlock = this.worldState.economy.GetStructure(0)
 				.reactStructureCount
-				.Where(c => c > (BigInteger)0)
+				.Where(c => c > 0)
 				.Subscribe(_ => OnUnlockFirstStructure());
 		}
 
