@@ -399,7 +399,7 @@ public class FooterController : RAEObject, FooterViewDelegate
                     true
                 );
             }
-            else if (locationManager.horizontalAccuracy > 250f)
+            else if (locationManager.horizontalAccuracy > Consts.Run.MIN_ACCURACY_TO_START)
             {
                 Analytics.Track("Run_Declined", new Dictionary<string, object>() { { "Reason", "GPS_Issue" } });
 

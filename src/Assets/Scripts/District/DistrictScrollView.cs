@@ -15,9 +15,9 @@ public class DistrictScrollView : MonoBehaviour
 
     public void Setup(DistrictScrollDelegate del)
     {
-        districtOptions = new DistrictOptionView[13];
+        districtOptions = new DistrictOptionView[Economy.BUILDING_COUNT];
 
-        for (int i = 0; i < 13; ++i)
+        for (int i = 0; i < Economy.BUILDING_COUNT; ++i)
         {
             int index = i;
             var go = Instantiate(template);
@@ -84,7 +84,7 @@ public class DistrictScrollView : MonoBehaviour
             currentSelected = -1;
             extraDistrictOption.selectedImage.gameObject.SetActive(true);
 
-            width = 13;
+            width = Economy.BUILDING_COUNT;
         }
         else
         {

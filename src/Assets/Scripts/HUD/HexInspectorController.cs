@@ -245,7 +245,7 @@ public class HexInspectorController : RAEObject
             view.SetLeftArrowType(HexInspectorArrowType.DISABLED);
         }
         
-        if (district == 13 || district - 1 == stateManager.worldState.economy.era.Value.highestBuildingRank)
+        if (district == Economy.BUILDING_COUNT || district - 1 == stateManager.worldState.economy.era.Value.highestBuildingRank)
         {
             view.SetRightArrowType(HexInspectorArrowType.HIDDEN);
         }
@@ -324,9 +324,9 @@ public class HexInspectorController : RAEObject
     void HandleRightArrow()
     {
         var selectedHex = stateManager.uiState.selectedHex;
-        if (selectedHex != null && selectedHex.playerHex != null && selectedHex.playerHex.district < 13)
+        if (selectedHex != null && selectedHex.playerHex != null && selectedHex.playerHex.district < Economy.BUILDING_COUNT)
         {
-            for (int rightDistrict = selectedHex.playerHex.district + 1; rightDistrict <= 13; rightDistrict++)
+            for (int rightDistrict = selectedHex.playerHex.district + 1; rightDistrict <= Economy.BUILDING_COUNT; rightDistrict++)
             {
                 if (stateManager.uiState.SelectHexWithBuilding(rightDistrict, 0))
                 {

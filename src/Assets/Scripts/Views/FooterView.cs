@@ -115,7 +115,7 @@ public class FooterView : PRISARENMonoBehaviour
         this.footerDelegate = footerDelegate;
         rect = GetComponent<RectTransform>();
 
-        versionText.text = "v2.15.1";
+        versionText.text = Consts.versionString;
         deviceIdText.text = SystemInfo.deviceUniqueIdentifier;
         
         var mainRect = mainGO.GetComponent<RectTransform>();

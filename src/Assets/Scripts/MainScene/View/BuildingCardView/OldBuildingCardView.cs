@@ -52,7 +52,7 @@ public abstract class BuildingCardView : RAEMonoBehaviour, IPointerDownHandler, 
     void Initialize() {
         yPositionAnimator = ValueAnimator.Create(gameObject, 0);
         scaleAnimator = ValueAnimator.Create(gameObject, 0);
-        scaleAnimator.SetValue(1);
+        scaleAnimator.SetValue(BASE_SCALE);
 
         baseX = rectTransform.anchoredPosition.x;
         baseY = rectTransform.anchoredPosition.y;
@@ -115,7 +115,7 @@ public abstract class BuildingCardView : RAEMonoBehaviour, IPointerDownHandler, 
     public void OnPointerUp(PointerEventData pointerEventData) {
 
         scaleAnimator.ClearQueue();
-        scaleAnimator.QueueAnimation(1, 0.1f);
+        scaleAnimator.QueueAnimation(BASE_SCALE, 0.1f);
     }
 
     public abstract bool CanTap();
