@@ -92,8 +92,6 @@ public class FooterController : RAEObject, FooterViewDelegate
 
     public string GetMainButtonText()
     {
-        PlayerModel otherPlayer = stateManager.worldState.otherPlayer;
-
         if (showCooldown && currentPlayer != null)
         {
             return stateManager.worldState.GetRunCooldown().ToString();
@@ -401,7 +399,7 @@ public class FooterController : RAEObject, FooterViewDelegate
                     true
                 );
             }
-            else if (locationManager.horizontalAccuracy > 250f)
+            else if (locationManager.horizontalAccuracy > Consts.Run.MIN_ACCURACY_TO_START)
             {
                 Analytics.Track("Run_Declined", new Dictionary<string, object>() { { "Reason", "GPS_Issue" } });
 
