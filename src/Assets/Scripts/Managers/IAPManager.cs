@@ -33,8 +33,8 @@ public class PremiumProductModel
 	{
 		if (reward is TimewarpReward)
 		{
-			int hours = ((TimewarpReward)reward).multiplier;
-			return hours + " day" + (hours == 1 ? "" : "s") + " profits";
+			int days = ((TimewarpReward)reward).multiplier;
+			return days + " day" + (days == 1 ? "" : "s") + " profits";
 		}
 		else if (reward is PermanentMultiplierReward)
 		{
@@ -51,8 +51,8 @@ public class PremiumProductModel
 	{
 		if (reward is TimewarpReward)
 		{
-			int hours = ((TimewarpReward)reward).multiplier;
-			BigInteger coins = state.economy.EstimateEarning(hours * 24 * 3600 * 1000L);
+			int days = ((TimewarpReward)reward).multiplier;
+			BigInteger coins = state.economy.EstimateEarning(days * 24 * 3600 * 1000L);
 			return "You got " + coins.ToPrettyCoinString() + " coins!";
 		}
 		else if (reward is PermanentMultiplierReward)
