@@ -106,7 +106,7 @@ public class CoinSinceAwayPopup : PopupView {
 
         if (float.TryParse(s, out ret)) {
             
-            ret /= (float)multiplier;
+            ret /= multiplier;
             return (ret > 1) ? 1 : ret;
         }
         else {
