@@ -98,8 +98,8 @@ public class AllPlayerModel
         playerResult.accountCreatedInMinor = playerResource.minorGameVersion;
         playerResult.accountCreatedInMajor = playerResource.majorGameVersion;
         // It won't be read and it's needed to initialize the first time
-        playerResult.lastCheckReleaseNotesInMajor = 2;
-        playerResult.lastCheckReleaseNotesInMinor = 15;
+        playerResult.lastCheckReleaseNotesInMajor = Consts.versionMajor;
+        playerResult.lastCheckReleaseNotesInMinor = Consts.versionMinor;
         
         playerResult.heart          = playerResource.hearts;
         playerResult.lastHeartDate  = playerResource.lastHeartAt;

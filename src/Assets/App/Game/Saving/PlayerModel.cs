@@ -70,10 +70,10 @@ public class PlayerModel
                tutorialFlags      = new List<int>(),
                claimedAchievements= new List<string>()
            },
-           accountCreatedInMajor = 2,
-           accountCreatedInMinor = 15,
-           lastCheckReleaseNotesInMajor = 2,
-           lastCheckReleaseNotesInMinor = 15,
+           accountCreatedInMajor = Consts.versionMajor,
+           accountCreatedInMinor = Consts.versionMinor,
+           lastCheckReleaseNotesInMajor = Consts.versionMajor,
+           lastCheckReleaseNotesInMinor = Consts.versionMinor,
            userId                       = userId,
            name                  = DEFAULT_NAME,
            heart                 = GameDesign.design.maxHeart,
@@ -215,8 +215,8 @@ public class PlayerModel
     {
         this.settlementX = x;
         this.settlementY = y;
-        this.tileX       = x / MAX_NAME_SIZE;
-        this.tileY       = y / MAX_NAME_SIZE;
+        this.tileX       = x / Consts.Map.HEX_TILE_SIZE;
+        this.tileY       = y / Consts.Map.HEX_TILE_SIZE;
         this.hexTile     = tileX + ":" + tileY;
     }
 
