@@ -28,7 +28,7 @@ public class PlayerHexModel
 
     public bool IsSettlement()
     {
-        return district == 0 && building == 0;
+        return district == Districts.Stronghold && building == StrongholdBuildings.CASTLE;
     }
 
     public bool HasStoredScience()

@@ -53,7 +53,7 @@ public class WorldModel
 
     public void AddSettlement(HexModel hex)
     {
-        AddBuilding(hex, /* settlementDistrict */ 0, /* settlementBuilding */ 0);
+        AddBuilding(hex, Districts.Stronghold, StrongholdBuildings.CASTLE);
     }
 
     public void AddBuilding(HexModel hex, int district, int building)
@@ -63,7 +63,7 @@ public class WorldModel
             hex.playerHex.building = building;
             hex.playerHex.isRuin = false;
 
-            var isSettlement = district == 0 && building == 0;
+            var isSettlement = district == Districts.Stronghold && building == StrongholdBuildings.CASTLE;
             if (isSettlement) {
                 currentPlayer.SetSettlement(hex.x, hex.y);
             }

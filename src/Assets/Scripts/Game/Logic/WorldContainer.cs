@@ -839,7 +839,7 @@ public class WorldContainer : RAEObject
         HexModel hex = GetHex(x, y);
         if (hex != null)
         {
-            NoPlacingReason reason = CanPlaceBuildingForCurrent(hex, 0, 0, !initialPlacing);
+            NoPlacingReason reason = CanPlaceBuildingForCurrent(hex, Districts.Stronghold, StrongholdBuildings.CASTLE, !initialPlacing);
             if (reason == NoPlacingReason.NONE)
             {
                 // remove existing settlement if present
@@ -960,7 +960,7 @@ public class WorldContainer : RAEObject
     public NoPlacingReason CanPlaceBuildingForCurrent(HexModel hex, int district, int building, bool requireOwnership)
     {
         // Check settlement accessibility
-        if (district == 0 && building == 0)
+        if (district == Districts.Stronghold && building == StrongholdBuildings.CASTLE)
         {
             int freeNeighbourCount = 0;
             foreach (Point neighbour in HexGridMath.GetNeighbours(hex.x, hex.y))

@@ -4,14 +4,14 @@ using System.Linq;
 // Every building of an empire, its name, and whether the economy says the empire has it.
 public static class Buildings
 {
-    static readonly int[] STRONGHOLD_BUILDINGS = { 0, 1, 3 };
+    static readonly int[] STRONGHOLD_BUILDINGS = { StrongholdBuildings.CASTLE, StrongholdBuildings.LIBRARY, StrongholdBuildings.SHOP };
     const int DISTRICT_BUILDING_COUNT = 5;
 
     public static IEnumerable<Building> AllBuildings()
     {
         foreach (int building in STRONGHOLD_BUILDINGS)
         {
-            yield return new Building(0, building);
+            yield return new Building(Districts.Stronghold, building);
         }
         for (int district = 1; district <= Economy.BUILDING_COUNT; district++)
         {
@@ -24,7 +24,7 @@ public static class Buildings
 
     public static string GetDistrictName(int district)
     {
-        if (district == 0)
+        if (district == Districts.Stronghold)
         {
             return "stronghold";
         }
@@ -33,13 +33,13 @@ public static class Buildings
 
     public static string GetName(int district, int building)
     {
-        if (district == 0)
+        if (district == Districts.Stronghold)
         {
             switch (building)
             {
-                case 0: return "castle";
-                case 1: return "library";
-                case 3: return "market";
+                case StrongholdBuildings.CASTLE: return "castle";
+                case StrongholdBuildings.LIBRARY: return "library";
+                case StrongholdBuildings.SHOP: return "market";
             }
             return "";
         }
@@ -58,13 +58,13 @@ public static class Buildings
 
     public static bool EmpireShouldHaveBuilding(Economy economy, int district, int building)
     {
-        if (district == 0)
+        if (district == Districts.Stronghold)
         {
             switch (building)
             {
-                case 0: return true;
-                case 1: return economy.GetEraRank() > 0;
-                case 3: return economy.GetStructure(1).structureCount > 0;
+                case StrongholdBuildings.CASTLE: return true;
+                case StrongholdBuildings.LIBRARY: return economy.GetEraRank() > 0;
+                case StrongholdBuildings.SHOP: return economy.GetStructure(1).structureCount > 0;
             }
             return false;
         }
@@ -74,7 +74,7 @@ public static class Buildings
     // Reads only saved data (structures, upgrades): it runs before the economy is loaded.
     public static bool EmpireCantHaveBuilding(Economy economy, int district, int building)
     {
-        if (district == 0)
+        if (district == Districts.Stronghold)
         {
             return false;
         }

@@ -195,7 +195,7 @@ public class WorldState : State, PremiumOwner {
 			int count = missing.Count + 10;
 			foreach (PlayerHexModel h in this.currentPlayer.empireHexes) {
 				HexModel hex = GetHex (h.x, h.y);
-				if (CanPlaceBuildingForCurrent (hex, 0, 0, true) == NoPlacingReason.NONE) {
+				if (CanPlaceBuildingForCurrent (hex, Districts.Stronghold, StrongholdBuildings.CASTLE, true) == NoPlacingReason.NONE) {
 					count--;
 				}
 			}
@@ -314,7 +314,7 @@ public class WorldState : State, PremiumOwner {
 			}
 			else {
 				if(onFailedToPlaceStronghold != null) {
-					onFailedToPlaceStronghold(CanPlaceBuildingForCurrent(GetHex(x, y), 0, 0, !initialPlacing), x, y);
+					onFailedToPlaceStronghold(CanPlaceBuildingForCurrent(GetHex(x, y), Districts.Stronghold, StrongholdBuildings.CASTLE, !initialPlacing), x, y);
 				}
 			}
 		});
@@ -409,13 +409,13 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public void PlacePrestigeBuildingForCurrent(bool toPlacingUI) {
-		bool success = PlaceBuildingAutomatically(0, 1);
+		bool success = PlaceBuildingAutomatically(Districts.Stronghold, StrongholdBuildings.LIBRARY);
 		if(success) {
 			if(toPlacingUI) {
 				uiManager.SwitchToPlaceBuilding(
 					new PlaceBuildingDescriptor {
-						district = 0,
-						building = 1,
+						district = Districts.Stronghold,
+						building = StrongholdBuildings.LIBRARY,
 						canConfirmRightAway = true,
 						canCancel = true,
 						isMove = false,
@@ -427,7 +427,7 @@ public class WorldState : State, PremiumOwner {
 							uiManager.SwitchMode<NormalRootController>();
 						},
 						onCancel = () => {
-							Run(() => world.RemoveBuilding(0, 1));
+							Run(() => world.RemoveBuilding(Districts.Stronghold, StrongholdBuildings.LIBRARY));
 							uiManager.SwitchMode<NormalRootController>();
 						}
 					} 
@@ -440,13 +440,13 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public void PlaceShopBuildingForCurrent(bool toPlacingUI) {
-		bool success = PlaceBuildingAutomatically(0, 3);
+		bool success = PlaceBuildingAutomatically(Districts.Stronghold, StrongholdBuildings.SHOP);
 		if(success) {
 			if(toPlacingUI) {
 				uiManager.SwitchToPlaceBuilding(
 					new PlaceBuildingDescriptor {
-						district = 0,
-						building = 3,
+						district = Districts.Stronghold,
+						building = StrongholdBuildings.SHOP,
 						canConfirmRightAway = true,
 						canCancel = true,
 						isMove = false,
@@ -458,7 +458,7 @@ public class WorldState : State, PremiumOwner {
 							uiManager.SwitchMode<NormalRootController>();
 						},
 						onCancel = () => {
-							Run(() => world.RemoveBuilding(0, 3));
+							Run(() => world.RemoveBuilding(Districts.Stronghold, StrongholdBuildings.SHOP));
 							uiManager.SwitchMode<NormalRootController>();
 						}
 					} 
@@ -484,7 +484,7 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public bool HasPrestigeBuilding() {
-		return stateManager.worldState.HasBuilding(0, 1);
+		return stateManager.worldState.HasBuilding(Districts.Stronghold, StrongholdBuildings.LIBRARY);
 	}
 
 	public bool CanPlaceShop() {
@@ -492,7 +492,7 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public bool HasShop() {
-		return stateManager.worldState.HasBuilding(0, 3);
+		return stateManager.worldState.HasBuilding(Districts.Stronghold, StrongholdBuildings.SHOP);
 	}
 
 	public void CollectScience(PlayerHexModel playerHex) {
