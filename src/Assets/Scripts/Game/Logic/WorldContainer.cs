@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PRISAREN.Tutorial;
 using UnityEngine;
 
 public class WorldContainer : RAEObject
@@ -402,11 +403,11 @@ public class WorldContainer : RAEObject
         var hexes = new List<HexModel>();
         foreach (HexTileModel tile in this.hexTiles.Values)
         {
-            PoissonDiscSampler sampler = new PoissonDiscSampler(16 - 2, 16 - 2, 2.3f);
+            PoissonDiscSampler sampler = new PoissonDiscSampler(Consts.Map.HEX_TILE_SIZE - 2, Consts.Map.HEX_TILE_SIZE - 2, 2.3f);
             foreach (Point sample in sampler.Samples().Select(v => new Point((int)v.x + 1, (int)v.y + 1)))
             {
-                int x = tile.tileX * 16 + sample.x;
-                int y = tile.tileY * 16 + sample.y;
+                int x = tile.tileX * Consts.Map.HEX_TILE_SIZE + sample.x;
+                int y = tile.tileY * Consts.Map.HEX_TILE_SIZE + sample.y;
                 HexModel hex = GetHex(x, y);
                 if (hex != null && hex.castle == null && hex.terrainType != TerrainType.Water)
                 {
@@ -827,7 +828,7 @@ public class WorldContainer : RAEObject
             var hexModel = this.GetHex(bestX, bestY);
             if (hexModel != null)
             {
-                hexModel.chest = new ChestModel { isOpen = false, isExplained = this.currentPlayer.flags.tutorialFlags.Contains(2) };
+                hexModel.chest = new ChestModel { isOpen = false, isExplained = this.currentPlayer.flags.tutorialFlags.Contains(TutorialStepID.POST_RUN_DIRECTION) };
             }
             
             this.changes.HexReset(new List<HexModel> { hexModel });
@@ -904,9 +905,9 @@ public class WorldContainer : RAEObject
         changes.RemoveBuilding(hex);
     }
 
-    public void RemoveBuilding(int distrist, int building)
+    public void RemoveBuilding(int district, int building)
     {
-        PlayerHexModel room = currentPlayer.empireHexes.Find(h => h.district == distrist && h.building == building);
+        PlayerHexModel room = currentPlayer.empireHexes.Find(h => h.district == district && h.building == building);
         if (room != null)
         {
             HexModel roomHexModel = world.GetHex(room.x, room.y);
