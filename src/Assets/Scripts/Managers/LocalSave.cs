@@ -30,14 +30,14 @@ public class LocalSave
 		}
 	}
 
-	private CacheHandler<WorldHexesModel> worldHexesModel;
+	private CacheHandler<WorldHexesModel> worldHexesCache;
 	private CacheHandler<PlayerModel> playerCache;
 	private CacheHandler<List<RunSummaryModel>> runCache;
 	private CacheHandler<List<ExternalRunModel>> externalRunCache;
 	private CacheHandler<List<PlayerHexModel>> empireCache;
-	private CacheHandler<List<CastleModel>> castles;
+	private CacheHandler<List<CastleModel>> castleCache;
 	private CacheHandler<WorldEvent> eventCache;
-	private CacheHandler<RunBackupModel> runBackup;
+	private CacheHandler<RunBackupModel> runBackupCache;
 	private CacheHandler<Economy> economyCache;
 	private CacheHandler<EconomyBackup> economyBackupCache;
 	private CacheHandler<RunModel> rawRunCache;
@@ -53,22 +53,22 @@ public class LocalSave
 
 	private void CreateHandlers()
 	{
-		if (worldHexesModel == null)
+		if (worldHexesCache == null)
 		{
 			var debugSaveName = Consts.DEBUG && MainManager.instance.useSave ? "-" + MainManager.instance.saveName : string.Empty;
 
 			var path = Application.persistentDataPath;
-			worldHexesModel = new CacheHandler<WorldHexesModel>("world hex cache", path + "/world.dat" + debugSaveName, 3);
-			playerCache = new CacheHandler<PlayerModel>("player cache", path + "/players.dat" + debugSaveName, 3);
-			runCache = new CacheHandler<List<RunSummaryModel>>("run cache", path + "/runCache.dat" + debugSaveName);
-			externalRunCache = new CacheHandler<List<ExternalRunModel>>("external run cache", path + "/externalRun.dat" + debugSaveName);
-			empireCache = new CacheHandler<List<PlayerHexModel>>("empire cache", path + "/empire.dat" + debugSaveName);
-			eventCache = new CacheHandler<WorldEvent>("event cache", path + "/events.dat" + debugSaveName, 3);
-			saveDictCache = new CacheHandler<Dictionary<string, string>>("save dict cache", path + "/saveDict.dat" + debugSaveName, 3);
-			runBackup = new CacheHandler<RunBackupModel>("run backup cache", path + "/runBackup.dat" + debugSaveName, 5);
-			economyCache = new CacheHandler<Economy>("economy cache", path + "/economy.dat" + debugSaveName, 1);
-			economyBackupCache = new CacheHandler<EconomyBackup>("economy backup cache", path + "/economy-backup.dat" + debugSaveName, 1);
-			castles = new CacheHandler<List<CastleModel>>("castle cache", path + "/castles_v2.dat" + debugSaveName);
+			worldHexesCache = new CacheHandler<WorldHexesModel>("world hex cache", path + Consts.FS.world + debugSaveName, 3);
+			playerCache = new CacheHandler<PlayerModel>("player cache", path + Consts.FS.players + debugSaveName, 3);
+			runCache = new CacheHandler<List<RunSummaryModel>>("run cache", path + Consts.FS.runCache + debugSaveName);
+			externalRunCache = new CacheHandler<List<ExternalRunModel>>("external run cache", path + Consts.FS.externalRun + debugSaveName);
+			empireCache = new CacheHandler<List<PlayerHexModel>>("empire cache", path + Consts.FS.empire + debugSaveName);
+			eventCache = new CacheHandler<WorldEvent>("event cache", path + Consts.FS.events + debugSaveName, 3);
+			saveDictCache = new CacheHandler<Dictionary<string, string>>("save dict cache", path + Consts.FS.saveDict + debugSaveName, 3);
+			runBackupCache = new CacheHandler<RunBackupModel>("run backup cache", path + Consts.FS.runBackup + debugSaveName, 5);
+			economyCache = new CacheHandler<Economy>("economy cache", path + Consts.FS.economy + debugSaveName, 1);
+			economyBackupCache = new CacheHandler<EconomyBackup>("economy backup cache", path + Consts.FS.economyBackup + debugSaveName, 1);
+			castleCache = new CacheHandler<List<CastleModel>>("castle cache", path + Consts.FS.castles + debugSaveName);
 			
 			if (Consts.DEBUG)
 				sessionCache = new CacheHandler<PRISAREN.API.SessionResource>("debug session cache", path + "/debug_api.dat" + debugSaveName);
@@ -164,13 +164,13 @@ public class LocalSave
 	{
 		CreateHandlers();
 
-		worldHexesModel.ClearCache(clearFallback);
+		worldHexesCache.ClearCache(clearFallback);
 		playerCache.ClearCache(clearFallback);
 		eventCache.ClearCache(clearFallback);
-		runBackup.ClearCache(true);
+		runBackupCache.ClearCache(true);
 		economyCache.ClearCache(clearFallback);
 		economyBackupCache.ClearCache(clearFallback);
-		castles.ClearCache(clearFallback);
+		castleCache.ClearCache(clearFallback);
 		runCache.ClearCache(clearFallback);
 		externalRunCache.ClearCache(clearFallback);
 		empireCache.ClearCache(clearFallback);
@@ -187,12 +187,12 @@ public class LocalSave
 
 	public WorldHexesModel GetWorld()
 	{
-		return worldHexesModel.GetSingleCache();
+		return worldHexesCache.GetSingleCache();
 	}
 
 	public void CacheWorld(WorldHexesModel world)
 	{
-		worldHexesModel.Cache(world, true);
+		worldHexesCache.Cache(world, true);
 	}
 
 	public PlayerModel GetPlayer()
@@ -222,18 +222,18 @@ public class LocalSave
 
 	public RunBackupModel GetRunBackup()
 	{
-		return runBackup.GetSingleCache();
+		return runBackupCache.GetSingleCache();
 	}
 
 	public void CacheRunBackup(RunBackupModel run)
 	{
-		runBackup.Cache(run, true);
+		runBackupCache.Cache(run, true);
 	}
 
 	public void ClearRunBackup()
 	{
-		runBackup.ClearCache();
-		runBackup.ClearFallbackCache();
+		runBackupCache.ClearCache();
+		runBackupCache.ClearFallbackCache();
 	}
 
 	public List<RunModel> GetRawRuns()
@@ -271,13 +271,12 @@ public class LocalSave
 
 	public List<CastleModel> GetCastles()
 	{
-		var c = castles.GetSingleCache();
-		return c;
+		return castleCache.GetSingleCache();
 	}
 
 	public void CacheCastles(List<CastleModel> c)
 	{
-		castles.Cache(c, true);
+		castleCache.Cache(c, true);
 	}
 
 	public List<PlayerHexModel> GetEmpire()
