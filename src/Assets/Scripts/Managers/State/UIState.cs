@@ -13,7 +13,7 @@ public class UIState : State{
 
     private Queue<NotificationModel> notifications;
     private NotificationModel currentNotification;
-    private float lastNotification = 0;
+    private float lastNotificationTime = 0;
 
     public int selectedHexX{get; private set;}
     public int selectedHexY{get; private set;}
@@ -40,21 +40,21 @@ public class UIState : State{
 
     public override void Update(){
         if (currentNotification != null){
-            if (Time.time - lastNotification > 2.4f){
+            if (Time.time - lastNotificationTime > Consts.UI.NOTIFICATION_DURATION){
                 NotificationModel lastNotification = currentNotification;
                 currentNotification = null;
                 onHideNotification(lastNotification);
                 if (notifications.Count > 0 && !uiManager.popup.showingPopup && !screenLock){
                     currentNotification = notifications.Dequeue();
                     onShowNotification(currentNotification);
-                    this.lastNotification = Time.time;
+                    lastNotificationTime = Time.time;
                 }
             }
         }
         else if (notifications.Count > 0 && !uiManager.popup.showingPopup && !screenLock){
             currentNotification = notifications.Dequeue();
             onShowNotification(currentNotification);
-            lastNotification = Time.time;
+            lastNotificationTime = Time.time;
         }
 
         if (achievementNotifications.Count > 0 && !uiManager.popup.showingPopup && !screenLock && signalAchievementNotification != null){
