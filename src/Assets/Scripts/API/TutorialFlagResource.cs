@@ -14,8 +14,6 @@ namespace PRISAREN.API
     {
         public string type;
 
-        private static CreateRequest _singletonFind;
-
         public TutorialFlagResource(string type)
         {
             this.type = type;
@@ -32,9 +30,8 @@ namespace PRISAREN.API
             };
             HandleRequest(createRequest, context, null, failure, request =>
             {
-                var tutorialFlagResourceCollection =
-                    JsonUtility.FromJson<TutorialFlagResourceCollection>(request.downloadHandler.text);
-                var tutorialFlagResources = tutorialFlagResourceCollection.tutorialFlags;
+                var tutorialFlagResources =
+                    JsonUtility.FromJson<TutorialFlagResourceCollection>(request.downloadHandler.text).tutorialFlags;
 
                 success(tutorialFlagResources);
             });

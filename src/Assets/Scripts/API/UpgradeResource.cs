@@ -14,8 +14,6 @@ namespace PRISAREN.API
     {
         public string type;
 
-        private static CreateRequest _singletonFind;
-
         public UpgradeResource(string type)
         {
             this.type = type;
@@ -32,9 +30,8 @@ namespace PRISAREN.API
             };
             HandleRequest(createRequest, context, null, failure, request =>
             {
-                var upgradeResourceCollection =
-                    JsonUtility.FromJson<UpgradeResourceCollection>(request.downloadHandler.text);
-                var upgradeResources = upgradeResourceCollection.upgrades;
+                var upgradeResources =
+                    JsonUtility.FromJson<UpgradeResourceCollection>(request.downloadHandler.text).upgrades;
 
                 success(upgradeResources);
             });
