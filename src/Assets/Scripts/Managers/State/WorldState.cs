@@ -97,19 +97,19 @@ public class WorldState : State, PremiumOwner {
 		this.world.AddPlayerCastles (player.castles);
 		this.events.Load(allPlayerModel.events);
 		if(this.economy == null) {
-			Economy etmp = allPlayerModel.economy;
-			if (etmp == null) {
+			Economy loadedEconomy = allPlayerModel.economy;
+			if (loadedEconomy == null) {
 				Debug.LogWarning ("Should not happen");
 				this.economy = new Economy (this.seconds, GameDesign.design.economy, this);
 			} else {
-				this.economy = etmp;
+				this.economy = loadedEconomy;
 				this.economy.Load(GameDesign.design.economy, this);
 			}
 		}
 		else if (allPlayerModel.economy != null) {
 			economy.Reset(allPlayerModel.economy);
 		}
-		this.economy.ChangeCastleCount (System.Linq.Enumerable.Count (player.castles, c => c.ownerName == player.name));
+		this.economy.ChangeCastleCount (player.castles.Count(c => c.ownerName == player.name));
 		this.reactCastles.Clear ();
 		foreach (CastleModel c in this.currentPlayer.castles) {
 			this.reactCastles.Add (c);
@@ -488,7 +488,7 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public bool CanPlaceShop() {
-		return stateManager.worldState.economy.GetStructure(1).structureCount > (BigInteger)0;
+		return stateManager.worldState.economy.GetStructure(1).structureCount > 0;
 	}
 
 	public bool HasShop() {
@@ -618,8 +618,7 @@ public class WorldState : State, PremiumOwner {
 		if(!currentPlayer.HasSettlement()) {
 			return null;
 		}
-		HexModel hex = GetHex(currentPlayer.settlementX, currentPlayer.settlementY);
-		return hex;
+		return GetHex(currentPlayer.settlementX, currentPlayer.settlementY);
 	}
 
 	public HexModel GetDistrictHex(int district) {
@@ -744,7 +743,7 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public bool BuyStructure(int rank, bool switchToPlace, bool bump) {
-		if(economy.GetStructure(rank).structureCount == (BigInteger)0 && economy.GetStructure(rank).canBuy.Value) { // it's the first structure, needs to be placed...
+		if(economy.GetStructure(rank).structureCount == 0 && economy.GetStructure(rank).canBuy.Value) { // it's the first structure, needs to be placed...
 			int district = rank + 1;
 			int building = 0;
 
