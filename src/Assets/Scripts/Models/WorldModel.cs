@@ -44,9 +44,9 @@ public class WorldModel
     }
 
     public void NotifyHexWaterCoverage(HexModel hexModel, float waterCoverage){
-         var isMostlyLand = waterCoverage > 0.2f;
-         hexModel.isCoast = !isMostlyLand;
-         if (isMostlyLand) {
+         var isWater = waterCoverage > 0.2f;
+         hexModel.isCoast = !isWater;
+         if (isWater) {
              hexModel.terrainType = TerrainType.Water;
          }
     }

@@ -71,7 +71,7 @@ public class AllPlayerModel
 
         var upgradeResult = playerResource.upgrades.Select(upgradeResource => { return upgradeResource.type; })
                                           .ToList();
-        var economyResult = new EconomyBackup
+        var economyBackup = new EconomyBackup
         {
             lastUpdateDate     = playerResource.lastUpdatedAt,
             internalDate       = 0,
@@ -85,8 +85,8 @@ public class AllPlayerModel
             permanentMultiplier = playerResource.globalCoinMultiplier,
         };
 
-        var economyResult2 = new Economy(economyResult);
-        var playerHexCopy = empireResult.Find(h => h.IsSettlement());
+        var economyResult = new Economy(economyBackup);
+        var settlementHex = empireResult.Find(h => h.IsSettlement());
         
         playerResult.email         = playerResource.email;
         playerResult.password      = playerResource.password;
@@ -108,13 +108,13 @@ public class AllPlayerModel
         {
             tutorialFlags = playerResource.tutorialFlags.Select(flag => { return int.Parse(flag.type); }).ToList()
         };
-        if (playerHexCopy == null)
+        if (settlementHex == null)
         {
             playerResult.ClearSettlement();
         }
         else
         {
-            playerResult.SetSettlement(playerHexCopy.x, playerHexCopy.y);
+            playerResult.SetSettlement(settlementHex.x, settlementHex.y);
         }
 
         var runsResult = runResources.ConvertAll(r => r.ToRunSummaryModel(playerResult.useImperial));
@@ -126,7 +126,7 @@ public class AllPlayerModel
             runs           = runsResult,
             externalRuns   = new List<ExternalRunModel>(),
             castles        = castles.Select(c => c.ToCastleModel()).ToList(),
-            economy        = economyResult2,
+            economy        = economyResult,
             events         = new List<WorldEvent>(),
         };
     }

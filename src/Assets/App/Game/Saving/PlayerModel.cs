@@ -155,10 +155,10 @@ public class PlayerModel
             Debug.LogError("[PlayerModel] Trying to validate player's empire when he has no empire.");
             return;
         }
-        var playerHexCopy = empireHexes.Find(h => h.IsSettlement());
-        if (playerHexCopy != null)
+        var settlementHex = empireHexes.Find(h => h.IsSettlement());
+        if (settlementHex != null)
         {
-            SetSettlement(playerHexCopy.x, playerHexCopy.y);
+            SetSettlement(settlementHex.x, settlementHex.y);
         }
         else
         {
