@@ -44,16 +44,16 @@ public class WorldModel
     }
 
     public void NotifyHexWaterCoverage(HexModel hexModel, float waterCoverage){
-         var isMostlyLand = waterCoverage > 0.2f;
-         hexModel.isCoast = !isMostlyLand;
-         if (isMostlyLand) {
+         var isWater = waterCoverage > 0.2f;
+         hexModel.isCoast = !isWater;
+         if (isWater) {
              hexModel.terrainType = TerrainType.Water;
          }
     }
 
     public void AddSettlement(HexModel hex)
     {
-        AddBuilding(hex, /* settlementDistrict */ 0, /* settlementBuilding */ 0);
+        AddBuilding(hex, Districts.Stronghold, StrongholdBuildings.CASTLE);
     }
 
     public void AddBuilding(HexModel hex, int district, int building)
@@ -63,7 +63,7 @@ public class WorldModel
             hex.playerHex.building = building;
             hex.playerHex.isRuin = false;
 
-            var isSettlement = district == 0 && building == 0;
+            var isSettlement = district == Districts.Stronghold && building == StrongholdBuildings.CASTLE;
             if (isSettlement) {
                 currentPlayer.SetSettlement(hex.x, hex.y);
             }

@@ -70,10 +70,10 @@ public class PlayerModel
                tutorialFlags      = new List<int>(),
                claimedAchievements= new List<string>()
            },
-           accountCreatedInMajor = 2,
-           accountCreatedInMinor = 15,
-           lastCheckReleaseNotesInMajor = 2,
-           lastCheckReleaseNotesInMinor = 15,
+           accountCreatedInMajor = Consts.versionMajor,
+           accountCreatedInMinor = Consts.versionMinor,
+           lastCheckReleaseNotesInMajor = Consts.versionMajor,
+           lastCheckReleaseNotesInMinor = Consts.versionMinor,
            userId                       = userId,
            name                  = DEFAULT_NAME,
            heart                 = GameDesign.design.maxHeart,
@@ -155,10 +155,10 @@ public class PlayerModel
             Debug.LogError("[PlayerModel] Trying to validate player's empire when he has no empire.");
             return;
         }
-        var playerHexCopy = empireHexes.Find(h => h.IsSettlement());
-        if (playerHexCopy != null)
+        var settlementHex = empireHexes.Find(h => h.IsSettlement());
+        if (settlementHex != null)
         {
-            SetSettlement(playerHexCopy.x, playerHexCopy.y);
+            SetSettlement(settlementHex.x, settlementHex.y);
         }
         else
         {
@@ -215,8 +215,8 @@ public class PlayerModel
     {
         this.settlementX = x;
         this.settlementY = y;
-        this.tileX       = x / MAX_NAME_SIZE;
-        this.tileY       = y / MAX_NAME_SIZE;
+        this.tileX       = x / Consts.Map.HEX_TILE_SIZE;
+        this.tileY       = y / Consts.Map.HEX_TILE_SIZE;
         this.hexTile     = tileX + ":" + tileY;
     }
 
