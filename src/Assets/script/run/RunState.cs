@@ -141,7 +141,7 @@ public class RunState : State
         if (_state == RunModelState.RUNNING) {
             clockManager.Update();
             long seconds = clockManager.seconds;
-            if (seconds - lastBackgroundPoll > 3)
+            if (seconds - lastBackgroundPoll > Consts.Run.GPS_POLL_PERIOD)
             {
                 if (hexPath.Count == 0 && seconds - startGlobalSecond < 5)
                 {
@@ -459,7 +459,7 @@ public class RunState : State
     {
         if (_state != RunModelState.RUNNING) return;
 
-        if (Consts.DEBUG || hexesRunThroughCount >= 1
+        if (Consts.DEBUG || hexesRunThroughCount >= Consts.Run.MIN_HEX_PER_RUN
             && seconds != startGlobalSecond
             && path.Count > 0)
         {
@@ -510,7 +510,7 @@ public class RunState : State
                 suspicousness = 0;
             } else
             {
-                int suspicousCount = splitCalculator.splits.Select((split) => split == 0 ? splitCalculator.splitLength : splitCalculator.splitLength / split).Count((splitSpeed) => splitSpeed >= 8.5f);
+                int suspicousCount = splitCalculator.splits.Select((split) => split == 0 ? splitCalculator.splitLength : splitCalculator.splitLength / split).Count((splitSpeed) => splitSpeed >= Consts.Run.CHEAT_AVG_RUN_SPEED);
                 suspicousness = suspicousCount < 3 ? 0 : 2;
             }
             if (Consts.DEBUG || currentPlayer.runCount == 0 || suspicousness == 0)
@@ -532,7 +532,7 @@ public class RunState : State
         }
         else
         {
-            uiManager.popup.ShowGenericPopup(GenericPopupModel.Base, "run too short", "You need to run over at least " + 1 + " hexes before you can complete a run.", "ok");
+            uiManager.popup.ShowGenericPopup(GenericPopupModel.Base, "run too short", "You need to run over at least " + Consts.Run.MIN_HEX_PER_RUN + " hexes before you can complete a run.", "ok");
         }
     }
 

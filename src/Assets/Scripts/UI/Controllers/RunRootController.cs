@@ -104,7 +104,7 @@ public class RunRootController : RootUIController {
 							Done(screen, false, hasShared);
 						});
 					});
-				} else if (!run.isCheating && run.hexesCount >= 7 && currentPlayer.runCount > 0) {
+				} else if (!run.isCheating && run.hexesCount >= Consts.Run.MIN_HEX_TO_DOUBLE && currentPlayer.runCount > 0) {
 					DoubleRunPopupController.coinEarning = run.coinsCollected;
 					uiManager.popup.ShowPopup(store.doubleRunPopup, (v, result) => {
 						if (result == 1) {

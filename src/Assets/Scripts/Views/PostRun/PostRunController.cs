@@ -111,13 +111,13 @@ namespace PRISAREN.Views.PostRun {
    }
 
    if (currentPlayer.runCount == 0) {
-    if (run.duration < 300) {
+    if (run.duration < Consts.Run.SHORT_RUN_DURATION) {
      ToReplay();
     } else {
      ToRunStats();
     }
    } else {
-    if (run.duration < 300) {
+    if (run.duration < Consts.Run.SHORT_RUN_DURATION) {
      OnDone(false);
     } else {
      ToRunStats();
