@@ -64,14 +64,12 @@ public static class RunLogic
             };
         }
 
-        int cpGain = BASE_CP_GAIN;
-
         return new BattleResult
         {
             x = hex.x,
             y = hex.y,
             successful = true,
-            CPGain = cpGain,
+            CPGain = BASE_CP_GAIN,
         };
     }
 }

@@ -290,7 +290,7 @@ public class RunState : State
             locationManager.lat,
             locationManager.lon,
             locationManager.horizontalAccuracy,
-            (long)(seconds * 1000)
+            seconds * 1000
         );
 
         if (backup != null) {
@@ -625,7 +625,7 @@ public class RunState : State
 
         if (useKalman)
         {
-            kalman.Process(lat, lon, (float)horizontalAccuracy, (long)(time * 1000));
+            kalman.Process(lat, lon, horizontalAccuracy, (long)(time * 1000));
             lat = (float)kalman.get_lat();
             lon = (float)kalman.get_lng();
         }
@@ -690,7 +690,7 @@ public class RunState : State
         {
             _currentSpeed = (float)(d / (time - lastPoint.timestamp));
             _averageSpeed = (float)((speed * (time - lastPoint.timestamp) + _averageSpeed * (lastPoint.timestamp - startGlobalSecond)) / (time - startGlobalSecond));
-            lastSpeeds[lastSpeedIndex] = (float)speed;
+            lastSpeeds[lastSpeedIndex] = speed;
             lastSpeedIndex = (lastSpeedIndex + 1) % lastSpeedLength;
             float currentspeed = 0;
             for (int i = 0; i < lastSpeedLength; ++i)
@@ -698,7 +698,7 @@ public class RunState : State
                 currentspeed += lastSpeeds[i];
             }
             currentspeed /= (float)lastSpeedLength;
-            _maxSpeed = Mathf.Max((float)_maxSpeed, (float)currentspeed);
+            _maxSpeed = Mathf.Max(_maxSpeed, currentspeed);
         }
 
         splitCalculator.SignalPoint(_distance, (float)(time - startGlobalSecond));
@@ -712,7 +712,7 @@ public class RunState : State
             //Run through ALREADY PASSED over hexes
             if (hexPath.Find((h) => h.x == x && h.y == y) == null)
             {
-                RunHexModel runHexModel = new RunHexModel(x, y, (long)time, (float)speed);
+                RunHexModel runHexModel = new RunHexModel(x, y, (long)time, speed);
                 hexPath.Add(runHexModel);
 
                 if (onWalkOnHex != null)

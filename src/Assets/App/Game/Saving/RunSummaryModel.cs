@@ -65,9 +65,7 @@ public class RunSummaryModel
                 centerLon += point.lon;
                 centerLat += point.lat;
             }
-            double cLonF = centerLon / actualRun.Count;
-            double cLatF = centerLat / actualRun.Count;
-            return new Vector2((float) cLonF, (float) cLatF);
+            return new Vector2((float) (centerLon / actualRun.Count), (float) (centerLat / actualRun.Count));
         }
     }
 
@@ -177,9 +175,8 @@ public class RunSummaryModel
 
     public static string TimeToPace(int time)
     {
-        var totalTime = time;
-        var resultMinute = totalTime / 60;
-        var resultSecond = totalTime % 60;
+        var resultMinute = time / 60;
+        var resultSecond = time % 60;
         return resultMinute + "'" + (resultSecond < 10 ? "0" : string.Empty) + resultSecond;
     }
 

@@ -91,7 +91,7 @@ public class RunRootController : RootUIController {
 		if (screen.name == POST_RUN_ANIMATION) {
 			var run = ((RunSummaryModel) screen.data);
 			mapContainer.DisableHexFetching();
-			var summary = new PRISAREN.Views.PostRun.PostRunController(uiManager.uiGO, rootUI, map, screen.data as RunSummaryModel, currentPlayer, targetPlayer);
+			var summary = new PRISAREN.Views.PostRun.PostRunController(uiManager.uiGO, rootUI, map, run, currentPlayer, targetPlayer);
 			summary.onDone = hasShared => {
 				summary.Destroy();
 				if (run.castlesClaimed != null && run.castlesClaimed.Count > 0 && !stateManager.IsLinkedToEmail()) {
