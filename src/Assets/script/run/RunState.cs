@@ -675,7 +675,7 @@ public class RunState : State
             d = LatLonMath.CompensatedLatLonDistance((float)lastPoint.lat, (float)lastPoint.lon, lat, lon);
         }
 
-        RunPointModel ppoint = new RunPointModel
+        RunPointModel point = new RunPointModel
         {
             lat = lat,
             lon = lon,
@@ -683,7 +683,7 @@ public class RunState : State
             timestamp = time,
             velocity = speed
         };
-        path.Add(ppoint);
+        path.Add(point);
 
         _distance += d;
         if (lastPoint != null && time > lastPoint.timestamp)
@@ -692,13 +692,13 @@ public class RunState : State
             _averageSpeed = (float)((speed * (time - lastPoint.timestamp) + _averageSpeed * (lastPoint.timestamp - startGlobalSecond)) / (time - startGlobalSecond));
             lastSpeeds[lastSpeedIndex] = speed;
             lastSpeedIndex = (lastSpeedIndex + 1) % lastSpeedLength;
-            float currentspeed = 0;
+            float smoothedSpeed = 0;
             for (int i = 0; i < lastSpeedLength; ++i)
             {
-                currentspeed += lastSpeeds[i];
+                smoothedSpeed += lastSpeeds[i];
             }
-            currentspeed /= (float)lastSpeedLength;
-            _maxSpeed = Mathf.Max(_maxSpeed, currentspeed);
+            smoothedSpeed /= (float)lastSpeedLength;
+            _maxSpeed = Mathf.Max(_maxSpeed, smoothedSpeed);
         }
 
         splitCalculator.SignalPoint(_distance, (float)(time - startGlobalSecond));
@@ -739,7 +739,7 @@ public class RunState : State
         }
 
         onNewRunPoint?.Invoke(lat, lon);
-        return ppoint;
+        return point;
     }
 
     public void _CanRunAgain()

@@ -26,10 +26,10 @@ namespace PRISAREN.Views.PostRun {
   public static PostRunHighlightView Create(Action onDone, string stat1, Sprite sprite1, float start1, float value1, float speed1, System.Func<float, string> statValueToString1,
                                                         string stat2, Sprite sprite2, float start2, float value2, float speed2, System.Func<float, string> statValueToString2,
                                                         string stat3, Sprite sprite3, float start3, float value3, float speed3, System.Func<float, string> statValueToString3) {
-   var newPostRunSummaryView = GameObject.Instantiate(PrefabStore.store.postRunHighlight);
-   var postRunSummaryViewComponent = newPostRunSummaryView.GetComponent<PostRunHighlightView>();
-   postRunSummaryViewComponent.Setup(onDone, stat1, sprite1, start1, value1, speed1, statValueToString1, stat2, sprite2, start2, value2, speed2, statValueToString2, stat3, sprite3, start3, value3, speed3, statValueToString3);
-   return postRunSummaryViewComponent;
+   var go = GameObject.Instantiate(PrefabStore.store.postRunHighlight);
+   var view = go.GetComponent<PostRunHighlightView>();
+   view.Setup(onDone, stat1, sprite1, start1, value1, speed1, statValueToString1, stat2, sprite2, start2, value2, speed2, statValueToString2, stat3, sprite3, start3, value3, speed3, statValueToString3);
+   return view;
   }
 
   public void Setup(Action onDone, string stat1, Sprite sprite1, float start1, float value1, float speed1, System.Func<float, string> statValueToString1,

@@ -6,10 +6,10 @@ public class RunSummaryController : RAEObject {
     private RunSummaryView view;
 
     public RunSummaryController(GameObject parent, RunSummaryModel run, PlayerModel raider, PlayerModel target) {
-        GameObject asview = GameObject.Instantiate(store.runSummary);
-        asview.transform.SetParent(parent.transform, false);
+        GameObject runSummary = GameObject.Instantiate(store.runSummary);
+        runSummary.transform.SetParent(parent.transform, false);
 
-        view = asview.GetComponent<RunSummaryView>();
+        view = runSummary.GetComponent<RunSummaryView>();
         view.Initialize();
         
         view.Setup(run, raider, target);
