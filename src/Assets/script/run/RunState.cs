@@ -141,7 +141,7 @@ public class RunState : State
         if (_state == RunModelState.RUNNING) {
             clockManager.Update();
             long seconds = clockManager.seconds;
-            if (seconds - lastBackgroundPoll > 3)
+            if (seconds - lastBackgroundPoll > Consts.Run.GPS_POLL_PERIOD)
             {
                 if (hexPath.Count == 0 && seconds - startGlobalSecond < 5)
                 {
@@ -290,7 +290,7 @@ public class RunState : State
             locationManager.lat,
             locationManager.lon,
             locationManager.horizontalAccuracy,
-            (long)(seconds * 1000)
+            seconds * 1000
         );
 
         if (backup != null) {
@@ -459,7 +459,7 @@ public class RunState : State
     {
         if (_state != RunModelState.RUNNING) return;
 
-        if (Consts.DEBUG || hexesRunThroughCount >= 1
+        if (Consts.DEBUG || hexesRunThroughCount >= Consts.Run.MIN_HEX_PER_RUN
             && seconds != startGlobalSecond
             && path.Count > 0)
         {
@@ -510,7 +510,7 @@ public class RunState : State
                 suspicousness = 0;
             } else
             {
-                int suspicousCount = splitCalculator.splits.Select((split) => split == 0 ? splitCalculator.splitLength : splitCalculator.splitLength / split).Count((splitSpeed) => splitSpeed >= 8.5f);
+                int suspicousCount = splitCalculator.splits.Select((split) => split == 0 ? splitCalculator.splitLength : splitCalculator.splitLength / split).Count((splitSpeed) => splitSpeed >= Consts.Run.CHEAT_AVG_RUN_SPEED);
                 suspicousness = suspicousCount < 3 ? 0 : 2;
             }
             if (Consts.DEBUG || currentPlayer.runCount == 0 || suspicousness == 0)
@@ -532,7 +532,7 @@ public class RunState : State
         }
         else
         {
-            uiManager.popup.ShowGenericPopup(GenericPopupModel.Base, "run too short", "You need to run over at least " + 1 + " hexes before you can complete a run.", "ok");
+            uiManager.popup.ShowGenericPopup(GenericPopupModel.Base, "run too short", "You need to run over at least " + Consts.Run.MIN_HEX_PER_RUN + " hexes before you can complete a run.", "ok");
         }
     }
 
@@ -625,7 +625,7 @@ public class RunState : State
 
         if (useKalman)
         {
-            kalman.Process(lat, lon, (float)horizontalAccuracy, (long)(time * 1000));
+            kalman.Process(lat, lon, horizontalAccuracy, (long)(time * 1000));
             lat = (float)kalman.get_lat();
             lon = (float)kalman.get_lng();
         }
@@ -675,7 +675,7 @@ public class RunState : State
             d = LatLonMath.CompensatedLatLonDistance((float)lastPoint.lat, (float)lastPoint.lon, lat, lon);
         }
 
-        RunPointModel ppoint = new RunPointModel
+        RunPointModel point = new RunPointModel
         {
             lat = lat,
             lon = lon,
@@ -683,22 +683,22 @@ public class RunState : State
             timestamp = time,
             velocity = speed
         };
-        path.Add(ppoint);
+        path.Add(point);
 
         _distance += d;
         if (lastPoint != null && time > lastPoint.timestamp)
         {
             _currentSpeed = (float)(d / (time - lastPoint.timestamp));
             _averageSpeed = (float)((speed * (time - lastPoint.timestamp) + _averageSpeed * (lastPoint.timestamp - startGlobalSecond)) / (time - startGlobalSecond));
-            lastSpeeds[lastSpeedIndex] = (float)speed;
+            lastSpeeds[lastSpeedIndex] = speed;
             lastSpeedIndex = (lastSpeedIndex + 1) % lastSpeedLength;
-            float currentspeed = 0;
+            float smoothedSpeed = 0;
             for (int i = 0; i < lastSpeedLength; ++i)
             {
-                currentspeed += lastSpeeds[i];
+                smoothedSpeed += lastSpeeds[i];
             }
-            currentspeed /= (float)lastSpeedLength;
-            _maxSpeed = Mathf.Max((float)_maxSpeed, (float)currentspeed);
+            smoothedSpeed /= (float)lastSpeedLength;
+            _maxSpeed = Mathf.Max(_maxSpeed, smoothedSpeed);
         }
 
         splitCalculator.SignalPoint(_distance, (float)(time - startGlobalSecond));
@@ -712,7 +712,7 @@ public class RunState : State
             //Run through ALREADY PASSED over hexes
             if (hexPath.Find((h) => h.x == x && h.y == y) == null)
             {
-                RunHexModel runHexModel = new RunHexModel(x, y, (long)time, (float)speed);
+                RunHexModel runHexModel = new RunHexModel(x, y, (long)time, speed);
                 hexPath.Add(runHexModel);
 
                 if (onWalkOnHex != null)
@@ -739,7 +739,7 @@ public class RunState : State
         }
 
         onNewRunPoint?.Invoke(lat, lon);
-        return ppoint;
+        return point;
     }
 
     public void _CanRunAgain()

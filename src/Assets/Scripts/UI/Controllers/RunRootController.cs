@@ -91,7 +91,7 @@ public class RunRootController : RootUIController {
 		if (screen.name == POST_RUN_ANIMATION) {
 			var run = ((RunSummaryModel) screen.data);
 			mapContainer.DisableHexFetching();
-			var summary = new PRISAREN.Views.PostRun.PostRunController(uiManager.uiGO, rootUI, map, screen.data as RunSummaryModel, currentPlayer, targetPlayer);
+			var summary = new PRISAREN.Views.PostRun.PostRunController(uiManager.uiGO, rootUI, map, run, currentPlayer, targetPlayer);
 			summary.onDone = hasShared => {
 				summary.Destroy();
 				if (run.castlesClaimed != null && run.castlesClaimed.Count > 0 && !stateManager.IsLinkedToEmail()) {
@@ -104,7 +104,7 @@ public class RunRootController : RootUIController {
 							Done(screen, false, hasShared);
 						});
 					});
-				} else if (!run.isCheating && run.hexesCount >= 7 && currentPlayer.runCount > 0) {
+				} else if (!run.isCheating && run.hexesCount >= Consts.Run.MIN_HEX_TO_DOUBLE && currentPlayer.runCount > 0) {
 					DoubleRunPopupController.coinEarning = run.coinsCollected;
 					uiManager.popup.ShowPopup(store.doubleRunPopup, (v, result) => {
 						if (result == 1) {
