@@ -34,7 +34,7 @@ public class TutorialArrow : RAEMonoBehaviour {
 		this.distance = distance;
 
 		transform.localScale = new Vector3(size, size, size);
-		var option = Mathf.Clamp(ABTest.Fetch("arrow_shape").GetInt(), 0, options.Length-1);
+		var option = Mathf.Clamp(ABTest.Fetch(ABTest.ARROW_SHAPE).GetInt(), 0, options.Length-1);
 		arrowImage.sprite = options[option];
 	}
 	

@@ -109,7 +109,7 @@ namespace PRISAREN.Tutorial {
 			if (OnBoardingView.CACHE_locationGO != null) {
 				TutorialArrow.ClearTutorialArrow(OnBoardingView.CACHE_locationGO);
 			}
-			ShowAdvisorText(true, ABTest.Fetch("hex_explanation").GetString(), AskPlaceSettlement);
+			ShowAdvisorText(true, ABTest.Fetch(ABTest.HEX_EXPLANATION).GetString(), AskPlaceSettlement);
 			AdvisorToFront();
 		}
 
@@ -270,7 +270,7 @@ namespace PRISAREN.Tutorial {
 			this.rootUI.hexInspectorController.ClearArrowOnCard();
 			this.rootUI.hexInspectorController.AddArrowOnClose();
 
-			bool skipTrapMention = ABTest.Fetch("trap_mention").GetInt() == 0;
+			bool skipTrapMention = ABTest.Fetch(ABTest.TRAP_MENTION).GetInt() == 0;
 			string text = skipTrapMention
 				? "Very good! Let's return to the map..."
 				: "Very good! After your run you can unlock the Trap Makers and earn some bonus coins whilst you put your feet up!";
@@ -325,7 +325,7 @@ namespace PRISAREN.Tutorial {
 		void HandleExplanationEnd(PopupView a, int res) {
 			switch (res) {
 				case 0:
-					ShowAdvisorText(true, ABTest.Fetch("run_tutorial_prompt").GetString(), End);
+					ShowAdvisorText(true, ABTest.Fetch(ABTest.RUN_TUTORIAL_PROMPT).GetString(), End);
 					break;
 				case 1:
 					RequestStartRun();
@@ -338,7 +338,7 @@ namespace PRISAREN.Tutorial {
 
 		void RequestStartRun() {
 			TutorialArrow.CreateTutorialArrow(FooterView.instance.mainButton.gameObject, UnityEngine.Vector2.up, 14, 2);
-			ShowAdvisorText(true, ABTest.Fetch("run_tutorial_prompt").GetString(), End);
+			ShowAdvisorText(true, ABTest.Fetch(ABTest.RUN_TUTORIAL_PROMPT).GetString(), End);
 			AdvisorToFront();
 		}
 		void RequestSetTimer() {

@@ -518,7 +518,7 @@ public class WorldState : State, PremiumOwner {
 	}
 
 	public void CollectChest(HexModel hex) {
-		int gemsGained = ABTest.Fetch ("first_gem_reward").GetInt ();
+		int gemsGained = ABTest.Fetch (ABTest.FIRST_GEM_REWARD).GetInt ();
 		ResourceRewardPopupView.CreateGemReward (HeaderView.CACHE_gemIndicator, gemsGained);
 		DoAfterDelay (2.5f, () => {this.AddPremiumToCurrentPlayer(gemsGained);});
 		hex.chest = null;
